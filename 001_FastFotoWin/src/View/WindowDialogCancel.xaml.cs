@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using FastFotoCore.Ui;
+using FastFotoCore.Ui.UiInterface;
+using FastFotoWin.ViewModel;
+
+namespace FastFotoWin.View
+{
+	[AttWindow("window_cancel")]
+	public partial class WindowDialogCancel : Window, IWindow
+	{
+		DialogCancelType _currentDialogType;
+		/// <summary>
+		/// Each type must have a constructor taking this window, because Show passes the window to
+		/// Activator.CreateInstance.
+		/// </summary>
+		Dictionary< DialogCancelType, Type> _dictDialogCancelTypes =
+			new Dictionary<DialogCancelType, Type>
+		{
+			{DialogCancelType.RESTORE_FOTO, typeof (ViewModelCancelSetup)},
+			{DialogCancelType.SCANNING, typeof (ViewModelCancelScanning)},
+			{DialogCancelType.ENHANCEMENT, typeof (ViewModelCancelEnhancement)},
+			{DialogCancelType.SAVE_SETTINGS,  typeof (ViewModelCancelSettings)},
+			{DialogCancelType.CROP, typeof (ViewModelCancelCrop)},
+			{DialogCancelType.DELETE_FOTO, typeof (ViewModelDialogCancelDeleteFoto) },
+			{DialogCancelType.EDIT_PHOTO, typeof (ViewModelDialogCancelEditPhoto) },
+			{DialogCancelType.UPLOAD_DROPBOX, typeof (ViewModelCancelUploadDropbox) },
+            {DialogCancelType.UPLOAD_GOOGLE_DRIVE, typeof (ViewModelCancelUploadGoogleDrive) }
+        };
+
+		public WindowDialogCancel()
+		{
+			InitializeComponent();
+			// A closed WPF window cannot be shown again, so Show checks this flag and does nothing
+			// once it is set.
+			Closed += (sender, args) =>
+			{
+				isClosed = true;
+			};
+		}
+
+		public bool isClosed { get; private set; }
+
+		#region IWindow Members
+		public void Show(params object[] windowParams)
+		{
+			// Read before the dispatcher check, so a call from another thread casts the parameter
+			// twice.
+			_currentDialogType = (DialogCancelType)windowParams[0];
+
+			if (!Dispatcher.CheckAccess())
+			{
+				Dispatcher.Invoke(new Action(() => { Show(windowParams); }));
+				return;
+			}
+
+			if (!isClosed)
+			{
+				DataContext = Activator.CreateInstance(_dictDialogCancelTypes[_currentDialogType], this);
+
+				// Blocks until the dialog closes; the code below runs only after that.
+				ShowDialog();
+
+				Activate();
+				if (WindowState == WindowState.Minimized)
+					WindowState = WindowState.Normal;
+			}
+		}
+
+		public new void Hide()
+		{
+			if (!Dispatcher.CheckAccess())
+			{
+				Dispatcher.Invoke(new Action(Hide));
+				return;
+			}
+
+			base.Hide();
+		}
+		
+		public void ShowView(IView view, params object[] viewParams)
+		{
+			throw new NotSupportedException();
+		}
+
+		public void OnTryingClose()
+		{
+			Visibility = Visibility.Hidden;
+		}
+
+		#endregion
+
+		private void OnClickExit(object sender, RoutedEventArgs e)
+		{
+			// Exit means an unrecoverable state, so the whole application shuts down after this
+			// window closes.
+			Close();
+			// Close the app if OnClickExit because anything that get into this stage is unrecoverable error
+			Application.Current.Shutdown();
+		}
+    }
+}

@@ -1,0 +1,45 @@
+using System.Windows;
+using FastFotoWin.ViewModel.Core;
+using FastFotoCore.Ui;
+using FastFotoCore.Localization;
+using FastFotoCore.Config;
+using FastFotoCore.Utils;
+
+
+namespace FastFotoWin.ViewModel.GoogleDrive
+{
+
+public class ViewModelGoogleDriveIsSetup : ViewModelBase
+{
+	public RelayCommand  buttonOk { get; private set; }
+	
+
+	public ViewModelGoogleDriveIsSetup()
+	{
+		buttonOk = new RelayCommand( OnClickOk );
+	}
+
+
+	private void  OnClickOk()
+	{
+		// The upload offer is shown only when automatic import is on and the save folder already
+		// holds images; otherwise setup ends by closing the window.
+		if( 	ConfigManager.shouldImportAutomaticallyGoogleDrive && 
+				FileUtility.GetImagesCountInFolder( ConfigManager.rootPathToSavePhoto ) > 0 )
+		{
+			UiManager.instance.ShowView( "google_drive_upload_photos", "window_google_drive", new object[]{ true } );
+		}
+		else
+		{
+			UiManager.instance.HideWindow( "window_google_drive" );
+		}
+	}
+
+
+	public string  labelAllSetup		   { get { return LocalizationManager.GetLocalizedString( "label_drive_setup_header" ); } }
+	public string  labelAfterScanning	   { get { return LocalizationManager.GetLocalizedString( "label_drive_after_scanning" ); } }
+	public string  labelOk			   { get { return LocalizationManager.GetLocalizedString( "button_ok" ); } }
+	
+}
+
+}

@@ -1,0 +1,41 @@
+using FastFotoCore.Ui;
+
+namespace FastFotoWin.ViewModel
+{
+    /// <summary>
+    /// Confirms cancelling the current scan, with the scan window as owner.
+    /// </summary>
+    public class ViewModelCancelScanning :ViewModelDialogCancel
+    {
+        public ViewModelCancelScanning(System.Windows.Window windowDialog) : base(windowDialog)
+        {
+            _windowDialog.Owner = FastFotoCore.Ui.UiManager.instance.GetWindow("window_scan");
+        }
+
+        protected override void DoOnClickYes()
+        {
+            // Does nothing when no scan job is running.
+            if (FastFotoCore.ScanJob.BaseScanJob.currentScanJob != null)
+                FastFotoCore.ScanJob.BaseScanJob.currentScanJob.CancelScanning();
+        }
+
+        public override string labelWindowName
+        {
+            get { return FastFotoCore.Localization.LocalizationManager.GetLocalizedString("mivolix_fastfoto"); }
+        }
+
+        public override string labelQuestion
+        { 
+            get 
+            {
+                return FastFotoCore.Localization.LocalizationManager.GetLocalizedString("question_cancel_scanning");
+            }
+        }
+
+        public override string labelQuestionHeader
+        {
+            get { return FastFotoCore.Localization.LocalizationManager.GetLocalizedString("cancel_scanning"); }
+ 
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace FastFotoCore.ErrorMessageDialog.Enum
+{
+    public enum ErrorMessageButton
+    {
+        Ok,
+        Continue
+    }
+}

@@ -1,0 +1,7 @@
+namespace FastFotoCore.ErrorMessageDialog.Enum
+{
+    public enum ErrorMessageDialogResult
+    {
+        Close
+    }
+}

@@ -1,0 +1,9 @@
+using FastFotoCore.ErrorMessageDialog.Enum;
+
+namespace FastFotoCore.ErrorMessageDialog
+{
+    public interface IErrorMessageDialogProvider
+    {
+        ErrorMessageDialogResult Show(string message, ErrorMessageButton buttons);
+    }
+}

@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using FastFotoCore.Config;
+
+namespace FastFotoCore.Localization
+{
+    public static class LocalizationManager
+    {
+        /// <summary>
+        /// Initialised with an empty handler so it can be raised without a null check.
+        /// </summary>
+        public static event Action eventLanguageChanged = () => { };
+        public static string[] allLanguages => new[] { "English", "French" };
+        public static Dictionary<string, string> dictLanguageAbbreviations =>
+            new Dictionary<string, string>() { { "English", "en" }, { "French", "fr" } };
+        public static readonly string defaultLanguage = "English";
+        private static Dictionary<string, JObject> _jsonObjects = new Dictionary<string, JObject>();
+
+        /// <summary>
+        /// Parses and caches the resource file per language on first use. If the configured
+        /// language is unknown, parsing stores the default language under its own name, so this
+        /// lookup by the configured name throws KeyNotFoundException.
+        /// </summary>
+        private static JObject jsonObject
+        {
+            get
+            {
+                if (!_jsonObjects.ContainsKey(ConfigManager.language))
+                    ParseJSon();
+
+                return _jsonObjects[ConfigManager.language];
+            }
+        }
+
+        public static void ChangeLanguage()
+        {
+            eventLanguageChanged();
+        }
+
+        /// <summary>
+        /// Returns the literal "missing key" for any key that is absent, so callers cannot tell a
+        /// missing entry from that text.
+        /// </summary>
+        public static string GetLocalizedString(string key)
+        {
+            string result = "missing key";
+            JToken value;
+            if (jsonObject != null && jsonObject.TryGetValue(key, out value))
+            {
+                result = (string)value;
+            }
+            return result;
+        }
+
+        public static bool HasKey(string key)
+        {
+            JToken value;
+            var hasKey = jsonObject.TryGetValue(key, out value);
+            return hasKey;
+        }
+
+        private static void ParseJSon()
+        {
+            Log.Debug("localization", "Parsing Json for language: {0}.", ConfigManager.language);
+
+            var assembly = Assembly.GetExecutingAssembly();
+
+            var language = ConfigManager.language;
+            // Only names listed in allLanguages map to a resource. Anything else falls back to
+            // English.
+            if (!allLanguages.Contains(language))
+                language = defaultLanguage;
+
+            // The resource name is built from the calling assembly's name but read from the
+            // executing assembly. Both must match the resource's namespace prefix, e.g.
+            // "FastFotoCore.Resources.French.txt".
+            var resourceName = $"{Assembly.GetCallingAssembly().GetName().Name}.Resources.{language}.txt";
+            using (Stream stream = assembly.GetManifestResourceStream(resourceName))
+            {
+                // If the resource is missing, nothing is cached and the caller's dictionary lookup
+                // then throws.
+                if (stream != null)
+                {
+                    using (StreamReader reader = new StreamReader(stream))
+                    {
+                        var result = reader.ReadToEnd();
+                        _jsonObjects[language] = JObject.Parse(result);
+                    }
+                }
+            }
+        }
+    }
+}

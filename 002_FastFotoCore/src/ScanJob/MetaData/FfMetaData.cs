@@ -1,0 +1,52 @@
+using System;
+using System.Globalization;
+
+namespace FastFotoCore.ScanJob.MetaData
+{
+    /// <summary>
+    /// Processing flags stored in the JPEG's XMP as one byte written as two hex digits.
+    /// </summary>
+    public class FFMetaData
+    {
+        public bool isRedEyes;
+        public bool isAutoEnh;
+        public bool isColorRestorated;
+        public bool isScanned;
+        public bool isBack;
+        public string dateTag = "";
+
+        /// <summary>
+        /// Bits 4..0 are red eyes, auto enhance, colour restore, scanned, back; e.g. scanned and
+        /// back give 0x03, written "03".
+        /// </summary>
+        public string GetSerializedValue()
+        {
+            byte value = 0;
+
+            value = (byte)((Convert.ToInt64(isRedEyes) << 4) + (Convert.ToInt64(isAutoEnh) << 3) + (Convert.ToInt64(isColorRestorated) << 2) +
+                           (Convert.ToInt64(isScanned) << 1) + Convert.ToInt64(isBack));
+
+            return $"{value:x2}";
+        }
+
+        /// <summary>
+        /// Unparsable input gives all flags false.
+        /// </summary>
+        public static FFMetaData GetFromByte(string serializedValue)
+        {
+            FFMetaData metaData = new FFMetaData();
+
+            byte outVal;
+            if (byte.TryParse(serializedValue, System.Globalization.NumberStyles.HexNumber, CultureInfo.InvariantCulture, out outVal))
+            {
+                metaData.isRedEyes = Convert.ToBoolean((outVal >> 4) & 0x1);
+                metaData.isAutoEnh = Convert.ToBoolean((outVal >> 3) & 0x1);
+                metaData.isColorRestorated = Convert.ToBoolean((outVal >> 2) & 0x1);
+                metaData.isScanned = Convert.ToBoolean((outVal >> 1) & 0x1);
+                metaData.isBack = Convert.ToBoolean(outVal & 0x1);
+            }
+
+            return metaData;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace FastFotoCore
+{
+    public enum ScanSensitivity
+    {
+        Low,
+        Medium,
+        High,
+        All
+    }
+}

@@ -1,0 +1,7 @@
+namespace FastFotoCore.Ui.UiInterface
+{
+    public interface IUiWindowFacade
+    {
+        bool IsWindowOpen(IWindow window);
+    }
+}
