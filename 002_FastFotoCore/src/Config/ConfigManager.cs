@@ -156,6 +156,12 @@ namespace FastFotoCore.Config
             set { SetValue("should_scan_photo_back", value); }
         }
 
+        public static bool shouldReduceWhiteStreaks
+        {
+            get { return TryGetValue("should_reduce_white_streaks", false); }
+            set { SetValue("should_reduce_white_streaks", value); }
+        }
+
         public static bool shouldApplyEnchancementsToOriginal
         {
             get { return TryGetValue("apply_enchancements_to_original", false); }

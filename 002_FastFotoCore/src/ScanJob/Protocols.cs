@@ -10,7 +10,7 @@ namespace FastFotoCore.ScanJob
     /// Message types sent between the app and the TWAIN plugin; every payload is marked
     /// Serializable so TransportMessage can carry it.
     /// </summary>
-    public class Protocols
+    namespace Protocols
     {
         [Serializable()]
         public struct ErrorMessage
@@ -58,6 +58,15 @@ namespace FastFotoCore.ScanJob
         };
 
         [Serializable()]
+        public struct Ping { };
+
+        [Serializable()]
+        public struct Pong { };
+
+        [Serializable()]
+        public struct CancelScan { };
+
+        [Serializable()]
         public struct TransportMessage
         {
             public int messageNumber;
@@ -78,7 +87,5 @@ namespace FastFotoCore.ScanJob
                 this.messageNumber = messageNumber;
             }
         }
-
-        public Protocols() { }
     }
 }

@@ -14,7 +14,6 @@ using FastFotoCore.Ui.UiInterface;
 using FastFotoCore.Utils;
 using TWAINWorkingGroup;
 using TWAINWorkingGroupToolkit;
-using Message = FastFotoCore.TransportClientServer.Protocols.TwainRequest;
 
 namespace FastFotoCore.ScanJob
 {
@@ -456,7 +455,7 @@ namespace FastFotoCore.ScanJob
         private void HandleMessageErrorMessage(Protocols.ErrorMessage message)
         {
             // No data source or a busy source cancels the session without an error dialog.
-            if (message.errorCode == (UInt32)ReturnCode.TWCC_NODS || message.errorCode == (UInt32)ReturnCode.TWCC_BUSY)
+            if (message.errorCode == (TWAIN.STS)ReturnCode.TWCC_NODS || message.errorCode == (TWAIN.STS)ReturnCode.TWCC_BUSY)
             {
                 CancelScanning();
                 return;
@@ -477,7 +476,7 @@ namespace FastFotoCore.ScanJob
 
                 // If the error code is TWCC_BUMMER, that simply indicates that we canceled the scan by pressing on the scanner button.
                 // There is no need to display this error message.
-                if (message.errorCode != (UInt32)ReturnCode.TWCC_BUMMER)
+                if (message.errorCode != (TWAIN.STS)ReturnCode.TWCC_BUMMER)
                 {
                     ErrorMessageDialog.ErrorMessageDialog.Show(LocalizationManager.GetLocalizedString(errorCode), ErrorMessageButton.Continue);
                 }
