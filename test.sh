@@ -17,8 +17,9 @@ dotnet build FastFoto.sln -c Release -nologo -v minimal
 # The programs keep their config and photos under the profile: the tests get a fresh one.
 profile=$(mktemp -d)
 trap 'rm -rf "$profile"' EXIT
+mkdir "$profile/tmp"
 status=0
-HOME="$profile" XDG_CONFIG_HOME="$profile/.config" PATH="$PWD/bin:$PATH" MONO_IOMAP=all \
+HOME="$profile" TMPDIR="$profile/tmp" XDG_CONFIG_HOME="$profile/.config" PATH="$PWD/bin:$PATH" MONO_IOMAP=all \
     xvfb-run -a mono bin/xunit.console.exe bin/FastFoto.Tests.dll -noappdomain -parallel none \
     -xml "$profile/results.xml" "$@" || status=$?
 python3 - "$profile/results.xml" <<'PY' || true

@@ -314,7 +314,7 @@ namespace FastFotoCore.ScanJob
         private void StartTwainProcess(int connectionPort)
         {
             _twainProcess = new System.Diagnostics.Process();
-            _twainProcess.StartInfo.FileName = "ScanService.exe";
+            _twainProcess.StartInfo.FileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "ScanService.exe");
             _twainProcess.StartInfo.Arguments = connectionPort.ToString();
             _twainProcess.StartInfo.UseShellExecute = false;
             _twainProcess.Start();

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using FastFotoCore;
+using FastFotoCore.Config;
+using FastFotoCore.ScanJob;
+using FastFotoCore.ScanJob.MetaData;
+using Xunit;
+
+namespace FastFoto.Tests
+{
+    /// <summary>
+    /// Scans through ScanJob, the real ScanService.exe with the stand-in scanner, and the
+    /// enhancement stand-in.
+    /// </summary>
+    public class ScanJobTests : IDisposable
+    {
+        private const string feedVariable = "FASTFOTO_SCANNER_FEED";
+        private readonly string _feed = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "feed_" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string _photos = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "photos_" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly ManualResetEventSlim _done = new ManualResetEventSlim();
+        private readonly ManualResetEventSlim _repeatShown = new ManualResetEventSlim();
+        private IList<string> _saved;
+
+        public ScanJobTests()
+        {
+            ConfigManager.Init();
+            ConfigManager.language = "English";
+            Assert.True(ConfigManager.TrySetPathToSavePhoto(_photos));
+            UiDoubles.Init();
+            UiDoubles.eventViewShown += OnViewShown;
+            ScanJob.scanJobDoneEvent += OnScanJobDone;
+            Environment.SetEnvironmentVariable(feedVariable, _feed);
+        }
+
+        public void Dispose()
+        {
+            BaseScanJob.currentScanJob?.End();
+            UiDoubles.eventViewShown -= OnViewShown;
+            ScanJob.scanJobDoneEvent -= OnScanJobDone;
+            Environment.SetEnvironmentVariable(feedVariable, null);
+        }
+
+        private void OnViewShown(string view)
+        {
+            if (view == "scan_repeat")
+                _repeatShown.Set();
+        }
+
+        private void OnScanJobDone(IList<string> paths)
+        {
+            _saved = paths.ToList();
+            _done.Set();
+        }
+
+        private void Feed(params string[] names)
+        {
+            var colors = new[] { Color.DarkRed, Color.DarkGreen, Color.Navy };
+            for (int i = 0; i < names.Length; i++)
+                File.WriteAllBytes(Path.Combine(_feed, names[i]), MetaDataEditorTests.MakeJpeg(colors[i % colors.Length]));
+        }
+
+        /// <summary>
+        /// Starts a scan as the scan button does and, when the scanner offers another batch,
+        /// finishes it as the user would.
+        /// </summary>
+        private IList<string> Scan()
+        {
+            ConfigManager.shouldShowViewNameFile = false;
+            LaunchUtility.StartScan();
+            WaitHandle.WaitAny(new[] { _done.WaitHandle, _repeatShown.WaitHandle }, TimeSpan.FromSeconds(60));
+            if (!_done.IsSet && _repeatShown.IsSet)
+                BaseScanJob.currentScanJob.FinishScanning();
+            Assert.True(_done.Wait(TimeSpan.FromSeconds(60)), "the scan job did not end");
+            Assert.Null(BaseScanJob.currentScanJob);
+            return _saved;
+        }
+
+        [Fact]
+        public void ScannedPhotosAreSavedEnhancedAndTagged()
+        {
+            ConfigManager.photoPrefixSubject = "Beach";
+            ConfigManager.photoPrefixYear = "1985";
+            Feed("photo1.jpg", "photo2.jpg");
+
+            var saved = Scan();
+
+            var folder = Path.Combine(_photos, "1985_Beach");
+            Assert.Equal(new[] { "1985_Beach_0001.jpg", "1985_Beach_0001_a.jpg", "1985_Beach_0002.jpg", "1985_Beach_0002_a.jpg" },
+                saved.Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal));
+            foreach (var path in saved)
+            {
+                Assert.Equal(folder, Path.GetDirectoryName(path));
+                using (var stream = File.OpenRead(path))
+                {
+                    var meta = MetaDataEditor.GetCustomMetadata(stream);
+                    Assert.True(meta.isScanned);
+                    Assert.Equal(path.EndsWith("_a.jpg"), meta.isAutoEnh);
+                }
+                Assert.Contains("1985:01:01 00:00:00", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(path)));
+            }
+            Assert.Empty(UiDoubles.errorMessages);
+        }
+
+        [Fact]
+        public void BackSidesAndNumberingFollowTheLastSavedPhoto()
+        {
+            ConfigManager.photoPrefixSubject = "Album";
+            var folder = Directory.CreateDirectory(Path.Combine(_photos, "Album")).FullName;
+            File.WriteAllBytes(Path.Combine(folder, "Album_0041_a.jpg"), new byte[0]);
+            Feed("page1.jpg", "page1_b.jpg", "page2.jpg");
+
+            var saved = Scan();
+
+            Assert.Equal(new[] { "Album_0042.jpg", "Album_0042_a.jpg", "Album_0042_a_b.jpg", "Album_0042_b.jpg", "Album_0043.jpg", "Album_0043_a.jpg" },
+                saved.Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal));
+            using (var stream = File.OpenRead(Path.Combine(folder, "Album_0042_b.jpg")))
+                Assert.True(MetaDataEditor.GetCustomMetadata(stream).isBack);
+            Assert.Equal(43, ConfigManager.GetFilePrefixLastNumber("Album"));
+        }
+
+        [Fact]
+        public void NoScannerShowsTheLocalizedErrorAndEndsTheJob()
+        {
+            Environment.SetEnvironmentVariable(feedVariable, null);
+
+            var saved = Scan();
+
+            Assert.Empty(saved);
+            Assert.Equal(new[] { "No supported scanner was found. Check that the scanner is connected and its driver is installed." }, UiDoubles.errorMessages);
+        }
+
+        [Fact]
+        public void CancelDuringScanningStopsAfterTheCurrentPage()
+        {
+            ConfigManager.photoPrefixSubject = "Cancelled";
+            Feed("a1.jpg", "a2.jpg", "a3.jpg", "a4.jpg", "a5.jpg", "a6.jpg");
+            Action<string, int> cancelOnFirstPage = (view, progress) =>
+            {
+                if (view == "scan_progress" && progress == 1)
+                    BaseScanJob.currentScanJob.CancelScanning();
+            };
+            UiDoubles.eventProgress += cancelOnFirstPage;
+            try
+            {
+                var saved = Scan();
+
+                Assert.InRange(saved.Count, 2, 4);
+                Assert.False(_repeatShown.IsSet);
+                Assert.Empty(UiDoubles.errorMessages);
+            }
+            finally
+            {
+                UiDoubles.eventProgress -= cancelOnFirstPage;
+            }
+        }
+    }
+}
