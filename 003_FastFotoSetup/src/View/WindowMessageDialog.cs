@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using FastFotoSetup.Model;
 using FastFotoSetup.Properties;
+using InstallerWinUi.Model;
 
 namespace FastFotoSetup.View
 {
