@@ -1,8 +1,9 @@
+extern alias setup;
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using FastFotoSetup.View;
-using InstallerWinUi.Model;
+using setup::FastFotoSetup.View;
+using setup::InstallerWinUi.Model;
 using Xunit;
 
 namespace FastFoto.Tests
