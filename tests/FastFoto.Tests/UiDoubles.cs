@@ -68,6 +68,7 @@ namespace FastFoto.Tests
         [AttWindow("window_scan")] public class WindowScan : Window { }
         [AttWindow("window_cancel")] public class WindowCancel : Window { }
         [AttWindow("window_settings")] public class WindowSettings : Window { }
+        [AttWindow("window_google_drive")] public class WindowGoogleDrive : Window { }
 
         public abstract class View : IProgressable
         {
@@ -95,5 +96,6 @@ namespace FastFoto.Tests
         [AttView("scan_repeat")] public class ScanRepeat : View { protected override string name => "scan_repeat"; }
         [AttView("enhancement_progress")] public class EnhancementProgress : View { protected override string name => "enhancement_progress"; }
         [AttView("scan_name_file")] public class ScanNameFile : View { protected override string name => "scan_name_file"; }
+        [AttView("google_drive_what_photo_copy")] public class GoogleDriveWhatPhotoCopy : View { protected override string name => "google_drive_what_photo_copy"; }
     }
 }

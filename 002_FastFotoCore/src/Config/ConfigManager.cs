@@ -1033,6 +1033,24 @@ namespace FastFotoCore.Config
             set { SetValue("google_drive_fast_foto_folder_id", value, false); }
         }
 
+        /// <summary>
+        /// Google's sign-in service; a setting, so a run can point it elsewhere.
+        /// </summary>
+        public static string googleAccountsUrl
+        {
+            get { return TryGetValue("google_accounts_url", "https://accounts.google.com"); }
+            set { SetValue("google_accounts_url", value, false); }
+        }
+
+        /// <summary>
+        /// Google Drive's API service; a setting, so a run can point it elsewhere.
+        /// </summary>
+        public static string googleDriveApiUrl
+        {
+            get { return TryGetValue("google_drive_api_url", "https://www.googleapis.com"); }
+            set { SetValue("google_drive_api_url", value, false); }
+        }
+
         public static string googleDriveAccessToken
         {
             get

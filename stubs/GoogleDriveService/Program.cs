@@ -1,0 +1,25 @@
+// Runs the Google sign-in and Drive stand-in until Enter is pressed:
+//   GoogleDriveService.exe <storage folder> [port]
+// then point the program at it: ConfigManager.googleAccountsUrl and googleDriveApiUrl.
+using System;
+
+namespace GoogleDriveService
+{
+    static class Program
+    {
+        static int Main(string[] args)
+        {
+            if (args.Length < 1)
+            {
+                Console.Error.WriteLine("usage: GoogleDriveService <storage folder> [port]");
+                return 2;
+            }
+            using (var service = new GoogleDriveStandIn(args[0], args.Length > 1 ? int.Parse(args[1]) : 0))
+            {
+                Console.WriteLine("Listening at {0}; files go to {1}. Enter stops.", service.url, service.storageFolder);
+                Console.ReadLine();
+            }
+            return 0;
+        }
+    }
+}
