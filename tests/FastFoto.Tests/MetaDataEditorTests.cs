@@ -46,6 +46,33 @@ namespace FastFoto.Tests
         }
 
         [Fact]
+        public void AddingAgainReplacesTheDateTagsAndFlags()
+        {
+            var stream = new MemoryStream();
+            var jpeg = MakeJpeg(Color.Teal);
+            stream.Write(jpeg, 0, jpeg.Length);
+            stream.Position = 0;
+            MetaDataEditor.AddMetaInfo(stream, new[] { "Old" }, new DateTime(1960, 1, 1), new FFMetaData { isBack = true });
+            var onceLength = stream.Length;
+
+            stream.Position = 0;
+            MetaDataEditor.AddMetaInfo(stream, new[] { "New" }, new DateTime(1985, 7, 1), new FFMetaData { isRedEyes = true });
+
+            Assert.Equal(onceLength, stream.Length);
+            var text = Encoding.ASCII.GetString(stream.ToArray());
+            Assert.DoesNotContain("1960:01:01", text);
+            Assert.DoesNotContain("<rdf:li>Old</rdf:li>", text);
+            Assert.Contains("1985:07:01 00:00:00", text);
+            stream.Position = 0;
+            var meta = MetaDataEditor.GetCustomMetadata(stream);
+            Assert.True(meta.isRedEyes);
+            Assert.False(meta.isBack);
+            stream.Position = 0;
+            using (var image = Image.FromStream(stream))
+                Assert.Equal(12, image.Height);
+        }
+
+        [Fact]
         public void PhotoWithoutMetadataGivesNull()
         {
             Assert.Null(MetaDataEditor.GetCustomMetadata(new MemoryStream(MakeJpeg(Color.Red))));

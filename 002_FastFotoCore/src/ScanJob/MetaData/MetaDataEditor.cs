@@ -124,11 +124,12 @@ namespace FastFotoCore.ScanJob.MetaData
         private const string _liTemplate = "<rdf:li>{0}</rdf:li>";
 
         /// <summary>
-        /// Inserts the date and XMP segments right after the first segment with a length, rewriting
-        /// the rest of the file after them.
+        /// Replaces the APP1 segments (date and XMP) that the file holds with new ones, right after
+        /// the first segment with a length, rewriting the rest of the file after them.
         /// </summary>
         public static void AddMetaInfo(Stream stream, string[] tags, DateTime? dateTime, FFMetaData ffMeta)
         {
+            RemoveApp1(stream);
             byte[] buffer = new byte[2];
 
             long sectionPosition = 0;
@@ -271,8 +272,12 @@ namespace FastFotoCore.ScanJob.MetaData
                 }                
             }
             stream.Seek(0, SeekOrigin.Begin);
+            if (beforeSectionData == null)
+                return;
             stream.Write(beforeSectionData, 0, beforeSectionData.Length);
             stream.Write(afterSectionData, 0, afterSectionData.Length);
+            stream.SetLength(stream.Position);
+            stream.Seek(0, SeekOrigin.Begin);
         }
 
         /// <summary>
