@@ -67,9 +67,9 @@ namespace FastFotoWin
                 _app = new App();
                 // A button launch only starts a scan when no program is bound to the button;
                 // otherwise the bound program is launched instead.
-                _app.SetShouldStartScanAutomatically(doubleLaunchParam.isPushButtonLaunch && ConfigManager.bindedPushButtonProgram == PushButtonProgram.NONE);
+                _app.SetShouldStartScanAutomatically(doubleLaunchParam.isPushButtonLaunch && ConfigManager.bindedPushButtonProgram == PushButtonProgram.MivolixFastFoto);
                 
-                if (doubleLaunchParam.isPushButtonLaunch && ConfigManager.bindedPushButtonProgram != PushButtonProgram.NONE)
+                if (doubleLaunchParam.isPushButtonLaunch && ConfigManager.bindedPushButtonProgram != PushButtonProgram.MivolixFastFoto)
                 {
                     InstallationUtility.LaunchProgram(ConfigManager.bindedPushButtonProgram);
                 }
@@ -212,7 +212,7 @@ namespace FastFotoWin
             Log.Debug("test", "HandleDuplicateLaunch, pushParam.isPushButtonLaunch: {0}", message.isPushButtonLaunch);
             if (message.isPushButtonLaunch)
             {
-                if (ConfigManager.bindedPushButtonProgram == PushButtonProgram.NONE)
+                if (ConfigManager.bindedPushButtonProgram == PushButtonProgram.MivolixFastFoto)
                 {
                     if (ConfigManager.isConfigurationCompleted)
                     {

@@ -135,6 +135,17 @@ namespace FastFotoCore
 			}
 		}
 
+		/// <summary>
+		/// The device's USB identity, e.g. "VID_04B8&amp;PID_015F".
+		/// </summary>
+		public string modelId
+		{
+			get
+			{
+				return string.Format("VID_{0}&PID_{1}", _vendorId.ToString("X4"), _productId.ToString("X4"));
+			}
+		}
+
 		public bool IsRegistryEntryMatching(string registryEntry)
 		{
 			string vendorIdName = string.Format("VID_{0}", _vendorId.ToString("X4"));

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using FastFotoCore;
 using FastFotoCore.Config;
-using FastFotoWin.View.Controls;
 using Microsoft.Win32;
 
 namespace FastFotoWin.Model

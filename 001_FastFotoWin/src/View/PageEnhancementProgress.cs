@@ -5,10 +5,8 @@ using FastFotoWin.ViewModel;
 using FastFotoCore.Ui;
 using FastFotoCore.Ui.UiInterface;
 
-using FastFotoCore.EnhancementJob;
 using FastFotoCore.Localization;
 using FastFotoCore.ErrorMessageDialog.Enum;
-using FastFotoCore.Analyzer.Service;
 
 namespace FastFotoWin.View
 {

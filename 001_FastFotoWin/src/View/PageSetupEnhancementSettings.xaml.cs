@@ -6,10 +6,6 @@ using System.Linq;
 using FastFotoCore;
 using FastFotoCore.Ui;
 using FastFotoCore.Ui.UiInterface;
-using FastFotoCore.Constants.Enum;
-using FastFotoCore.Json;
-using FastFotoCore.EnhancementJob;
-using FastFotoCore.PhotosManager;
 
 using FastFotoWin.ViewModel;
 

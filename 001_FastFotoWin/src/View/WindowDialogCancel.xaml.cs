@@ -18,15 +18,15 @@ namespace FastFotoWin.View
 		Dictionary< DialogCancelType, Type> _dictDialogCancelTypes =
 			new Dictionary<DialogCancelType, Type>
 		{
-			{DialogCancelType.RESTORE_FOTO, typeof (ViewModelCancelSetup)},
-			{DialogCancelType.SCANNING, typeof (ViewModelCancelScanning)},
-			{DialogCancelType.ENHANCEMENT, typeof (ViewModelCancelEnhancement)},
-			{DialogCancelType.SAVE_SETTINGS,  typeof (ViewModelCancelSettings)},
-			{DialogCancelType.CROP, typeof (ViewModelCancelCrop)},
-			{DialogCancelType.DELETE_FOTO, typeof (ViewModelDialogCancelDeleteFoto) },
-			{DialogCancelType.EDIT_PHOTO, typeof (ViewModelDialogCancelEditPhoto) },
-			{DialogCancelType.UPLOAD_DROPBOX, typeof (ViewModelCancelUploadDropbox) },
-            {DialogCancelType.UPLOAD_GOOGLE_DRIVE, typeof (ViewModelCancelUploadGoogleDrive) }
+			{DialogCancelType.CancelSetup, typeof (ViewModelCancelSetup)},
+			{DialogCancelType.CancelScanning, typeof (ViewModelCancelScanning)},
+			{DialogCancelType.CancelEnhancement, typeof (ViewModelCancelEnhancement)},
+			{DialogCancelType.CancelSettingsChanges,  typeof (ViewModelCancelSettings)},
+			{DialogCancelType.CancelCrop, typeof (ViewModelCancelCrop)},
+			{DialogCancelType.CancelDeletePhoto, typeof (ViewModelDialogCancelDeleteFoto) },
+			{DialogCancelType.CancelEditPhoto, typeof (ViewModelDialogCancelEditPhoto) },
+			{DialogCancelType.CancelUploadDropbox, typeof (ViewModelCancelUploadDropbox) },
+            {DialogCancelType.CancelUploadGoogleDrive, typeof (ViewModelCancelUploadGoogleDrive) }
         };
 
 		public WindowDialogCancel()

@@ -46,7 +46,7 @@ namespace FastFotoWin.View
             windowMessageDialog.ShowDialog();
             // The result is always Ok, whichever button was configured, because the only button
             // just closes the window.
-            return ErrorMessageDialogResult.Ok;
+            return ErrorMessageDialogResult.Close;
         }
 
         private void OnButtonClick(object sender, RoutedEventArgs e)

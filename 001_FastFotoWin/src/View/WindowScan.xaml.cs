@@ -1,5 +1,4 @@
 using System.Windows;
-using FastFotoCore.Op.Interface;
 using FastFotoCore.Ui;
 using FastFotoCore.Ui.Model;
 using FastFotoCore.Ui.UiInterface;

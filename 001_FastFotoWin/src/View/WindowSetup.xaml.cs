@@ -30,7 +30,7 @@ namespace FastFotoWin.View
             // congratulations page is not shown, and only if that dialog exists and is not closed.
             if (!UiManager.instance.GetIsViewShownOnWindow("congratulations", "window_setup") && cancelWindow != null && !cancelWindow.isClosed)
             {
-                UiManager.instance.ShowWindow("window_cancel", DialogCancelType.Setup);
+                UiManager.instance.ShowWindow("window_cancel", DialogCancelType.CancelSetup);
             }
             else
             {

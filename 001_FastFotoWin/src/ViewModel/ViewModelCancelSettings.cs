@@ -12,7 +12,7 @@ namespace FastFotoWin.ViewModel
         public ViewModelCancelSettings(System.Windows.Window windowDialog) :
             base(windowDialog)
         {
-            _windowDialog.Owner = FastFotoCore.Ui.UiManager.instance.GetWindow("window_settings");
+            _windowDialog.Owner = (System.Windows.Window)FastFotoCore.Ui.UiManager.instance.GetWindow("window_settings");
 
         }
 

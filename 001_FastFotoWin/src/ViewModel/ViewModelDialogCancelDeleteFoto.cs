@@ -14,7 +14,7 @@ namespace FastFotoWin.ViewModel
     {
         public ViewModelDialogCancelDeleteFoto(Window windowDialog) : base(windowDialog)
         {
-            _windowDialog.Owner = UiManager.instance.GetWindow("window_main");
+            _windowDialog.Owner = (System.Windows.Window)UiManager.instance.GetWindow("window_main");
         }
 
         public override Visibility isLabelQuestionHeaderVisible

@@ -6,7 +6,6 @@ using FastFotoCore.Ui;
 using FastFotoWin.Model;
 using FastFotoWin.Model.Data;
 using FastFotoWin.View;
-using FastFotoWin.View.Page;
 using FastFotoWin.ViewModel.Core;
 using FastFotoWin.ViewModel.MainWindowComponents;
 using FastFotoWin.ViewModel.MainWindowComponents.Enum;
@@ -550,7 +549,7 @@ namespace FastFotoWin.ViewModel
                 // to, so the crop is discarded without asking.
                 if (photoCollection.Contains(_lastSelectedFoto) == true)//Prevent if the foto as been deleted
                 {
-                    if (ViewModelDialogCancel.ShowDialog("window_cancel", DialogCancelType.FotoCropCancel) == MessageBoxResult.Cancel)
+                    if (ViewModelDialogCancel.ShowDialog("window_cancel", DialogCancelType.CancelCrop) == MessageBoxResult.Cancel)
                     {
                         selectedItem = _lastSelectedFoto;
                         // Setting SelectedItem raises SelectionChanged again, which restarts the
@@ -863,7 +862,7 @@ namespace FastFotoWin.ViewModel
             Log.Debug("main_window", "Delete foto");
             List<Photo> fotoToDelete = _windowMain.photosListBox.SelectedItems.Cast<Photo>().Where(p => p.isFotoEnabled == true).ToList();
             bool isCancelRequested = false;
-            if (fotoToDelete.Count > 0 && ViewModelDialogCancel.ShowDialog("window_cancel", DialogCancelType.FotoDeleteCancel, fotoToDelete.Count) == MessageBoxResult.Yes)
+            if (fotoToDelete.Count > 0 && ViewModelDialogCancel.ShowDialog("window_cancel", DialogCancelType.CancelDeletePhoto, fotoToDelete.Count) == MessageBoxResult.Yes)
             {
                 FastFotoCore.Ui.UiInterface.IProgressable windowEnchanceProgress = (FastFotoCore.Ui.UiManager.instance.GetWindow("window_enchancement_progress_main_window") as FastFotoCore.Ui.UiInterface.IProgressable);
                 // This flag is set before the thread starts. Clearing it is left to the removal

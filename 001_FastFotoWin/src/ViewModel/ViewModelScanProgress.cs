@@ -35,8 +35,8 @@ namespace FastFotoWin.ViewModel {
             isCancelling = false;
             // Without a current job there is no cancel event, so the button never switches to the
             // cancelling state.
-            if (ScanJob.BaseScanJob.currentScanJob != null)
-                ScanJob.BaseScanJob.currentScanJob.eventOnScanningCancel += delegate { isCancelling = true; };
+            if (FastFotoCore.ScanJob.BaseScanJob.currentScanJob != null)
+                FastFotoCore.ScanJob.BaseScanJob.currentScanJob.eventOnScanningCancel += delegate { isCancelling = true; };
             else
                 Log.Warn("view_scan", "Current ScanJob is null. Cannot subscribe for eventOnScanCancel.");
             buttonStopScanning = new RelayCommand(OnClickStopScanning);
@@ -47,7 +47,7 @@ namespace FastFotoWin.ViewModel {
         {
             // This assumes a current scan job exists when clicked; it is not checked for null
             // here.
-            ScanJob.BaseScanJob.currentScanJob.CancelScanning();
+            FastFotoCore.ScanJob.BaseScanJob.currentScanJob.CancelScanning();
         }
 
         public string labelScanning{ get { return LocalizationManager.GetLocalizedString("scan_waiting"); } }

@@ -18,13 +18,13 @@ namespace FastFotoWin.ViewModel
         {
             get
             {
-                return ConfigManager.bindedPushButtonProgram == PushButtonProgram.FastFoto;
+                return ConfigManager.bindedPushButtonProgram == PushButtonProgram.MivolixFastFoto;
             }
 
             set
             {
                 if (value)
-                    ConfigManager.bindedPushButtonProgram = PushButtonProgram.FastFoto;
+                    ConfigManager.bindedPushButtonProgram = PushButtonProgram.MivolixFastFoto;
 
             }
         }
@@ -33,13 +33,13 @@ namespace FastFotoWin.ViewModel
         {
             get
             {
-                return ConfigManager.bindedPushButtonProgram == PushButtonProgram.DocumentCaptureWindows;
+                return ConfigManager.bindedPushButtonProgram == PushButtonProgram.MivolixDocumentCapturePro;
             }
 
             set
             {
                 if (value)
-                    ConfigManager.bindedPushButtonProgram = PushButtonProgram.DocumentCaptureWindows;
+                    ConfigManager.bindedPushButtonProgram = PushButtonProgram.MivolixDocumentCapturePro;
 
             }
         }
@@ -66,7 +66,7 @@ namespace FastFotoWin.ViewModel
         /// </summary>
         public Visibility isDocumentCaptureProInstalled
         {
-           get { return GetVisibility(InstallationUtility.IsProgramInstalled(PushButtonProgram.DocumentCaptureWindows)); }
+           get { return GetVisibility(InstallationUtility.IsProgramInstalled(PushButtonProgram.MivolixDocumentCapturePro)); }
         }
 
         public Visibility isScanInstalled

@@ -3,7 +3,6 @@ using FastFotoWin.ViewModel.Core;
 using FastFotoCore.Ui;
 using FastFotoCore.Config;
 using FastFotoCore.Localization;
-using FastFotoCore.Log;
 
 
 namespace FastFotoWin.ViewModel.GoogleDrive

@@ -6,7 +6,6 @@ using FastFotoCore.ScanJob;
 using FastFotoCore.ScanJob.MetaData;
 using FastFotoCore.Ui;
 using FastFotoCore.Ui.UiInterface;
-using FastFotoCore.Ui.WindowProperty;
 using FastFotoCore.Utils;
 using FastFotoWin.Model.Data;
 using FastFotoWin.View;
@@ -293,7 +292,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
 
         private void OnClickCancelCrop()
         {
-            if (ViewModelDialogCancel.ShowDialog("window_cancel", DialogCancelType.RestorePhotoImage) == MessageBoxResult.Yes)
+            if (ViewModelDialogCancel.ShowDialog("window_cancel", DialogCancelType.CancelCrop) == MessageBoxResult.Yes)
             {
                 CancelCrop();
             }
@@ -742,7 +741,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
             {
                 if (allSelectedFoto.Count > editablePhoto.Count)
                 {
-                    if (ViewModelDialogCancel.ShowDialog("window_cancel", DialogCancelType.PhotoCantEdit) == MessageBoxResult.Yes)
+                    if (ViewModelDialogCancel.ShowDialog("window_cancel", DialogCancelType.CancelEditPhoto) == MessageBoxResult.Yes)
                         isCanEdit = true;
                 }
                 else

@@ -52,7 +52,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                 // Yes and the upload proceeds without asking.
                 if (ConfigManager.shouldImportAutomaticallyDropbox)
                     result = ViewModelDialogCancel.ShowDialog("window_cancel",
-                                                              DialogCancelType.UploadNowOrConfigureToUploadNowDropbox);
+                                                              DialogCancelType.CancelUploadDropbox);
                 if (result == System.Windows.MessageBoxResult.Yes)
                 {
                     // If the sync cannot start, the user is sent into Dropbox configuration
@@ -100,7 +100,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
             var result=System.Windows.MessageBoxResult.Yes;
             if (ConfigManager.shouldImportAutomaticallyGoogleDrive)
                 result = ViewModelDialogCancel.ShowDialog("window_cancel",
-                                                          DialogCancelType.UploadNowOrConfigureToUploadNowGoogleDrive);
+                                                          DialogCancelType.CancelUploadGoogleDrive);
                 if (result == System.Windows.MessageBoxResult.Yes)
                 {
 

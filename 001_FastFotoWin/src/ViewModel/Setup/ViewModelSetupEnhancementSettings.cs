@@ -1,0 +1,31 @@
+using FastFotoCore.Localization;
+using FastFotoCore.Ui;
+using FastFotoWin.ViewModel.Core;
+
+namespace FastFotoWin.ViewModel
+{
+    /// <summary>
+    /// The setup's enhancement step, the twin of the settings window's enhancement tab.
+    /// </summary>
+    public class ViewModelSetupEnhancementSettings : ViewModelEnhancementSettings
+    {
+        public ViewModelSetupEnhancementSettings()
+        {
+            buttonBack = new RelayCommand(() => UiManager.instance.ShowView("folder_choice", "window_setup"));
+            buttonContinue = new RelayCommand(() => UiManager.instance.ShowView("congratulations", "window_setup"));
+            buttonSettings = new RelayCommand(() => UiManager.instance.ShowWindow("window_settings", "switchToEnchancement"));
+        }
+
+        public RelayCommand buttonBack { get; }
+        public RelayCommand buttonContinue { get; }
+        public RelayCommand buttonSettings { get; }
+
+        public string labelButtonBack => LocalizationManager.GetLocalizedString("button_back");
+        public string labelButtonContinue => LocalizationManager.GetLocalizedString("button_continue");
+        public string labelButtonSettings => LocalizationManager.GetLocalizedString("settings");
+
+        public void ReleaseResources()
+        {
+        }
+    }
+}
