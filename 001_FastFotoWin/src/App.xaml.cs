@@ -33,6 +33,7 @@ namespace FastFotoWin
             TwainWindowSuppressor.Init(new TwainWindowSuppressorProviderWin());
             var notificationProvider = new NotificationProviderWin();
             DropboxManager.Init(new DropboxEnvironmentWin(), notificationProvider);
+            GoogleDriveUtility.Init(notificationProvider);
             NotifierFactory.TryInit(notificationProvider);
             ConfigManager.TrySaveInstallationTime();
 
@@ -42,7 +43,10 @@ namespace FastFotoWin
             TrayIcon.eventOnClickExit += Shutdown;
 
             if (!ConfigManager.isConfigurationCompleted)
+            {
+                UiManager.instance.ShowView("detect_scanner", "window_setup", _shouldStartScanAutomatically);
                 UiManager.instance.ShowWindow("window_setup");
+            }
             else if (_shouldStartScanAutomatically)
                 LaunchUtility.StartScan();
             else

@@ -39,7 +39,8 @@ namespace FastFotoWin.Model
                 Visible = false,
                 Text = "FastFoto",
                 Icon = GetIcon(),
-                BalloonTipIcon = ToolTipIcon.Info
+                BalloonTipIcon = ToolTipIcon.Info,
+                ContextMenu = CreateContextMenu()
             };
 
             _trayNotifyIcon.MouseClick += TrayNotifyIconOnMouseClick;

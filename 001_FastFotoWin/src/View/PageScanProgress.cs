@@ -23,10 +23,12 @@ namespace FastFotoWin.View
         }
 
         /// <summary>
-        /// Left empty: scan progress is not driven through this call.
+        /// Shows how many photos the job has scanned so far.
         /// </summary>
         public void UpdateProgress(int progress)
         {
+            if (_viewModel != null)
+                _viewModel.scannedPhotosCount = progress;
         }
 
         public void Show(params object[] parameters)
