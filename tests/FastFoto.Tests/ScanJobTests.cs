@@ -30,6 +30,12 @@ namespace FastFoto.Tests
             ConfigManager.Init();
             ConfigManager.language = "English";
             Assert.True(ConfigManager.TrySetPathToSavePhoto(_photos));
+            // The settings that ScanService reads are written here first, so that process, which
+            // shares config.json, only reads it.
+            ConfigManager.shouldScanInHighResolution = ConfigManager.shouldScanInHighResolution;
+            ConfigManager.shouldScanPhotoBack = ConfigManager.shouldScanPhotoBack;
+            ConfigManager.blankPageRemovalScanSensitivity = ConfigManager.blankPageRemovalScanSensitivity;
+            ConfigManager.shouldReduceWhiteStreaks = ConfigManager.shouldReduceWhiteStreaks;
             UiDoubles.Init();
             UiDoubles.eventViewShown += OnViewShown;
             ScanJob.scanJobDoneEvent += OnScanJobDone;
@@ -120,6 +126,26 @@ namespace FastFoto.Tests
             using (var stream = File.OpenRead(Path.Combine(folder, "Album_0042_b.jpg")))
                 Assert.True(MetaDataEditor.GetCustomMetadata(stream).isBack);
             Assert.Equal(43, ConfigManager.GetFilePrefixLastNumber("Album"));
+        }
+
+        [Fact]
+        public void EnhancementsAppliedToTheOriginalKeepOnlyTheEnhancedPhoto()
+        {
+            ConfigManager.photoPrefixSubject = "Applied";
+            ConfigManager.isAutoEnhance = true;
+            ConfigManager.shouldApplyEnchancementsToOriginal = true;
+            Feed("photo1.jpg");
+            try
+            {
+                var saved = Scan();
+
+                Assert.Equal(new[] { "Applied_0001_a.jpg" }, saved.Select(Path.GetFileName));
+                Assert.Equal(new[] { "Applied_0001_a.jpg" }, Directory.GetFiles(Path.Combine(_photos, "Applied")).Select(Path.GetFileName));
+            }
+            finally
+            {
+                ConfigManager.shouldApplyEnchancementsToOriginal = false;
+            }
         }
 
         [Fact]

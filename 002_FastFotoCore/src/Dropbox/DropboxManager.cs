@@ -198,7 +198,7 @@ namespace FastFotoCore.Dropbox
                         // \Scans\2020.
                         string replacePath = new DirectoryInfo(ConfigManager.rootPathToSavePhoto).Parent.FullName;
 
-                        char c = '\\';
+                        char c = Path.DirectorySeparatorChar;
 
                         // The stripped path begins with a separator, so the first segment is empty
                         // and Path.Combine ignores it.
