@@ -31,6 +31,7 @@ namespace FastFotoWin
             ErrorMessageDialog.Init(new ErrorMessageDialogProviderWin());
             UiManager.Init(new UiFactoryWin(), new UIWindowFacadeWin());
             TwainWindowSuppressor.Init(new TwainWindowSuppressorProviderWin());
+            PhotoViewersConductor.Init(new PhotoViewersConductorWin());
             var notificationProvider = new NotificationProviderWin();
             DropboxManager.Init(new DropboxEnvironmentWin(), notificationProvider);
             GoogleDriveUtility.Init(notificationProvider);
