@@ -1,29 +1,15 @@
 using System.Windows;
 using FastFotoCore.Localization;
-using FastFotoCore.Ui;
 
 namespace FastFotoWin.ViewModel
 {
     /// <summary>
     /// Photos already go to Dropbox after each scan: asks whether to copy the selected ones now.
     /// </summary>
-    public class ViewModelCancelUploadDropbox : ViewModelDialogCancel
+    public class ViewModelCancelUploadDropbox : ViewModelDialogConfirm
     {
         public ViewModelCancelUploadDropbox(Window windowDialog) : base(windowDialog)
         {
-            _windowDialog.Owner = (Window)UiManager.instance.GetWindow("window_main");
-        }
-
-        public override Visibility isLabelQuestionHeaderVisible => Visibility.Collapsed;
-
-        protected override void DoOnCancel()
-        {
-            messageBoxResult = MessageBoxResult.Cancel;
-        }
-
-        protected override void DoOnClickYes()
-        {
-            messageBoxResult = MessageBoxResult.Yes;
         }
 
         public override string labelWindowName => LocalizationManager.GetLocalizedString("button_dropbox");

@@ -1,30 +1,15 @@
 using System.Windows;
 using FastFotoCore.Localization;
-using FastFotoCore.Ui;
 
 namespace FastFotoWin.ViewModel
 {
     /// <summary>
-    /// Asks whether to edit the photos that can be edited when some of the selection can't be;
-    /// the answer goes into the shared messageBoxResult.
+    /// Asks whether to edit the photos that can be edited when some of the selection can't be.
     /// </summary>
-    public class ViewModelDialogCancelEditPhoto : ViewModelDialogCancel
+    public class ViewModelDialogCancelEditPhoto : ViewModelDialogConfirm
     {
         public ViewModelDialogCancelEditPhoto(Window windowDialog) : base(windowDialog)
         {
-            _windowDialog.Owner = (Window)UiManager.instance.GetWindow("window_main");
-        }
-
-        public override Visibility isLabelQuestionHeaderVisible => Visibility.Collapsed;
-
-        protected override void DoOnCancel()
-        {
-            messageBoxResult = MessageBoxResult.Cancel;
-        }
-
-        protected override void DoOnClickYes()
-        {
-            messageBoxResult = MessageBoxResult.Yes;
         }
 
         public override string labelButtonNo => LocalizationManager.GetLocalizedString("button_cancel");
