@@ -76,8 +76,10 @@ namespace FastFotoWin.View
 
         public void UpdateProgress(int progress)
         {
-            // Throws if called before Show has created the view model.
-            _viewModel.processedPhotosCount = progress;
+            // The work reports from its own thread, which may run before Show has created the
+            // view model; that early progress is not shown.
+            if (_viewModel != null)
+                _viewModel.processedPhotosCount = progress;
         }
 
         public void ShowView(IView view, params object[] viewParams)
