@@ -21,7 +21,6 @@ namespace FastFotoWin.ViewModel
     /// </summary>
     public class ViewModelAddDateTag : ViewModelBase
     {
-        private readonly Window _window;
         private readonly List<Photo> _photos;
         private readonly Action _ensureInitialPhotos;
         private volatile bool _isCancelled;
@@ -34,7 +33,6 @@ namespace FastFotoWin.ViewModel
         /// </summary>
         public ViewModelAddDateTag(Window window, object[] parameters)
         {
-            _window = window;
             _photos = (List<Photo>)parameters[0];
             _ensureInitialPhotos = (Action)parameters[1];
             year = new Year(false);

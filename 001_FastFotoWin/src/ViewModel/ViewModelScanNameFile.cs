@@ -19,11 +19,9 @@ namespace FastFotoWin.ViewModel
     /// </summary>
     public class ViewModelScanNameFile : ViewModelBase, IDisposable
     {
-        private readonly Page _page;
 
         public ViewModelScanNameFile(Page page)
         {
-            _page = page;
             year = new Year();
             monthAndSeason = new MonthAndSeason();
             year.PropertyChanged += OnYearChanged;

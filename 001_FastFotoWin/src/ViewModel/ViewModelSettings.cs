@@ -20,11 +20,9 @@ namespace FastFotoWin.ViewModel
     public class ViewModelSettings : ViewModelEnhancementSettings
     {
         private static readonly string[] _tabs = { SettingsTabName.organization, SettingsTabName.enhancements, SettingsTabName.scanSettings, SettingsTabName.importAndUpload };
-        private readonly Window _window;
 
         public ViewModelSettings(Window window, string command)
         {
-            _window = window;
             selectedTabIndex = Math.Max(0, Array.IndexOf(_tabs, command));
             dropboxSettings = new SettingsDropbox();
             googleDriveSettings = new SettingsGoogleDrive();

@@ -11,11 +11,9 @@ namespace FastFotoWin.ViewModel
     /// </summary>
     public class ViewModelSetupFolderChoice : ViewModelBase
     {
-        private readonly Page _page;
 
         public ViewModelSetupFolderChoice(Page page)
         {
-            _page = page;
             buttonChangeFolder = new RelayCommand(OnClickChangeFolder);
             buttonBack = new RelayCommand(() => UiManager.instance.ShowView("detect_scanner", "window_setup", false));
             buttonContinue = new RelayCommand(() => UiManager.instance.ShowView("setup_enhancement_settings", "window_setup"));
