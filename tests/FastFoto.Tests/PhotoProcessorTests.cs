@@ -34,7 +34,8 @@ namespace FastFoto.Tests
             Assert.Equal(Path.Combine(folder, "copy_a.jpg"), enhanced);
             Assert.True(File.Exists(enhanced));
             Assert.Empty(original);
-            Assert.False(File.Exists(copy));
+            // The source is deleted just after the event is raised.
+            Assert.True(SpinWait.SpinUntil(() => !File.Exists(copy), TimeSpan.FromSeconds(10)));
         }
 
         [Fact]
