@@ -3,7 +3,6 @@ using FastFotoCore;
 using FastFotoCore.Config;
 using FastFotoCore.Dropbox;
 using FastFotoCore.ErrorMessageDialog;
-using FastFotoCore.Notifications;
 using FastFotoCore.TwainMessageSuppressor;
 using FastFotoCore.Ui;
 using FastFotoWin.Model;
@@ -35,7 +34,6 @@ namespace FastFotoWin
             var notificationProvider = new NotificationProviderWin();
             DropboxManager.Init(new DropboxEnvironmentWin(), notificationProvider);
             GoogleDriveUtility.Init(notificationProvider);
-            NotifierFactory.TryInit(notificationProvider);
             ConfigManager.TrySaveInstallationTime();
 
             TrayIcon.eventOnClick += () => UiManager.instance.ShowWindow("window_tray_menu");

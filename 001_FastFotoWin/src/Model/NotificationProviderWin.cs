@@ -63,11 +63,11 @@ namespace FastFotoWin.Model
         public void ShowNotificationDropbox(int copiedPhotosCount, string pathDropboxFolder)
         {
             // Check thread
-            if (!Dispatcher.CurrentDispatcher.CheckAccess())
+            if (!System.Windows.Application.Current.Dispatcher.CheckAccess())
             {
                 // Invoke with the same arguments re-enters this method on the dispatcher, where
                 // the access check then passes.
-                Dispatcher.CurrentDispatcher.Invoke(() => ShowNotificationDropbox(copiedPhotosCount, pathDropboxFolder));
+                System.Windows.Application.Current.Dispatcher.Invoke(() => ShowNotificationDropbox(copiedPhotosCount, pathDropboxFolder));
                 return;
             }
 
@@ -79,9 +79,9 @@ namespace FastFotoWin.Model
         public void ShowNotificationGoogleDrive(int copiedPhotosCount, string urlFastFotoFolder)
         {
             // Check thread
-            if (!Dispatcher.CurrentDispatcher.CheckAccess())
+            if (!System.Windows.Application.Current.Dispatcher.CheckAccess())
             {
-                Dispatcher.CurrentDispatcher.Invoke(() => ShowNotificationGoogleDrive(copiedPhotosCount, urlFastFotoFolder));
+                System.Windows.Application.Current.Dispatcher.Invoke(() => ShowNotificationGoogleDrive(copiedPhotosCount, urlFastFotoFolder));
                 return;
             }
 
@@ -92,9 +92,9 @@ namespace FastFotoWin.Model
         public void ShowNotificationCleanRollers()
         {
             // Check thread
-            if (!Dispatcher.CurrentDispatcher.CheckAccess())
+            if (!System.Windows.Application.Current.Dispatcher.CheckAccess())
             {
-                Dispatcher.CurrentDispatcher.Invoke(ShowNotificationCleanRollers);
+                System.Windows.Application.Current.Dispatcher.Invoke(ShowNotificationCleanRollers);
                 return;
             }
 
