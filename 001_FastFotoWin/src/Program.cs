@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Threading;
 using FastFotoCore;
 using FastFotoCore.Config;
+using FastFotoCore.Localization;
 using FastFotoCore.PushButtonCore;
 using FastFotoCore.Ui;
 using FastFotoWin.PushButton;
@@ -56,6 +57,7 @@ namespace FastFotoWin
                 // if called from the 'pushbutton', windows put '<exeFile> /StartEvent' into parameters
                 // so check value from STI
                 var doubleLaunchParam = StiUtils.CheckLaunch();
+                LocalizationManager.TrySetLanguageFromArguments(args);
 
                 // lock the mutex for us - so that we're now a single instance
                 // start a thread that listens for other processes trying to start

@@ -34,18 +34,21 @@ namespace FastFoto.Tests
             ConfigManager.CreateRestorePoint();
             ConfigManager.isAutoEnhance = false;
             ConfigManager.timeStartScanning = new DateTime(2001, 2, 3);
+            ConfigManager.googleDriveFastFotoFolderId = "folder-1";
             Assert.True(ConfigManager.isConfigChanged);
 
             ConfigManager.RestoreFromLastPoint();
 
             Assert.True(ConfigManager.isAutoEnhance);
             Assert.Equal(new DateTime(2001, 2, 3), ConfigManager.timeStartScanning);
+            Assert.Equal("folder-1", ConfigManager.googleDriveFastFotoFolderId);
             Assert.False(ConfigManager.isConfigChanged);
             // A change after the restore still reaches the file.
             ConfigManager.isAutoEnhance = false;
             ConfigManager.Init();
             Assert.False(ConfigManager.isAutoEnhance);
             ConfigManager.isAutoEnhance = true;
+            ConfigManager.googleDriveFastFotoFolderId = "";
         }
 
         [Fact]

@@ -27,6 +27,18 @@ namespace FastFoto.Tests
         }
 
         [Fact]
+        public void InstallersLanguageArgumentChoosesTheLanguage()
+        {
+            ConfigManager.language = "English";
+            LocalizationManager.TrySetLanguageFromArguments(new[] { "/LGerman", "/StartEvent" });
+            Assert.Equal("English", ConfigManager.language);
+
+            LocalizationManager.TrySetLanguageFromArguments(new[] { "/LFrench" });
+            Assert.Equal("Annuler", LocalizationManager.GetLocalizedString("button_cancel"));
+            ConfigManager.language = "English";
+        }
+
+        [Fact]
         public void MissingKeyGivesMissingKeyText()
         {
             ConfigManager.language = "English";

@@ -121,6 +121,8 @@ namespace FastFotoWin.ViewModel
 
         private void OnClickOk()
         {
+            // The choice outlives a Cancel of the settings it was made from.
+            ConfigManager.SaveCloudServicesSettingsToRestorationPoint();
             Close();
         }
 

@@ -44,6 +44,8 @@ namespace FastFotoWin.ViewModel
 
         private void Launch(PushButtonProgram program)
         {
+            // A program installed through the updater since the last check is found here.
+            InstallationUtility.CheckProgramsInstallation();
             if (InstallationUtility.IsProgramInstalled(program))
                 InstallationUtility.LaunchProgram(program);
             else

@@ -23,7 +23,7 @@ namespace FastFotoWin.ViewModel
 
         public ViewModelSettings(Window window, string command)
         {
-            selectedTabIndex = Math.Max(0, Array.IndexOf(_tabs, command));
+            selectedTabIndex = Math.Max(0, Array.IndexOf(_tabs, command == "switchToEnchancement" ? SettingsTabName.enhancements : command));
             dropboxSettings = new SettingsDropbox();
             googleDriveSettings = new SettingsGoogleDrive();
             buttonOk = new RelayCommand(OnClickOk);

@@ -1030,7 +1030,7 @@ namespace FastFotoCore.Config
         public static string googleDriveFastFotoFolderId
         {
             get { return TryGetValue("google_drive_fast_foto_folder_id", String.Empty); }
-            set { SetValue("google_drive_fast_foto_folder_id", value, false); }
+            set { SetValue("google_drive_fast_foto_folder_id", value, false, true); }
         }
 
         /// <summary>

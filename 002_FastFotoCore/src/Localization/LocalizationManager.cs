@@ -36,6 +36,16 @@ namespace FastFotoCore.Localization
             }
         }
 
+        /// <summary>
+        /// The installer starts the program with "/L" and its own language, e.g. "/LFrench": a
+        /// language listed in allLanguages becomes the configured one, anything else changes nothing.
+        /// </summary>
+        public static void TrySetLanguageFromArguments(string[] args)
+        {
+            foreach (var arg in args.Where(arg => arg.StartsWith("/L") && allLanguages.Contains(arg.Substring(2))))
+                ConfigManager.language = arg.Substring(2);
+        }
+
         public static void ChangeLanguage()
         {
             eventLanguageChanged();

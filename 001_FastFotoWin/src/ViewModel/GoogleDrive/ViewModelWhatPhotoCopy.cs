@@ -63,6 +63,8 @@ public class ViewModelWhatPhotoCopy : ViewModelBase
 
 	private void  OnClickOk()
 	{
+		// The choice outlives a Cancel of the settings it was made from.
+		ConfigManager.SaveCloudServicesSettingsToRestorationPoint();
 		Close();
 	}
 

@@ -13,7 +13,12 @@ namespace FastFotoWin.ViewModel
         {
             buttonBack = new RelayCommand(() => UiManager.instance.ShowView("folder_choice", "window_setup"));
             buttonContinue = new RelayCommand(() => UiManager.instance.ShowView("congratulations", "window_setup"));
-            buttonSettings = new RelayCommand(() => UiManager.instance.ShowWindow("window_settings", "switchToEnchancement"));
+            buttonSettings = new RelayCommand(() =>
+            {
+                // Settings is modal: once it closes, the page shows what ConfigManager now holds.
+                UiManager.instance.ShowWindow("window_settings", "switchToEnchancement");
+                PropertyChangedAll(this);
+            });
         }
 
         public RelayCommand buttonBack { get; }
