@@ -193,6 +193,10 @@ namespace FastFotoWin.Model
                     ForgetAccessToken();
                 }
             }
+            finally
+            {
+                onUploadCompleted();
+            }
         }
 
 

@@ -66,7 +66,6 @@ namespace FastFotoWin.ViewModel
 
         private void OnClickYes()
         {
-            PropertyChangedAll(this);
             ConfigManager.isDropboxСonfigured = true;
             // Returns false when no copy starts; the window then closes and no handlers are added.
             _isCopying = DropboxManager.TrySynсWithDropbox(DropboxManager.dropboxConfigurator.fileList, false, true);
@@ -75,6 +74,7 @@ namespace FastFotoWin.ViewModel
                 UiManager.instance.HideWindow("window_dropbox");
                 return;
             }
+            PropertyChangedAll(this);
             DropboxManager.eventOnCopyingProgress += OnCopyingProgressUpdate;
             DropboxManager.eventOnCopyingComplete += OnCopyingComplete;
         }

@@ -54,11 +54,14 @@ namespace FastFotoWin.Model.Data
                 }
             });
 
-            var known = new HashSet<string>(this.Select(photo => photo.path));
             return Task.Run(() =>
             {
                 lock (syncLoad)
                 {
+                    // Noted only once a running load has ended, so that its photos count as known.
+                    HashSet<string> known;
+                    lock (modifySyncObject)
+                        known = new HashSet<string>(this.Select(photo => photo.path));
                     foreach (var path in paths.Where(path => !known.Contains(path)))
                     {
                         if (_isLoadCancelled)
@@ -102,8 +105,8 @@ namespace FastFotoWin.Model.Data
                     foreach (var photo in photos)
                         base.Remove(photo);
                 }
+                eventOnRemovePhotosCompleted(this, EventArgs.Empty);
             });
-            eventOnRemovePhotosCompleted(this, EventArgs.Empty);
         }
     }
 }
