@@ -77,9 +77,13 @@ namespace InstallerWinUi
             {
                 bool firstRun;
                 _mutex = new Mutex(initiallyOwned: true, name: MUTEX_NAME, createdNew: out firstRun);
-                // When another instance holds the mutex, nothing is wired up and Run returns
-                // without calling Engine.Quit.
-                if (firstRun)
+                // When another instance holds the mutex, nothing is wired up and the engine quits
+                // with code 100, as with the full UI.
+                if (!firstRun)
+                {
+                    Engine.Quit(100);
+                }
+                else
                 {
                     DetectPackageComplete += new EventHandler<DetectPackageCompleteEventArgs>(this.InstallerWinUi_DetectPackageComplete);
                     PlanComplete += new EventHandler<PlanCompleteEventArgs>(this.InstalleWinUi_PlanComplete);
