@@ -93,6 +93,11 @@ namespace GoogleDriveService
                     contentType = "text/html";
                     text = "<html><head><title>Success code=" + code + "</title></head><body>Signed in.</body></html>";
                 }
+                else if (path == "/Logout")
+                {
+                    contentType = "text/html";
+                    text = "<html><head><title>Signed out</title></head><body>Signed out.</body></html>";
+                }
                 else if (path == "/o/oauth2/token" && request.HttpMethod == "POST")
                     text = Token(HttpUtility.ParseQueryString(ReadBody(request)), ref status);
                 else if (path == "/oauth2/v1/tokeninfo")

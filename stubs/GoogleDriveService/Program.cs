@@ -1,7 +1,8 @@
-// Runs the Google sign-in and Drive stand-in until Enter is pressed:
+// Runs the Google sign-in and Drive stand-in until it is stopped (Ctrl+C or a signal):
 //   GoogleDriveService.exe <storage folder> [port]
 // then point the program at it: ConfigManager.googleAccountsUrl and googleDriveApiUrl.
 using System;
+using System.Threading;
 
 namespace GoogleDriveService
 {
@@ -16,8 +17,8 @@ namespace GoogleDriveService
             }
             using (var service = new GoogleDriveStandIn(args[0], args.Length > 1 ? int.Parse(args[1]) : 0))
             {
-                Console.WriteLine("Listening at {0}; files go to {1}. Enter stops.", service.url, service.storageFolder);
-                Console.ReadLine();
+                Console.WriteLine("Listening at {0}; files go to {1}. Ctrl+C stops.", service.url, service.storageFolder);
+                Thread.Sleep(Timeout.Infinite);
             }
             return 0;
         }
