@@ -23,12 +23,10 @@ namespace FastFotoWin.View
         }
 
         /// <summary>
-        /// Shows how many photos the job has scanned so far.
+        /// Left empty: scan progress is not driven through this call.
         /// </summary>
         public void UpdateProgress(int progress)
         {
-            if (_viewModel != null)
-                _viewModel.scannedPhotosCount = progress;
         }
 
         public void Show(params object[] parameters)

@@ -50,29 +50,7 @@ namespace FastFotoWin.ViewModel {
             FastFotoCore.ScanJob.BaseScanJob.currentScanJob.CancelScanning();
         }
 
-        private int _scannedPhotosCount;
-
-        public int scannedPhotosCount
-        {
-            get { return _scannedPhotosCount; }
-            set
-            {
-                _scannedPhotosCount = value;
-                OnPropertyChanged("labelScanning");
-            }
-        }
-
-        public string labelScanning
-        {
-            get
-            {
-                if (scannedPhotosCount == 0)
-                    return LocalizationManager.GetLocalizedString("scan_waiting");
-                if (scannedPhotosCount == 1)
-                    return LocalizationManager.GetLocalizedString("one_photo_scanned");
-                return string.Format(LocalizationManager.GetLocalizedString("photos_scanned"), scannedPhotosCount);
-            }
-        }
+        public string labelScanning{ get { return LocalizationManager.GetLocalizedString("scan_waiting"); } }
         public string buttonLabelStopScanning { get { return LocalizationManager.GetLocalizedString(isCancelling ? "cancelling" : "cancel_scanning"); } }
 
 
