@@ -17,30 +17,21 @@ namespace TWAINWorkingGroup
     public partial class TWAIN
     {
         /// <summary>
-        /// Return and condition codes. Codes past CONDITION are the device's conditions, reported
-        /// through the toolkit's error event.
+        /// Return and condition codes, the ones the callers and this stand-in use. Codes from 100
+        /// up are the device's conditions, reported through the toolkit's error event.
         /// </summary>
         public enum STS
         {
             SUCCESS = 0,
             FAILURE = 1,
-            CHECKSTATUS = 2,
             CANCEL = 3,
-            XFERDONE = 6,
             ENDOFLIST = 7,
-            CONDITION = 100,
-            BUMMER = CONDITION + 1,
-            LOWMEMORY = CONDITION + 2,
-            NODS = CONDITION + 3,
-            MAXCONNECTIONS = CONDITION + 4,
-            OPERATIONERROR = CONDITION + 5,
-            BADVALUE = CONDITION + 8,
-            SEQERROR = CONDITION + 9,
-            PAPERJAM = CONDITION + 20,
-            PAPERDOUBLEFEED = CONDITION + 21,
-            CHECKDEVICEONLINE = CONDITION + 23,
-            BUSY = CONDITION + 28,
-            NOMEDIA = CONDITION + 31
+            BUMMER = 101,
+            NODS = 103,
+            MAXCONNECTIONS = 104,
+            BADVALUE = 108,
+            SEQERROR = 109,
+            BUSY = 128
         }
 
         public enum DG { CONTROL = 1, IMAGE = 2 }

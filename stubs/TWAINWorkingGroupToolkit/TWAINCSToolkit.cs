@@ -16,15 +16,11 @@ namespace TWAINWorkingGroupToolkit
         {
             SUCCESS = TWAIN.STS.SUCCESS,
             FAILURE = TWAIN.STS.FAILURE,
-            CHECKSTATUS = TWAIN.STS.CHECKSTATUS,
             CANCEL = TWAIN.STS.CANCEL,
-            XFERDONE = TWAIN.STS.XFERDONE,
             ENDOFLIST = TWAIN.STS.ENDOFLIST,
-            BUMMER = TWAIN.STS.BUMMER,
             NODS = TWAIN.STS.NODS,
             MAXCONNECTIONS = TWAIN.STS.MAXCONNECTIONS,
-            SEQERROR = TWAIN.STS.SEQERROR,
-            BUSY = TWAIN.STS.BUSY
+            SEQERROR = TWAIN.STS.SEQERROR
         }
 
         /// <summary>
