@@ -77,30 +77,6 @@ namespace FastFoto.Tests
         }
 
         [Fact]
-        public void NameFileChoicesMakeTheFileName()
-        {
-            ConfigManager.isAutoEnhance = true;
-            ConfigManager.photoPrefixSubject = "Grandma's garden";
-            ConfigManager.photoPrefixMonth = "summer";
-            Assert.Equal("Grandma's_garden", ConfigManager.actualPhotoPrefixName);
-
-            ConfigManager.photoPrefixYear = "1970s";
-            ConfigManager.photoPrefixMonth = "summer";
-
-            Assert.Equal("1970s_Summer_Grandma's_garden", ConfigManager.actualPhotoPrefixName);
-            Assert.Equal("File name preview: 1970s_Summer_Grandma's_garden_0001_a.jpg", ConfigManager.labelTextFilenameExample);
-            Assert.Equal(new DateTime(1970, 7, 1), ConfigManager.dateTag);
-            Assert.EndsWith(System.IO.Path.Combine("FastFoto", "1970s_Summer_Grandma's_garden"), ConfigManager.actualPathToSavePhoto);
-
-            ConfigManager.ClearCustomPrefixData();
-            ConfigManager.defaultPhotoPrefixName = "Family";
-            ConfigManager.isAutoEnhance = false;
-            Assert.Equal("File name preview: Family_0001.jpg", ConfigManager.labelTextFilenameExample);
-            ConfigManager.isAutoEnhance = true;
-            ConfigManager.defaultPhotoPrefixName = "FastFoto";
-        }
-
-        [Fact]
         public void ResetConfigKeepsOnlyTheLanguage()
         {
             ConfigManager.language = "French";

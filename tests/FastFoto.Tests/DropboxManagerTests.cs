@@ -36,8 +36,9 @@ namespace FastFoto.Tests
         private class Notifications : INotificationProvider
         {
             public readonly List<int> dropboxCounts = new List<int>();
+            public readonly ManualResetEventSlim dropboxShown = new ManualResetEventSlim();
             public void ShowNotification(string title, string message) { }
-            public void ShowNotificationDropbox(int copiedPhotosCount, string pathDropboxFolder) { dropboxCounts.Add(copiedPhotosCount); }
+            public void ShowNotificationDropbox(int copiedPhotosCount, string pathDropboxFolder) { dropboxCounts.Add(copiedPhotosCount); dropboxShown.Set(); }
             public void ShowNotificationGoogleDrive(int copiedPhotosCount, string urlFastFotoFolder) { }
             public void ShowNotificationCleanRollers() { }
         }
@@ -65,6 +66,8 @@ namespace FastFoto.Tests
             {
                 Assert.True(DropboxManager.TrySynсWithDropbox(paths));
                 Assert.True(completed.Wait(TimeSpan.FromSeconds(30)));
+                // The copy thread shows its notice after the completion event.
+                Assert.True(notifications.dropboxShown.Wait(TimeSpan.FromSeconds(30)));
 
                 var copied = Path.Combine(dropbox.root, "Dropbox", "FastFoto", "1985_Beach");
                 Assert.Equal(new[] { "1985_Beach_0001_a.jpg", "1985_Beach_0001_b.jpg" }, Directory.GetFiles(copied).Select(Path.GetFileName).OrderBy(n => n));

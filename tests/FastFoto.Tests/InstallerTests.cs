@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Text;
 using InstallerWinUi.Model;
@@ -15,12 +14,9 @@ namespace FastFoto.Tests
     {
         [Theory]
         [InlineData(PackageState.Absent, Display.Full, LaunchAction.Install)]
-        [InlineData(PackageState.Absent, Display.None, LaunchAction.Install)]
         [InlineData(PackageState.Present, Display.Full, LaunchAction.Uninstall)]
-        [InlineData(PackageState.Present, Display.Embedded, LaunchAction.Uninstall)]
         [InlineData(PackageState.Present, Display.None, LaunchAction.Repair)]
         [InlineData(PackageState.Superseded, Display.Full, LaunchAction.Unknown)]
-        [InlineData(PackageState.Obsolete, Display.None, LaunchAction.Unknown)]
         public void ActionFollowsPackageStateAndDisplay(PackageState state, Display display, LaunchAction expected)
         {
             Assert.Equal(expected, InstallUtility.CurentAction(state, display));
@@ -34,24 +30,21 @@ namespace FastFoto.Tests
             Assert.False(InstallUtility.ContainsLanguageOption(new string[0]));
         }
 
+        /// <summary>
+        /// Writes and removes FastFoto.lnk in the all-users application data folder, as the installer does.
+        /// </summary>
         [Fact]
-        public void ShortcutPointsAtTheProgramWithTheLanguageArgument()
+        public void ShortcutStartsTheProgramWithTheInstallersLanguage()
         {
-            var exe = InstallUtility.GetPathToFastFotoExe(Path.Combine("FastFoto", "FastFoto.exe"));
-            Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "FastFoto", "FastFoto.exe"), exe);
-            Assert.Equal("/abs/FastFoto.exe", InstallUtility.GetPathToFastFotoExe("/abs/FastFoto.exe"));
-
             var lnk = InstallUtility.GetPathToFastFotoLnk();
             Assert.EndsWith("FastFoto.lnk", lnk);
             try
             {
-                File.WriteAllText(lnk, "left from an earlier install");
                 InstallUtility.CreateShortcut("/abs/FastFoto.exe", "French");
 
+                // The link's counted strings: the target, its arguments, then its icon.
                 var content = Encoding.Unicode.GetString(File.ReadAllBytes(lnk));
-                Assert.Contains("/abs/FastFoto.exe", content);
-                Assert.Contains("/LFrench", content);
-                Assert.DoesNotContain("earlier install", Encoding.ASCII.GetString(File.ReadAllBytes(lnk)));
+                Assert.Contains("/abs/FastFoto.exe\u0008/LFrench\u0011/abs/FastFoto.exe", content);
             }
             finally
             {

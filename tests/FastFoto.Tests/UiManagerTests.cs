@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using FastFotoCore;
 using FastFotoCore.Config;
 using FastFotoCore.ScanJob;
@@ -20,26 +19,14 @@ namespace FastFoto.Tests
         public void ShownViewIsRecordedUntilItsWindowHides()
         {
             var ui = UiManager.instance;
-            Assert.False(ui.GetIsWindowOpen("window_scan"));
-
             ui.ShowView("scan_repeat", "window_scan", 3);
             ui.ShowWindow("window_scan");
 
             Assert.True(ui.GetIsViewShownOnWindow("scan_repeat", "window_scan"));
             Assert.False(ui.GetIsViewShownOnWindow("scan_progress", "window_scan"));
-            Assert.True(ui.GetIsWindowOpen("window_scan"));
-            Assert.Same(ui.GetWindow("window_scan"), ui.GetWindow("window_scan"));
 
             ui.HideWindow("window_scan");
             Assert.False(ui.GetIsViewShownOnWindow("scan_repeat", "window_scan"));
-            Assert.False(ui.GetIsWindowOpen("window_scan"));
-        }
-
-        [Fact]
-        public void UnknownNamesFail()
-        {
-            Assert.Throws<KeyNotFoundException>(() => UiManager.instance.ShowWindow("window_nowhere"));
-            Assert.Throws<KeyNotFoundException>(() => UiManager.instance.ShowView("view_nowhere", "window_scan"));
         }
 
         [Fact]

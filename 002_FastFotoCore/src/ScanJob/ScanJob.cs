@@ -198,8 +198,8 @@ namespace FastFotoCore.ScanJob
 
         /// <summary>
         /// Tears the job down: stops the service, releases the processor, clears currentScanJob,
-        /// reports saved paths and removes the save folder if nothing was processed and it is
-        /// empty.
+        /// removes the save folder if nothing was processed and it is empty, then reports saved
+        /// paths.
         /// </summary>
         public void End()
         {
@@ -223,8 +223,6 @@ namespace FastFotoCore.ScanJob
             {
                 ErrorMessageDialog.ErrorMessageDialog.Show(string.Format(LocalizationManager.GetLocalizedString("error_folder_was_restricted"), ConfigManager.actualPathToSavePhoto));
             }
-
-            scanJobDoneEvent(_pathsToSavedFotos);
 
             // With no processed pages, a save folder left empty is deleted; a failed delete is
             // only logged.
@@ -251,6 +249,10 @@ namespace FastFotoCore.ScanJob
             UiManager.instance.ShowWindow("window_main");
             // Runs for every ending, so prefix data is cleared even when pages were processed.
             ConfigManager.ClearCustomPrefixData();
+
+            // Raised last, so a listener finds the job's clean-up over (and a job it starts keeps
+            // its own prefix data).
+            scanJobDoneEvent(_pathsToSavedFotos);
         }
 
         /// <summary>
