@@ -15,7 +15,8 @@ namespace ScanService
 
     /// <summary>
     /// Bridges the main app's TWAIN requests to the driver and reports scan progress back. One
-    /// instance handles one connection. The state fields carry over between requests and scan jobs.
+    /// instance handles one connection. The state fields carry over between the requests of a
+    /// scan job; the error and cancel flags are cleared when a job ends.
     /// </summary>
     public sealed class ScannerService
     {
@@ -130,6 +131,8 @@ namespace ScanService
                 var endMessage = new ScanDone();
                 endMessage.scannedCount = _photosScanned;
                 _transportClient.SendMessageAsync(endMessage);
+                // The cancel has ended this job, so the next job on this connection starts clean.
+                _cancelPending = false;
                 return new TwainResponse();
             }
 
@@ -139,10 +142,11 @@ namespace ScanService
             result.msg = protocol.msg;
 
             // Opening the source after a cancel is refused with CANCEL and never reaches the
-            // driver.
+            // driver. That ends the job, so the cancel is then cleared.
             if (protocol.msg == TWAIN.MSG.OPENDS && _cancelPending)
             {
                 result.sts = TWAINCSToolkit.STS.CANCEL;
+                _cancelPending = false;
                 return result;
             }
 
@@ -162,12 +166,14 @@ namespace ScanService
                 NegotiateCapabilities();
             }
             // If enabling fails, no images will arrive to end the job through ReportImage. The
-            // error is reported and the driver closed here instead.
+            // error is reported and the driver closed here instead, and the error flag is
+            // cleared as ReportImage would, so the next job starts clean.
             if (protocol.msg == TWAIN.MSG.ENABLEDS && result.sts != TWAINCSToolkit.STS.SUCCESS)
             {
                 ErrorDelegate((TWAIN.STS)result.sts, "");
                 _toolkit.StopSession();
                 _toolkit.CloseDriver();
+                _isError = false;
             }
 
             result.sz_memRef = protocol.sz_memRef;
@@ -226,8 +232,9 @@ namespace ScanService
                     endMessage.scannedCount = _photosScanned;
                     _transportClient.SendMessageAsync(endMessage);
                 }
-                // The error flag is cleared so the next job starts clean.
+                // The error and cancel flags are cleared so the next job starts clean.
                 _isError = false;
+                _cancelPending = false;
 
                 return TWAINCSToolkit.MSG.RESET;
             }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -8,6 +10,10 @@ using FastFotoCore;
 using FastFotoCore.Config;
 using FastFotoCore.ScanJob;
 using FastFotoCore.ScanJob.MetaData;
+using FastFotoCore.ScanJob.Protocols;
+using FastFotoCore.TransportClientServer;
+using TWAINWorkingGroup;
+using TWAINWorkingGroupToolkit;
 using Xunit;
 
 namespace FastFoto.Tests
@@ -181,6 +187,61 @@ namespace FastFoto.Tests
             finally
             {
                 UiDoubles.eventProgress -= cancelOnFirstPage;
+            }
+        }
+
+        /// <summary>
+        /// Talks to ScanService.exe directly, as ScanJob does, over one connection: a cancelled
+        /// job and a job whose source failed to enable both leave the next job free to scan and
+        /// end with ScanDone.
+        /// </summary>
+        [Fact]
+        public void ServiceStartsEachJobCleanAfterACancelOrAFailedEnable()
+        {
+            Feed("photo1.jpg");
+            var server = new TransportServer();
+            var reports = new BlockingCollection<object>();
+            server.handleMessageDelegate += message =>
+            {
+                if (message.message is TwainResponse)
+                    server.responsesQueue[message.messageNumber] = message.message;
+                else
+                    reports.Add(message.message);
+            };
+            server.InitializeConnection();
+            var service = Process.Start(new ProcessStartInfo(Path.Combine(Path.GetDirectoryName(typeof(ScanJob).Assembly.Location), "ScanService.exe"), server.listenerPort.ToString()) { UseShellExecute = false });
+            server.AcceptClient();
+            server.BeginReading("test server");
+            Func<TWAIN.DAT, TWAIN.MSG, string, TwainResponse> send = (dat, msg, memRef) =>
+            {
+                var response = new TwainResponse();
+                server.SendMessageSync(new TwainRequest { dg = TWAIN.DG.CONTROL, dat = dat, msg = msg, sz_memRef = memRef }, answer => response = (TwainResponse)answer);
+                return response;
+            };
+            try
+            {
+                var source = send(TWAIN.DAT.IDENTITY, TWAIN.MSG.GETFIRST, null).sz_memRef;
+                server.SendMessageAsync(new CancelScan());
+                Assert.Equal(TWAINCSToolkit.STS.CANCEL, send(TWAIN.DAT.IDENTITY, TWAIN.MSG.OPENDS, source).sts);
+
+                // Enabling a source that is not open fails and is reported as an error.
+                Assert.NotEqual(TWAINCSToolkit.STS.SUCCESS, send(TWAIN.DAT.USERINTERFACE, TWAIN.MSG.ENABLEDS, "0,0").sts);
+                Assert.True(reports.TryTake(out var error, TimeSpan.FromSeconds(10)));
+                Assert.IsType<ErrorMessage>(error);
+
+                Assert.Equal(TWAINCSToolkit.STS.SUCCESS, send(TWAIN.DAT.IDENTITY, TWAIN.MSG.OPENDS, source).sts);
+                Assert.Equal(TWAINCSToolkit.STS.SUCCESS, send(TWAIN.DAT.USERINTERFACE, TWAIN.MSG.ENABLEDS, "0,0").sts);
+                Assert.True(reports.TryTake(out var update, TimeSpan.FromSeconds(30)));
+                File.Delete(Assert.IsType<ScanUpdate>(update).pathToScannedFoto);
+                Assert.True(reports.TryTake(out var end, TimeSpan.FromSeconds(30)), "the job did not end");
+                Assert.Equal(1, Assert.IsType<ScanDone>(end).scannedCount);
+            }
+            finally
+            {
+                server.Disconnect();
+                if (!service.WaitForExit(10000))
+                    service.Kill();
+                service.Dispose();
             }
         }
     }
