@@ -206,12 +206,16 @@ namespace FastFotoCore
 
 		private void OnTimerTick(object sender, EventArgs eventArgs)
 		{
-			if (IsDeviceConnected())
+			// Ticks can overlap on pool threads: the lock and the flag let only the first report.
+			lock (_timer)
 			{
-				// Polling stops before the event is raised, so each connection is reported once
-				// until StartDetecting is called again.
-				StopDetecting();
-				eventOnDeviceDetected();
+				if (_isDetecting && IsDeviceConnected())
+				{
+					// Polling stops before the event is raised, so each connection is reported once
+					// until StartDetecting is called again.
+					StopDetecting();
+					eventOnDeviceDetected();
+				}
 			}
 		}
 	}

@@ -23,6 +23,10 @@ namespace FastFoto.Tests
             ConfigManager.language = "French";
             Assert.Equal("Annuler", LocalizationManager.GetLocalizedString("button_cancel"));
             Assert.True(LocalizationManager.HasKey("PAPERJAM"));
+
+            // A language that isn't listed is served the default one.
+            ConfigManager.language = "German";
+            Assert.Equal("Cancel", LocalizationManager.GetLocalizedString("button_cancel"));
             ConfigManager.language = "English";
         }
 

@@ -30,7 +30,7 @@ namespace FastFoto.Tests
             stream.Write(jpeg, 0, jpeg.Length);
             stream.Position = 0;
 
-            MetaDataEditor.AddMetaInfo(stream, new[] { "Beach", "R&D" }, new DateTime(1985, 7, 1), new FFMetaData { isBack = true, isScanned = true, isAutoEnh = true });
+            MetaDataEditor.AddMetaInfo(stream, new[] { "Beach", "R&D", "Été" }, new DateTime(1985, 7, 1), new FFMetaData { isBack = true, isScanned = true, isAutoEnh = true });
 
             stream.Position = 0;
             var meta = MetaDataEditor.GetCustomMetadata(stream);
@@ -40,6 +40,7 @@ namespace FastFoto.Tests
             var text = Encoding.ASCII.GetString(stream.ToArray());
             Assert.Contains("1985:07:01 00:00:00", text);
             Assert.Contains("<rdf:li>Beach</rdf:li><rdf:li>R&amp;D</rdf:li>", text);
+            Assert.Contains("<rdf:li>Été</rdf:li>", Encoding.UTF8.GetString(stream.ToArray()));
             stream.Position = 0;
             using (var image = Image.FromStream(stream))
                 Assert.Equal(16, image.Width);

@@ -244,5 +244,35 @@ namespace FastFoto.Tests
                 service.Dispose();
             }
         }
+
+        /// <summary>
+        /// The photo folder can't be written (here /proc) and neither can any default in My
+        /// Pictures (here below a file): starting a scan returns, starts no job, and leaves none
+        /// behind.
+        /// </summary>
+        [Fact]
+        public void UnwritablePhotoFolderWithNoWritableDefaultStartsNoJob()
+        {
+            var file = Path.Combine(_photos, "file");
+            File.WriteAllText(file, "");
+            Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", file);
+            var config = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(ConfigManager.pathToConfig));
+            config["path_to_save_photo"] = "/proc";
+            File.WriteAllText(ConfigManager.pathToConfig, config.ToString());
+            ConfigManager.Init();
+            ConfigManager.ClearCustomPrefixData();
+            try
+            {
+                var start = System.Threading.Tasks.Task.Run(() => ScanJob.StartScanJob());
+                Assert.True(start.Wait(TimeSpan.FromSeconds(60)), "starting a scan hung");
+                Assert.Null(start.Result);
+                Assert.Null(BaseScanJob.currentScanJob);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", null);
+                Assert.True(ConfigManager.TrySetPathToSavePhoto(_photos));
+            }
+        }
     }
 }

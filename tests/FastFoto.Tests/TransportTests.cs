@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using FastFotoCore.ScanJob.Protocols;
 using FastFotoCore.TransportClientServer;
+using Newtonsoft.Json;
 using TWAINWorkingGroup;
 using TWAINWorkingGroupToolkit;
 using Xunit;
@@ -71,6 +76,36 @@ namespace FastFoto.Tests
             Assert.True(disconnected.Wait(5000));
             Assert.False(handled);
             client.Disconnect();
+        }
+
+        [Fact]
+        public void LengthSplitAcrossReadsIsReadWholeAndAPeerClosingMidMessageDisconnects()
+        {
+            var server = new TransportServer();
+            server.InitializeConnection();
+            var peer = new TcpClient(Transport.connectionIp, server.listenerPort.Value);
+            server.AcceptClient();
+            var received = new BlockingCollection<object>();
+            var disconnected = new ManualResetEventSlim();
+            server.handleMessageDelegate += message => received.Add(message.message);
+            server.onDisconnectDelegate += () => disconnected.Set();
+            server.BeginReading("test server");
+            var body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new TransportMessage(new Ping(), -1), new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Objects }));
+            var frame = BitConverter.GetBytes(body.Length).Concat(body).ToArray();
+            var stream = peer.GetStream();
+
+            // Two bytes of the length first; once the reader has taken them, the rest.
+            stream.Write(frame, 0, 2);
+            Assert.True(SpinWait.SpinUntil(() => server.tcpClient.Available == 0, 5000));
+            stream.Write(frame, 2, frame.Length - 2);
+            Assert.True(received.TryTake(out var message, 5000));
+            Assert.IsType<Ping>(message);
+
+            // A frame that promises more than arrives before the peer closes.
+            stream.Write(frame, 0, frame.Length - 1);
+            peer.Close();
+            Assert.True(disconnected.Wait(5000));
+            Assert.Empty(received);
         }
     }
 }

@@ -223,9 +223,9 @@ namespace FastFotoCore.Config
             if (!FileUtility.IsDirectoryWritable(alternativeDefaultPath))
             {
                 var postfixNumber = 0;
-                // Tries "FastFoto0", "FastFoto1" and so on in My Pictures until one is writable.
-                // The loop runs until such a folder is found.
-                while (!FileUtility.IsDirectoryWritable(alternativeDefaultPath + postfixNumber))
+                // Tries "FastFoto0", "FastFoto1" and so on in My Pictures until one is writable,
+                // up to "FastFoto100"; when none is, the stored path stays as it is.
+                while (!FileUtility.IsDirectoryWritable(alternativeDefaultPath + postfixNumber) && postfixNumber < 100)
                 {
                     postfixNumber++;
                 }

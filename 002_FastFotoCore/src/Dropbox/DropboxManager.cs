@@ -195,8 +195,9 @@ namespace FastFotoCore.Dropbox
 
                         // The root's parent is stripped so the root folder's own name is kept in
                         // the copy; e.g. root C:\Photos\Scans turns C:\Photos\Scans\2020 into
-                        // \Scans\2020.
-                        string replacePath = new DirectoryInfo(ConfigManager.rootPathToSavePhoto).Parent.FullName;
+                        // \Scans\2020. A root at the top of a drive has no parent, so only the
+                        // drive is stripped: root D:\ turns D:\2020 into \2020.
+                        string replacePath = new DirectoryInfo(ConfigManager.rootPathToSavePhoto).Parent?.FullName ?? ConfigManager.rootPathToSavePhoto.TrimEnd(Path.DirectorySeparatorChar);
 
                         char c = Path.DirectorySeparatorChar;
 

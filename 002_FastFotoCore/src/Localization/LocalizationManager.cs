@@ -21,18 +21,22 @@ namespace FastFotoCore.Localization
         private static Dictionary<string, JObject> _jsonObjects = new Dictionary<string, JObject>();
 
         /// <summary>
-        /// Parses and caches the resource file per language on first use. If the configured
-        /// language is unknown, parsing stores the default language under its own name, so this
-        /// lookup by the configured name throws KeyNotFoundException.
+        /// Parses and caches the resource file per language on first use, under the configured
+        /// name, so an unknown language is served the default one. Null when the resource is
+        /// missing. Locked, since the notifiers' timer threads ask for strings too.
         /// </summary>
         private static JObject jsonObject
         {
             get
             {
-                if (!_jsonObjects.ContainsKey(ConfigManager.language))
-                    ParseJSon();
+                lock (_jsonObjects)
+                {
+                    if (!_jsonObjects.ContainsKey(ConfigManager.language))
+                        ParseJSon();
 
-                return _jsonObjects[ConfigManager.language];
+                    _jsonObjects.TryGetValue(ConfigManager.language, out var result);
+                    return result;
+                }
             }
         }
 
@@ -69,7 +73,7 @@ namespace FastFotoCore.Localization
         public static bool HasKey(string key)
         {
             JToken value;
-            var hasKey = jsonObject.TryGetValue(key, out value);
+            var hasKey = jsonObject != null && jsonObject.TryGetValue(key, out value);
             return hasKey;
         }
 
@@ -85,20 +89,18 @@ namespace FastFotoCore.Localization
             if (!allLanguages.Contains(language))
                 language = defaultLanguage;
 
-            // The resource name is built from the calling assembly's name but read from the
-            // executing assembly. Both must match the resource's namespace prefix, e.g.
+            // The resource name is built from this assembly's name and read from it, e.g.
             // "FastFotoCore.Resources.French.txt".
-            var resourceName = $"{Assembly.GetCallingAssembly().GetName().Name}.Resources.{language}.txt";
+            var resourceName = $"{assembly.GetName().Name}.Resources.{language}.txt";
             using (Stream stream = assembly.GetManifestResourceStream(resourceName))
             {
-                // If the resource is missing, nothing is cached and the caller's dictionary lookup
-                // then throws.
+                // If the resource is missing, nothing is cached and the caller gets null.
                 if (stream != null)
                 {
                     using (StreamReader reader = new StreamReader(stream))
                     {
                         var result = reader.ReadToEnd();
-                        _jsonObjects[language] = JObject.Parse(result);
+                        _jsonObjects[ConfigManager.language] = JObject.Parse(result);
                     }
                 }
             }

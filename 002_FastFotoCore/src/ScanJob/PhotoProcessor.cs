@@ -408,8 +408,13 @@ namespace FastFotoCore.ScanJob
                 }
             } while (exists);
 
-            // Remember the new initial index for future reference
-            ConfigManager.SetFilePrefixLastNumber(ConfigManager.actualPhotoPrefixName, index);
+            // Remember the new initial index for future reference: only a saved photo's index,
+            // and only when it is higher than the one stored, as workers finish out of order
+            lock (_folderLocked)
+            {
+                if (fileDstOrig != null && index > ConfigManager.GetFilePrefixLastNumber(ConfigManager.actualPhotoPrefixName))
+                    ConfigManager.SetFilePrefixLastNumber(ConfigManager.actualPhotoPrefixName, index);
+            }
 
             try
             {

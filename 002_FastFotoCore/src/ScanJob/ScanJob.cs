@@ -106,13 +106,14 @@ namespace FastFotoCore.ScanJob
                 ConfigManager.ResetPathToSavePhoto();
             }
 
-            // A failed TrySetup still leaves currentScanJob set, so later calls also return null.
+            // A failed TrySetup clears currentScanJob again, so a later call can start a job.
             if (currentScanJob == null)
             {
                 ConfigManager.timeStartScanning = DateTime.Now;
                 currentScanJob = new ScanJob();
                 if (!currentScanJob.TrySetup())
                 {
+                    currentScanJob = null;
                     return null;
                 }
 
@@ -121,9 +122,15 @@ namespace FastFotoCore.ScanJob
 
             return null;
         }
+        /// <summary>
+        /// A processor that fails its setup is released, since the job is then dropped.
+        /// </summary>
         public bool TrySetup()
         {
-            return _photoProcessor.TrySetup();
+            if (_photoProcessor.TrySetup())
+                return true;
+            _photoProcessor.Dispose();
+            return false;
         }
         public void StartScanning()
         {
@@ -188,7 +195,19 @@ namespace FastFotoCore.ScanJob
                 UiManager.instance.ShowView((IView)_viewEnhancementProgress, "window_scan", _dictPhotoIdToFramesCount.Count);
                 _viewEnhancementProgress.UpdateProgress(_processedPhotosCount);
 
-                _isProcessingView = true;
+                // The flag is set and the count read again under the lock that
+                // HandlePhotoProcessed counts under, so a last page finished meanwhile ends the
+                // job here, and exactly one of the two calls End.
+                bool isLastPageProcessed;
+                lock (_dictPhotoIdToFramesCount)
+                {
+                    _isProcessingView = true;
+                    isLastPageProcessed = _processPagesCount + _processedCancelCount == _scannedPagesCount;
+                }
+                if (isLastPageProcessed)
+                {
+                    End();
+                }
             }
             else
             {
@@ -262,6 +281,7 @@ namespace FastFotoCore.ScanJob
         private void HandlePhotoProcessed(string pathPhotoOrig, string pathPhotoEnh, int photoNumber)
         {
             Log.Debug("scanning", "HandlePhotoProcessed: pathPhotoOrig={0}, pathPhotoEnh={1} photoNumber={2}", pathPhotoOrig, pathPhotoEnh, photoNumber);
+            bool isLastPageProcessed;
             lock (_dictPhotoIdToFramesCount)
             {
                 if (_dictPhotoIdToFramesCount.ContainsKey(photoNumber))
@@ -273,8 +293,9 @@ namespace FastFotoCore.ScanJob
                         _processedPhotosCount++;
                     }
                 }
+                _processPagesCount++;
+                isLastPageProcessed = _isProcessingView && _processPagesCount + _processedCancelCount == _scannedPagesCount;
             }
-            _processPagesCount++;
             Log.Debug("scanning", "processed count updated:_processedPhotosCount={0} _processPagesCount={1}", _processedPhotosCount, _processPagesCount);
 
             //only save photos that are written to disk
@@ -288,7 +309,7 @@ namespace FastFotoCore.ScanJob
             if (_isProcessingView)
             {
                 _viewEnhancementProgress.UpdateProgress(_processedPhotosCount);
-                if (_processPagesCount + _processedCancelCount == _scannedPagesCount)
+                if (isLastPageProcessed)
                 {
                     End();
                 }
@@ -386,6 +407,8 @@ namespace FastFotoCore.ScanJob
             {
                 _twainProcess?.Kill();
             }
+            _twainProcess?.Dispose();
+            _twainProcess = null;
 
             _currentScanner = "";
             _transportServer.onDisconnectDelegate -= OnDisconnect;

@@ -121,7 +121,7 @@ namespace FastFotoCore.ScanJob
 
         private void TimerScanningOnTick(object sender, EventArgs eventArgs)
         {
-            if (_ticks < _batchSize)
+            if (_ticks < _batchSize && !_isScanningCancelled)
             {
                 // First K seconds of scanning
 

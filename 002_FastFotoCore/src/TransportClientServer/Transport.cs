@@ -160,9 +160,15 @@ namespace FastFotoCore.TransportClientServer
                     NetworkStream stream = tcpClient.GetStream();
                     if (stream != null && stream != Stream.Null)
                     {
-                        //our first 4 bytes of data are the length of the upcoming message
+                        //our first 4 bytes of data are the length of the upcoming message; a read
+                        // may return fewer, so it goes on until all four have arrived or the peer
+                        // has closed
                         byte[] bytesLength = new byte[4];
-                        await stream.ReadAsync(bytesLength, 0, 4);
+                        int lengthRead = 0, readNow;
+                        while (lengthRead < 4 && (readNow = await stream.ReadAsync(bytesLength, lengthRead, 4 - lengthRead)) > 0)
+                        {
+                            lengthRead += readNow;
+                        }
                         int messageLength = DeserializeInt(bytesLength);
                         // A zero length is taken as the peer closing the connection.
                         if (messageLength == 0)
@@ -177,10 +183,13 @@ namespace FastFotoCore.TransportClientServer
                         int left = messageLength;
                         int offset = 0;
                         // Read may return fewer bytes than requested, so the loop keeps reading
-                        // until the whole body has arrived.
+                        // until the whole body has arrived. A read of 0 means the peer closed
+                        // the connection mid-message, which disconnects.
                         while (left > 0)
                         {
                             int read = stream.Read(bytes, offset, left);
+                            if (read == 0)
+                                throw new EndOfStreamException("The connection closed in the middle of a message.");
                             left -= read;
                             offset += read;
                         }

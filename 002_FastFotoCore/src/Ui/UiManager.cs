@@ -35,9 +35,8 @@ namespace FastFotoCore.Ui
 
         public void ShowWindow(string windowName, params object[] windowParams)
         {
-            // Builds a log string like "a; b; c". A null first parameter throws
-            // NullReferenceException here, before the window is shown.
-            string paramsLog = windowParams.Length > 0 ? windowParams[0].ToString() : "no params";
+            // Builds a log string like "a; b; c"; a null parameter logs as empty.
+            string paramsLog = windowParams.Length > 0 ? windowParams[0]?.ToString() : "no params";
             for (int i = 1; i < windowParams.Length; i++)
             {
                 paramsLog += "; " + windowParams[i];
@@ -82,7 +81,7 @@ namespace FastFotoCore.Ui
 
         public void ShowView(string viewName, string windowName, params object[] viewParams)
         {
-            string paramsLog = viewParams.Length > 0 ? viewParams[0].ToString() : "no params";
+            string paramsLog = viewParams.Length > 0 ? viewParams[0]?.ToString() : "no params";
             for (int i = 1; i < viewParams.Length; i++)
             {
                 paramsLog += "; " + viewParams[i];

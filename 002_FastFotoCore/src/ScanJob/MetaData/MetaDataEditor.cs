@@ -200,7 +200,8 @@ namespace FastFotoCore.ScanJob.MetaData
 
                 byte[] xmpTemplatePart1 = System.Text.Encoding.ASCII.GetBytes(_xmpTemplatePart1);
                 // About 2 KB of spaces padding the packet so it can be edited in place later.
-                byte[] xmpTemplatePart2 = System.Text.Encoding.ASCII.GetBytes(string.Format(_xmpTemplatePart2, tagsData, new string(' ', 1024 * 2 + 1), ffMeta.GetSerializedValue()));
+                // UTF-8, as the BOM written before it says, so tags keep their accents.
+                byte[] xmpTemplatePart2 = System.Text.Encoding.UTF8.GetBytes(string.Format(_xmpTemplatePart2, tagsData, new string(' ', 1024 * 2 + 1), ffMeta.GetSerializedValue()));
 
                 stream.Write(new byte[] { 0xFF, 0xE1 }, 0, 2); // app1 marker
                 // Length counts its own 2 bytes, the header, the 3 BOM bytes and the body, and
