@@ -25,6 +25,11 @@ namespace InstallerWinUi
         /// </summary>
         private static readonly string MUTEX_NAME = "8EB634A8-05AC-49FD-816A-3308EE915384";
         private static Mutex _mutex = null;
+        /// <summary>
+        /// The status of a failed plan or of the apply, which the silent and embedded runs quit
+        /// with.
+        /// </summary>
+        private int _exitCode;
 
         protected override void Run()
         {
@@ -68,10 +73,14 @@ namespace InstallerWinUi
                 // it.
                 DetectPackageComplete += new EventHandler<DetectPackageCompleteEventArgs>(InstallerWinUi_EmbeddedUninstall);
                 PlanComplete += new EventHandler<PlanCompleteEventArgs>(InstalleWinUi_PlanComplete);
-                ApplyComplete += (sender, e) => InstallerWinUi.BootstrapperDispatcher.InvokeShutdown();
+                ApplyComplete += (sender, e) =>
+                {
+                    _exitCode = e.Status;
+                    InstallerWinUi.BootstrapperDispatcher.InvokeShutdown();
+                };
                 Engine.Detect();
                 Dispatcher.Run();
-                Engine.Quit(0);
+                Engine.Quit(_exitCode);
             }
             else if (Command.Display == Display.None)
             {
@@ -92,7 +101,7 @@ namespace InstallerWinUi
                     Engine.Detect();
                     _mutex.ReleaseMutex();
                     Dispatcher.Run();
-                    Engine.Quit(0);
+                    Engine.Quit(_exitCode);
                 }
             }
             else
@@ -136,22 +145,28 @@ namespace InstallerWinUi
 
         private void InstalleWinUi_PlanComplete(object sender, PlanCompleteEventArgs e)
         {
-            // A negative status means planning failed; nothing is applied, and in silent and
-            // embedded modes the dispatcher then keeps running because only ApplyComplete shuts it
-            // down.
+            // A negative status means planning failed; nothing is applied, and the dispatcher is
+            // shut down so the run quits with that status.
             if (e.Status >= 0)
             {
                 Engine.Apply(IntPtr.Zero);
+            }
+            else
+            {
+                _exitCode = e.Status;
+                BootstrapperDispatcher.InvokeShutdown();
             }
         }
 
         private void InstallerWinUi_ApplyComplete(object sender, ApplyCompleteEventArgs e)
         {
+            _exitCode = e.Status;
             BootstrapperDispatcher.Invoke(new Action(() =>
             {
-                // A shortcut is created only when a language option was passed on the command
-                // line; the program is opened only if both the executable and the shortcut exist.
-                if (InstallUtility.ContainsLanguageOption(Command.GetCommandLineArgs()))
+                // A shortcut is created only when the apply succeeded and a language option was
+                // passed on the command line; the program is opened only if both the executable
+                // and the shortcut exist.
+                if (e.Status >= 0 && InstallUtility.ContainsLanguageOption(Command.GetCommandLineArgs()))
                 {
                     InstallUtility.CreateShortcut(Engine.StringVariables["TARGET"], LocalizationManager.currentLanguage);
                 }

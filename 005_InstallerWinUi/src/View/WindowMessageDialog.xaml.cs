@@ -56,15 +56,16 @@ namespace InstallerWinUi.View
         }
 
         /// <summary>
-        /// The result is static, so it carries over between dialogs: closing a dialog with the
-        /// title bar returns whatever the previous dialog stored, or Close if none was clicked yet.
+        /// The result is static, so it is reset for each dialog: closing a dialog with the title
+        /// bar returns Close.
         /// </summary>
         private static MessageDialogResult _result = MessageDialogResult.Close;
         /// <summary>
-        /// Blocks until the dialog closes, then returns the last button pressed.
+        /// Blocks until the dialog closes, then returns the button pressed, or Close.
         /// </summary>
         public static MessageDialogResult ShowMessageDialog(string messege, Buttons buttons)
         {
+            _result = MessageDialogResult.Close;
             WindowMessageDialog wind = new WindowMessageDialog(messege, buttons);
             wind.Activate();
             wind.ShowDialog();

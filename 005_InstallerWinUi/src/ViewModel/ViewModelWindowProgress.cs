@@ -197,10 +197,15 @@ namespace InstallerWinUi.ViewModel
             e.Result = _result;
         }
 
+        /// <summary>
+        /// A failed plan applies nothing, so the window is closed by shutting the dispatcher down.
+        /// </summary>
         private void OnPlanComplete(object sender, PlanCompleteEventArgs e)
         {
             if (e.Status >= 0)
                 bootstrapper.Engine.Apply(IntPtr.Zero);
+            else
+                InstallerWinUi.BootstrapperDispatcher.InvokeShutdown();
         }
         
         private void OnDetectPackageComplete(object sender, DetectPackageCompleteEventArgs e)
@@ -222,8 +227,12 @@ namespace InstallerWinUi.ViewModel
                     _fastFotoPackageState = e.State;
                 }
 
-                _isDetected = true;
-                InstallerWinUi.BootstrapperDispatcher.Invoke(new Action(() => SetPlan()));
+                // Set on the dispatcher, as _isRender is, so only the later of the two sees both.
+                InstallerWinUi.BootstrapperDispatcher.Invoke(new Action(() =>
+                {
+                    _isDetected = true;
+                    SetPlan();
+                }));
             }
            
         }
@@ -247,7 +256,7 @@ namespace InstallerWinUi.ViewModel
             // The progress bar visibility is not refreshed here; the dispatcher is shut down
             // straight after.
             _isWorking = false;
-            InstallerWinUi.BootstrapperDispatcher.Invoke(new Action(() => ApplyComplete()));           
+            InstallerWinUi.BootstrapperDispatcher.Invoke(new Action(() => ApplyComplete(e.Status)));           
         }
         #endregion
         private void SetPlan()
@@ -314,9 +323,12 @@ namespace InstallerWinUi.ViewModel
             bootstrapper.Engine.Plan(_curentAction);
         }
 
-        private void ApplyComplete()
+        /// <summary>
+        /// A failed or cancelled apply (negative status) creates no shortcut and reports no repair.
+        /// </summary>
+        private void ApplyComplete(int status)
         {
-            if (_curentAction == LaunchAction.Install)
+            if (_curentAction == LaunchAction.Install && status >= 0)
             {
                 if (InstallUtility.ContainsLanguageOption(bootstrapper.Command.GetCommandLineArgs()))
                 {
@@ -328,7 +340,7 @@ namespace InstallerWinUi.ViewModel
                     Process.Start("explorer", "\"" + _pathToFastFotoLnk + "\"");
                 }
             }
-            if(_curentAction == LaunchAction.Repair)
+            if(_curentAction == LaunchAction.Repair && status >= 0)
             {
                 WindowMessageDialog.ShowMessageDialog(LocalizationManager.GetLocalizedString("repair_succsess"), WindowMessageDialog.Buttons.Ok); 
             }
