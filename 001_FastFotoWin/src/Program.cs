@@ -169,7 +169,7 @@ namespace FastFotoWin
                     ConfigManager.socketPort = port;
 
                     // Allows only one pending accept at a time. The continuation clears it once a
-                    // message has been handled, and the loop checks again every 100 ms.
+                    // launch has been handled or has failed, and the loop checks again every 100 ms.
                     bool isAcceptInProgress = false;
 
                     // process loop
@@ -180,15 +180,28 @@ namespace FastFotoWin
                             isAcceptInProgress = true;
                             server.AcceptTcpClientAsync().ContinueWith(xTask =>
                             {
-                                var stream = xTask.Result.GetStream();
-                                byte[] bytes = new byte[1024];
-                                int result = stream.Read(bytes, 0, bytes.Length);
+                                try
+                                {
+                                    using (var client = xTask.Result)
+                                    {
+                                        var stream = client.GetStream();
+                                        byte[] bytes = new byte[1024];
+                                        int result = stream.Read(bytes, 0, bytes.Length);
 
-                                // byte -> DoubleLaunchParam
-                                DoubleLaunchParam lParam = new DoubleLaunchParam() { isPushButtonLaunch = result > 0 && bytes[0] == 1 };
+                                        // byte -> DoubleLaunchParam
+                                        DoubleLaunchParam lParam = new DoubleLaunchParam() { isPushButtonLaunch = result > 0 && bytes[0] == 1 };
 
-                                HandleDuplicateLaunch(lParam);
-                                isAcceptInProgress = false;
+                                        HandleDuplicateLaunch(lParam);
+                                    }
+                                }
+                                catch (Exception e)
+                                {
+                                    Log.Debug("entry_point", "Double launch could not be handled. Exception: {0}", e);
+                                }
+                                finally
+                                {
+                                    isAcceptInProgress = false;
+                                }
                             });
                         }
 

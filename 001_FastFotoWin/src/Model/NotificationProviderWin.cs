@@ -43,20 +43,24 @@ namespace FastFotoWin.Model
 
         public void ShowNotification(string title, string message)
         {
-            // While the pause runs, the notice waits in the queue; the timer's tick shows it once
-            // the current gap has passed.
-            if (_timerDelayingNotifications.Enabled)
+            // Locked, as the timer's tick takes from the queue on a pool thread.
+            lock (_queueNotifications)
             {
-                Log.Debug("notifications", "Adding to queue notification with title: \"{0}\"; message: \"{1}\"", title, message);
-                _queueNotifications.Add(new KeyValuePair<string, string>(title, message));
-            }
-            else
-            {
-                Log.Debug("notifications", "Showing notification with title: \"{0}\"; message: \"{1}\"", title, message);
+                // While the pause runs, the notice waits in the queue; the timer's tick shows it once
+                // the current gap has passed.
+                if (_timerDelayingNotifications.Enabled)
+                {
+                    Log.Debug("notifications", "Adding to queue notification with title: \"{0}\"; message: \"{1}\"", title, message);
+                    _queueNotifications.Add(new KeyValuePair<string, string>(title, message));
+                }
+                else
+                {
+                    Log.Debug("notifications", "Showing notification with title: \"{0}\"; message: \"{1}\"", title, message);
 
-                TrayIcon.ShowNotification(title, message);
-                // Starting here means the next queued notice shows at least 15 s after this one.
-                _timerDelayingNotifications.Start();
+                    TrayIcon.ShowNotification(title, message);
+                    // Starting here means the next queued notice shows at least 15 s after this one.
+                    _timerDelayingNotifications.Start();
+                }
             }
         }
 
@@ -136,22 +140,25 @@ namespace FastFotoWin.Model
 
         private void TimerDelayingNotificationsOnElapsed(object sender, ElapsedEventArgs elapsedEventArgs)
         {
-            // Displaying the next notification
-            if (_queueNotifications.Count > 0)
+            lock (_queueNotifications)
             {
-                // The timer keeps running while notices remain, so each tick shows one and the
-                // queue drains at one every 15 s.
-                Log.Debug("notifications", "Showing notification with title: \"{0}\"; message: \"{1}\"", _queueNotifications[0].Key, _queueNotifications[0].Value);
+                // Displaying the next notification
+                if (_queueNotifications.Count > 0)
+                {
+                    // The timer keeps running while notices remain, so each tick shows one and the
+                    // queue drains at one every 15 s.
+                    Log.Debug("notifications", "Showing notification with title: \"{0}\"; message: \"{1}\"", _queueNotifications[0].Key, _queueNotifications[0].Value);
 
-                TrayIcon.ShowNotification(_queueNotifications[0].Key, _queueNotifications[0].Value);
-                _queueNotifications.RemoveAt(0);
-            }
-            else
-            {
-                Log.Debug("notifications", "There is no more notifications in queue.");
-                // Stopping clears Enabled, so the next call shows its notice at once instead of
-                // queueing.
-                _timerDelayingNotifications.Stop();
+                    TrayIcon.ShowNotification(_queueNotifications[0].Key, _queueNotifications[0].Value);
+                    _queueNotifications.RemoveAt(0);
+                }
+                else
+                {
+                    Log.Debug("notifications", "There is no more notifications in queue.");
+                    // Stopping clears Enabled, so the next call shows its notice at once instead of
+                    // queueing.
+                    _timerDelayingNotifications.Stop();
+                }
             }
         }
     }

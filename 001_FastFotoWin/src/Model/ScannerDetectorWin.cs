@@ -22,23 +22,25 @@ namespace FastFotoWin.Model
         // Returns modelIds
         public static IEnumerable<string> GetConnectedModelIds()
         {
-            // Looking into registry
-            RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\usbscan\Enum");
-            // The value must be a DWORD; a missing key or value leaves count null and the loop
-            // never runs.
-            int? count = key?.GetValue("Count") as int?;
-
-            for (int iIt = 0; count.HasValue && iIt < count; iIt++)
+            // Looking into registry; the key is closed once its values have been read
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\usbscan\Enum"))
             {
-                // Each numbered value is one attached USB scanner entry, matched against every
-                // supported device config.
-                string itDevice = key.GetValue(iIt.ToString()) as string;
-                foreach (var configDevice in ConfigManager.supportedDevicesInfo)
+                // The value must be a DWORD; a missing key or value leaves count null and the loop
+                // never runs.
+                int? count = key?.GetValue("Count") as int?;
+
+                for (int iIt = 0; count.HasValue && iIt < count; iIt++)
                 {
-                    // One entry matching several configs yields several model ids, so the result
-                    // may hold duplicates.
-                    if (configDevice.IsRegistryEntryMatching(itDevice))
-                        yield return configDevice.modelId;
+                    // Each numbered value is one attached USB scanner entry, matched against every
+                    // supported device config.
+                    string itDevice = key.GetValue(iIt.ToString()) as string;
+                    foreach (var configDevice in ConfigManager.supportedDevicesInfo)
+                    {
+                        // One entry matching several configs yields several model ids, so the result
+                        // may hold duplicates.
+                        if (configDevice.IsRegistryEntryMatching(itDevice))
+                            yield return configDevice.modelId;
+                    }
                 }
             }
         }

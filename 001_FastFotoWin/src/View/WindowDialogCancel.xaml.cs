@@ -59,12 +59,11 @@ namespace FastFotoWin.View
 			{
 				DataContext = Activator.CreateInstance(_dictDialogCancelTypes[_currentDialogType], this);
 
-				// Blocks until the dialog closes; the code below runs only after that.
-				ShowDialog();
-
-				Activate();
+				// Restored and activated before ShowDialog, which blocks until the dialog closes.
 				if (WindowState == WindowState.Minimized)
 					WindowState = WindowState.Normal;
+				Activate();
+				ShowDialog();
 			}
 		}
 

@@ -37,14 +37,14 @@ namespace FastFotoWin.View
 
             // The view model is created from the stored name on each show.
             DataContext = new ViewModelDisableCloudService(_cloudServiceName);
-            // ShowDialog blocks until the dialog closes, so Activate and the minimized-state
-            // restore run only afterwards.
-            ShowDialog();
-            Activate();
+            // ShowDialog blocks until the dialog closes, so the minimized-state restore and
+            // Activate run before it.
             if (this.WindowState == WindowState.Minimized)
             {
                 this.WindowState = WindowState.Normal;
             }
+            Activate();
+            ShowDialog();
         }
 
         /// <summary>

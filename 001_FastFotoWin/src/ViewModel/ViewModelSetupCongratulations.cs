@@ -87,10 +87,20 @@ namespace FastFotoWin.ViewModel
 
         private void RepositionWindows()
         {
-            var p = Process.Start(_eRegPathToExecutableFile);
             // Waiting for input idle lets the registration window exist before it is searched for
-            // by title.
-            p?.WaitForInputIdle();
+            // by title. A registration program that can't be started or waited on is only logged,
+            // and this window is still shown.
+            try
+            {
+                using (var p = Process.Start(_eRegPathToExecutableFile))
+                {
+                    p?.WaitForInputIdle();
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Error("eReg", "Cant launch eReg {0}", e);
+            }
             var eRegHandle = FindWindow(null, _eRegWindowTitle);
             Log.Debug("eReg", "handle {0}", eRegHandle);
             RECT eRegRect = new RECT();

@@ -22,8 +22,9 @@ namespace FastFotoWin.ViewModel.Browser
         /// Tokens are read from any navigation whose absolute URI starts with this prefix.
         /// </summary>
         private const string _redirectUri = "https://localhost/";
+        // The browser sign-in hands the token back in the redirect, so it needs only the app id:
+        // no app secret is kept in the program or sent in the address.
         private const string _clientId = "YOUR_FACEBOOK_APP_ID";
-        private const string _clientSecret = "YOUR_FACEBOOK_APP_SECRET";
         // Buffer, as we need to give ourselves some time
         private const double _bufferSecondsAccessTokenExpiresIn = 30;
         #endregion constants
@@ -34,7 +35,6 @@ namespace FastFotoWin.ViewModel.Browser
         {
             dynamic parameters = new ExpandoObject();
             parameters.client_id = _clientId;
-            parameters.client_secret = _clientSecret;
             parameters.redirect_uri = _redirectUri;
             parameters.response_type = "token";
             parameters.display = "popup";

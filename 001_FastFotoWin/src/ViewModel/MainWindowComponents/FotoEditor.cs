@@ -74,6 +74,11 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
         /// thread sets it on cancel.
         /// </summary>
         private volatile bool _isCancelEnchancements;
+        /// <summary>
+        /// Set by the processing thread once every photo of the run is registered, so a run is
+        /// not judged complete while its later photos are still being added.
+        /// </summary>
+        private volatile bool _isEnchancedFotoRegistered;
 
         public RelayCommand buttonRotateLeft { get; private set; }
 
@@ -395,6 +400,8 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                 if (!_isRotateExecute)
                 {
                     _isRotateExecute = true;
+                    // Assigned before the worker starts, since it reports progress to it.
+                    _windowEnchanceProgress = UiManager.instance.GetWindow("window_enchancement_progress_main_window") as IProgressable;
                     new Thread(delegate ()
                     {
                         try
@@ -404,8 +411,6 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                             {
                                 i++;
                                 p.RotateImage(degrees);
-                                // _windowEnchanceProgress is assigned on the UI thread after
-                                // Start. The worker can reach this line before that assignment.
                                 _windowEnchanceProgress.UpdateProgress(i);
                                 if (isCancelRequested) break;
                             }
@@ -426,8 +431,6 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
 
                     // The progress window is shown after the thread starts. It is hidden from the
                     // worker thread when the loop ends.
-                    _windowEnchanceProgress = UiManager.instance.GetWindow("window_enchancement_progress_main_window") as IProgressable;
-
                     var progressParam = new object[4];
                     progressParam[0] = editablePhoto.Count;
                     progressParam[1] = (Action)(() => isCancelRequested = true);
@@ -536,14 +539,21 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
             if (ShouldEditSelectedPhoto(EditType.Enchance) && editablePhoto.Count > 0)
             {
                 // Shallow copy taken on the UI thread before the worker adds new backups.
-                _changesCacheBeforeEnchance = new List<CachedPhoto>(_changesCache);
+                lock (_changesCache)
+                {
+                    _changesCacheBeforeEnchance = new List<CachedPhoto>(_changesCache);
+                }
+                // The run's state is reset here, before the worker starts, so a cancel at any
+                // point of the run acts on this run only.
+                _dicEnchancedFoto = new Dictionary<string, CachedOrigPhoto>();
+                _processedCancelFotoCount = 0;
+                _processedEnhancedFotoCount = 0;
+                _isCancelEnchancements = false;
+                _isEnchancedFotoRegistered = false;
+                _windowEnchanceProgress = UiManager.instance.GetWindow("window_enchancement_progress_main_window") as IProgressable;
                 new Thread(delegate ()
                 {
                     EnsureInitialFoto();
-                    _dicEnchancedFoto = new Dictionary<string, CachedOrigPhoto>();
-                    _processedCancelFotoCount = 0;
-                    _processedEnhancedFotoCount = 0;
-                    _isCancelEnchancements = false;
                     for (int i = 0; i < editablePhoto.Count; i++)
                     {
                         if (_isCancelEnchancements) break;
@@ -568,8 +578,11 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                             // "ab12cd34.jpg" maps to "ab12cd34_a.jpg".
                             var enchancedFotoPath = filePath.Substring(0, filePath.LastIndexOf(".", StringComparison.Ordinal)) + "_a.jpg";
                             // Registered before Process so the completion callback can find the
-                            // entry.
-                            _dicEnchancedFoto.Add(enchancedFotoPath, new CachedOrigPhoto(editablePhoto[i], filePath));
+                            // entry; locked, as a cancel enumerates the entries on the UI thread.
+                            lock (_dicEnchancedFoto)
+                            {
+                                _dicEnchancedFoto.Add(enchancedFotoPath, new CachedOrigPhoto(editablePhoto[i], filePath));
+                            }
 
                             var task = new PhotoProcessor.PhotoScan()
                             {
@@ -590,10 +603,16 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                             Log.Error("foto_editor", "ProcessFoto {0}", e);
                         }
                     }
+                    // Photos that finished before this point could not end the run; the last
+                    // check is made here.
+                    _isEnchancedFotoRegistered = true;
+                    if (!_isCancelEnchancements && _dicEnchancedFoto.Count - (_processedCancelFotoCount + _processedEnhancedFotoCount) == 0)
+                    {
+                        UpdateCache(false);
+                        UiManager.instance.HideWindow("window_enchancement_progress_main_window");
+                    }
                 })
                 { Name = "win_ench_progress", Priority = ThreadPriority.AboveNormal }.Start();
-
-                _windowEnchanceProgress = UiManager.instance.GetWindow("window_enchancement_progress_main_window") as IProgressable;
 
                 var progressParam = new object[2];
                 progressParam[0] = editablePhoto.Count;
@@ -630,16 +649,16 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                     }
                     catch (Exception e)
                     {
-                        _processedEnhancedFotoCount++;
                         Log.Error("foto_editor", "Cant move enhanced foto to folder: {0}", e);
                     }
 
                     if (_windowEnchanceProgress != null)
                     {
                         _windowEnchanceProgress.UpdateProgress(_processedEnhancedFotoCount);
-                        // All submitted photos are either finished or cancelled. Example: 5
-                        // submitted, 2 cancelled, 3 enhanced gives 0, so the window closes.
-                        if (_dicEnchancedFoto.Count - (_processedCancelFotoCount + _processedEnhancedFotoCount) == 0)
+                        // All submitted photos are either finished or cancelled, once every photo
+                        // is registered. Example: 5 submitted, 2 cancelled, 3 enhanced gives 0,
+                        // so the window closes.
+                        if (_isEnchancedFotoRegistered && _dicEnchancedFoto.Count - (_processedCancelFotoCount + _processedEnhancedFotoCount) == 0)
                         {
                             UpdateCache(false);
                             UiManager.instance.HideWindow("window_enchancement_progress_main_window");
@@ -672,28 +691,31 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
 
                 if (_dicEnchancedFoto != null)
                 {
-                    foreach (var p in _dicEnchancedFoto.Values)
+                    lock (_dicEnchancedFoto)
                     {
-                        try
+                        foreach (var p in _dicEnchancedFoto.Values)
                         {
-                            // Only photos whose enhanced file was moved in need restoring. The
-                            // others were never overwritten.
-                            if (p.isPhotoEnchance)
+                            try
                             {
-                                if (File.Exists(p.pathToOrigPhoto))
+                                // Only photos whose enhanced file was moved in need restoring. The
+                                // others were never overwritten.
+                                if (p.isPhotoEnchance)
                                 {
-                                    var origPhotoPathInAppDataFolder = p.photo.path;
-                                    if (File.Exists(origPhotoPathInAppDataFolder))
-                                        File.Delete(origPhotoPathInAppDataFolder);
+                                    if (File.Exists(p.pathToOrigPhoto))
+                                    {
+                                        var origPhotoPathInAppDataFolder = p.photo.path;
+                                        if (File.Exists(origPhotoPathInAppDataFolder))
+                                            File.Delete(origPhotoPathInAppDataFolder);
 
-                                    File.Move(p.pathToOrigPhoto, origPhotoPathInAppDataFolder);
+                                        File.Move(p.pathToOrigPhoto, origPhotoPathInAppDataFolder);
+                                    }
+                                    p.photo.LoadImage();
                                 }
-                                p.photo.LoadImage();
                             }
-                        }
-                        catch (Exception e)
-                        {
-                            Log.Error("foto_editor", "Cant cancel Photo Enchance : {0}", e);
+                            catch (Exception e)
+                            {
+                                Log.Error("foto_editor", "Cant cancel Photo Enchance : {0}", e);
+                            }
                         }
                     }
                 }
@@ -718,7 +740,13 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
 
                 UpdateCache(false);
                 UiManager.instance.HideWindow("window_enchancement_progress_main_window");
-                _dicEnchancedFoto?.Clear();
+                if (_dicEnchancedFoto != null)
+                {
+                    lock (_dicEnchancedFoto)
+                    {
+                        _dicEnchancedFoto.Clear();
+                    }
+                }
             }
         }
 

@@ -20,9 +20,9 @@ public abstract class MainWindowComponentBase : ViewModelBase
 		allSelectedFoto = args.allSelectetItem;
 		selectedPhoto   = args.selectedItem;
 
-		// The list is filtered only when some photo is read-only; otherwise editablePhoto is the
-		// same list object as allSelectedFoto.
-		if( args.allSelectetItem.Any( p =>  !p.canWritePhoto ))
+		// The list is filtered only when some photo is read-only or invalid; otherwise
+		// editablePhoto is the same list object as allSelectedFoto.
+		if( args.allSelectetItem.Any( p =>  !p.canWritePhoto || !p.isValidPhoto ))
 		{
 			editablePhoto = args.allSelectetItem.Where( p => p.isValidPhoto && p.canWritePhoto ).ToList();
 		}

@@ -341,13 +341,15 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
                 }
 
                 // The drag starts from whatever remains selected after the clear, so Ctrl or Shift
-                // dragging adds to the existing selection.
+                // dragging adds to the existing selection. An item scrolled out of a virtualized
+                // list has no container and is left out.
                 _selectedItems.Clear();
                 foreach (object selectedItem in listBox.SelectedItems)
                 {
                     ListBoxItem lvItem =
                         listBox.ItemContainerGenerator.ContainerFromItem(selectedItem) as ListBoxItem;
-                    _selectedItems.Add(lvItem);
+                    if (lvItem != null)
+                        _selectedItems.Add(lvItem);
                 }
             }
         }
@@ -410,7 +412,8 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
                 UpdateSelectedItemsList(listBox, selectRect, true);
 
                 // Without the drawn preview the selection is applied live to the ListBox on every
-                // move.
+                // move. The items are highlighted as well, since leaving the rectangle and the
+                // selection kept at the end both go by the highlight.
                 if (!GetPreviewDrag(listBox))
                 {
                     listBox.SelectedItems.Clear();
@@ -418,6 +421,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
                     {
                         lvItem.IsSelected = true;
                     }
+                    HighlightItems(listBox, _selectedItems);
                     listBox.Focus();
                     return;
                 }
@@ -559,6 +563,9 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
             for (int index = 0; index < listBox.Items.Count; index++)
             {
                 var lvItem = listBox.ItemContainerGenerator.ContainerFromIndex(index) as System.Windows.Controls.ListBoxItem;
+                // Items a virtualized list has not realized have no container to place.
+                if (lvItem == null)
+                    continue;
 
                 // Each container's position is taken in ListBox coordinates and shifted by the
                 // current offset, so it is compared in the same content space as the rectangle.
@@ -643,7 +650,8 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
             polyline.Points.Add(selectionRect.TopRight);
             polyline.Points.Add(selectionRect.BottomRight);
             polyline.Points.Add(selectionRect.BottomLeft);
-            grid.Children.Add(polyline);
+            // As in RemoveVisualSelection, a list with no Grid above it gets no marquee.
+            grid?.Children.Add(polyline);
         }
 
         /// <summary>
@@ -656,7 +664,8 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
             for (int index = 0; index < listBox.Items.Count; index++)
             {
                 var lvItem = listBox.ItemContainerGenerator.ContainerFromIndex(index) as System.Windows.Controls.ListBoxItem;
-                SetIsDragging(lvItem, selectedItems.Contains(lvItem));
+                if (lvItem != null)
+                    SetIsDragging(lvItem, selectedItems.Contains(lvItem));
             }
         }
 
@@ -668,7 +677,8 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
             for (int index = 0; index < listBox.Items.Count; index++)
             {
                 var lvItem = listBox.ItemContainerGenerator.ContainerFromIndex(index) as System.Windows.Controls.ListBoxItem;
-                SetIsDragging(lvItem, false);
+                if (lvItem != null)
+                    SetIsDragging(lvItem, false);
             }
         }
 
@@ -681,7 +691,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
             for (int index = 0; index < listBox.Items.Count; index++)
             {
                 var lvItem = listBox.ItemContainerGenerator.ContainerFromIndex(index) as System.Windows.Controls.ListBoxItem;
-                if (GetIsDragging(lvItem))
+                if (lvItem != null && GetIsDragging(lvItem))
                 {
                     newSelectedItems.Add(lvItem);
                 }

@@ -195,8 +195,10 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility {
             }
         }
 
+        // The finger is captured, as the mouse is, so its lift reaches OnPreviewTouchUp even
+        // outside the canvas.
         private void OnPreviewTouchDown(object sender, TouchEventArgs e) {
-            if (_lastTouchPoint == null) {
+            if (_lastTouchPoint == null && _scrollCanvas.CaptureTouch(e.TouchDevice)) {
                 _currentTouchDevice = e.TouchDevice;
                 _lastTouchPoint = e.GetTouchPoint(_scrollCanvas).Position;
             }
