@@ -63,8 +63,7 @@ namespace ScanService
 
                 // The request is stored under its message number in the responses queue, alongside
                 // any response awaited under that number.
-                var q = _transportClient.responsesQueue;
-                q[transportMessage.messageNumber] = message;
+                _transportClient.responsesQueue[transportMessage.messageNumber] = message;
             }
             else if (message is CancelScan)
             {
@@ -79,8 +78,7 @@ namespace ScanService
             {
                 // A Pong answers a Ping sent from this side, so it is stored under its message
                 // number for the waiting sender to collect.
-                var q = _transportClient.responsesQueue;
-                q[transportMessage.messageNumber] = message;
+                _transportClient.responsesQueue[transportMessage.messageNumber] = message;
             }
             else
             {
@@ -191,15 +189,12 @@ namespace ScanService
 
             if (!string.IsNullOrEmpty(a_szFile) && !_cancelPending)
             {
-                int pageNumber = 0;
-                int frameNumber = 0;
-
                 // The last two comma-separated fields of the layout are the page and the frame.
                 // For example, "...,3,1" gives page 3, frame 1. Fewer than two fields, or a
                 // non-numeric field, throws here.
                 var layoutSplit = a_layout.Split(',');
-                frameNumber = Int32.Parse(layoutSplit[layoutSplit.Length - 1]);
-                pageNumber = Int32.Parse(layoutSplit[layoutSplit.Length - 2]);
+                int frameNumber = Int32.Parse(layoutSplit[layoutSplit.Length - 1]);
+                int pageNumber = Int32.Parse(layoutSplit[layoutSplit.Length - 2]);
 
                 // The count is the latest page number, not the number of frames received. Page 3
                 // with two frames per page still reports 3.
@@ -310,7 +305,6 @@ namespace ScanService
             string szStatus = "";
 
             // TWSX_MEMORY will function correctly with both saved to file _and_ saved to memory
-            inout = default(TWAIN.TW_CAPABILITY);
             // This is a GET, so it only reads the transfer mechanism. The SET happens later in the
             // list.
             _toolkit.Twain().CsvToCapability(
@@ -408,7 +402,6 @@ namespace ScanService
             TWAIN.TW_CAPABILITY inout = default(TWAIN.TW_CAPABILITY);
             string szStatus = "";
 
-            inout = default(TWAIN.TW_CAPABILITY);
             _toolkit.Twain().CsvToCapability(ref inout, ref szStatus, value);
             _toolkit.Twain().DatCapability(TWAIN.DG.CONTROL, TWAIN.MSG.SET, ref inout);
         }
