@@ -6,16 +6,16 @@ namespace EnhancementProvider
 	{
 		string _pathToExecutable;
 
-		public Provider(string pathToExecuteble)
+		public Provider(string pathToExecutable)
 		{
-			_pathToExecutable = pathToExecuteble;
+			_pathToExecutable = pathToExecutable;
 		}
 
 		public bool ProcessImage(string pathSrc, bool isBackside, bool saveOrig,bool restore, bool removeRedEyes, bool enhance)
 		{
 			// Quoting keeps a path containing spaces as one argument.
 			Process p = Process.Start(
-				AcquireProcess(
+				CreateStartInfo(
 				"\"" + pathSrc + "\"",
 				isBackside,
 				saveOrig,
@@ -31,7 +31,7 @@ namespace EnhancementProvider
 			return returnValue;
 		}
 
-		ProcessStartInfo AcquireProcess(params object[] args)
+		ProcessStartInfo CreateStartInfo(params object[] args)
 		{
 			ProcessStartInfo psi = new ProcessStartInfo();
 			psi.FileName = _pathToExecutable;
