@@ -68,7 +68,7 @@ namespace FastFoto.Tests
             using (var message = new WindowMessageDialog("Échec.", WindowMessageDialog.Buttons.RetryCancel))
             {
                 Assert.Equal("Oui", cancelSetup.Controls["buttonYes"].Text);
-                Assert.Equal("Annulation de l'installation de FastFoto", cancelSetup.Controls["labelQestionHeader"].Text);
+                Assert.Equal("Annulation de l'installation de FastFoto", cancelSetup.Controls["labelQuestionHeader"].Text);
                 Assert.Equal("Réessayer", message.Controls["buttonRetry"].Text);
                 Assert.Equal("Échec.", message.Controls["labelMessage"].Text);
                 Assert.Equal("Installation d'MIVOLIX FastFoto", message.Text);

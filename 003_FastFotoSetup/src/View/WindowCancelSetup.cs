@@ -14,7 +14,7 @@ namespace FastFotoSetup.View
     public class WindowCancelSetup : BaseWindow
     {
         private IContainer components;
-        private Label labelQestionHeader;
+        private Label labelQuestionHeader;
         private Label labelQuestion;
         private Button buttonNo;
         private Button buttonYes;
@@ -25,7 +25,7 @@ namespace FastFotoSetup.View
             Text = LocalizationManager.GetLocalizedString("instal_header");
             buttonYes.Text = LocalizationManager.GetLocalizedString("button_yes");
             buttonNo.Text = LocalizationManager.GetLocalizedString("button_no");
-            labelQestionHeader.Text = LocalizationManager.GetLocalizedString("cancel_setup");
+            labelQuestionHeader.Text = LocalizationManager.GetLocalizedString("cancel_setup");
             labelQuestion.Text = LocalizationManager.GetLocalizedString("quit_question");
         }
 
@@ -50,21 +50,21 @@ namespace FastFotoSetup.View
         private void InitializeComponent()
         {
             ComponentResourceManager resources = new ComponentResourceManager(typeof(WindowCancelSetup));
-            labelQestionHeader = new Label();
+            labelQuestionHeader = new Label();
             labelQuestion = new Label();
             buttonNo = new Button();
             buttonYes = new Button();
             SuspendLayout();
             // 
-            // labelQestionHeader
+            // labelQuestionHeader
             // 
-            labelQestionHeader.AutoSize = true;
-            labelQestionHeader.Font = new Font("Segoe UI", 13F, FontStyle.Regular, GraphicsUnit.Pixel, 0);
-            labelQestionHeader.Location = new Point(22, 25);
-            labelQestionHeader.Name = "labelQestionHeader";
-            labelQestionHeader.Size = new Size(136, 17);
-            labelQestionHeader.TabIndex = 0;
-            labelQestionHeader.Text = "Cancel FastFoto Setup";
+            labelQuestionHeader.AutoSize = true;
+            labelQuestionHeader.Font = new Font("Segoe UI", 13F, FontStyle.Regular, GraphicsUnit.Pixel, 0);
+            labelQuestionHeader.Location = new Point(22, 25);
+            labelQuestionHeader.Name = "labelQuestionHeader";
+            labelQuestionHeader.Size = new Size(136, 17);
+            labelQuestionHeader.TabIndex = 0;
+            labelQuestionHeader.Text = "Cancel FastFoto Setup";
             // 
             // labelQuestion
             // 
@@ -112,7 +112,7 @@ namespace FastFotoSetup.View
             Controls.Add(buttonYes);
             Controls.Add(buttonNo);
             Controls.Add(labelQuestion);
-            Controls.Add(labelQestionHeader);
+            Controls.Add(labelQuestionHeader);
             Font = new Font("Segoe UI", 10.7F, FontStyle.Regular, GraphicsUnit.Pixel);
             FormBorderStyle = FormBorderStyle.FixedSingle;
             Icon = (Icon)resources.GetObject("$this.Icon");
