@@ -41,9 +41,9 @@ namespace InstallerWinUi
 
             if (Command.Display == Display.Full)
             {
-                WindowProgress _windowProgres = new WindowProgress();
-                ViewModelWindowProgress _vmWindowProgres = new ViewModelWindowProgress(this, _windowProgres);
-                _windowProgres.DataContext = _vmWindowProgres;
+                WindowProgress windowProgress = new WindowProgress();
+                ViewModelWindowProgress viewModelWindowProgress = new ViewModelWindowProgress(this, windowProgress);
+                windowProgress.DataContext = viewModelWindowProgress;
 
                 bool firstRun;
                 // The mutex is held from creation until detection has been started, so a second
@@ -56,9 +56,9 @@ namespace InstallerWinUi
                 }
                 else
                 {
-                    _windowProgres.Closed += (sender, args) => InstallerWinUi.BootstrapperDispatcher.InvokeShutdown();
-                    _windowProgres.Show();
-                    _vmWindowProgres.bootstrapper.Engine.Detect();
+                    windowProgress.Closed += (sender, args) => InstallerWinUi.BootstrapperDispatcher.InvokeShutdown();
+                    windowProgress.Show();
+                    viewModelWindowProgress.bootstrapper.Engine.Detect();
 
                     // Released once Detect has been called; the dispatcher loop below keeps the
                     // process alive until the window closes and shuts it down.
@@ -72,7 +72,7 @@ namespace InstallerWinUi
                 // Embedded uninstall skips the mutex, so it can run while another instance holds
                 // it.
                 DetectPackageComplete += new EventHandler<DetectPackageCompleteEventArgs>(InstallerWinUi_EmbeddedUninstall);
-                PlanComplete += new EventHandler<PlanCompleteEventArgs>(InstalleWinUi_PlanComplete);
+                PlanComplete += new EventHandler<PlanCompleteEventArgs>(InstallerWinUi_PlanComplete);
                 ApplyComplete += (sender, e) =>
                 {
                     _exitCode = e.Status;
@@ -95,7 +95,7 @@ namespace InstallerWinUi
                 else
                 {
                     DetectPackageComplete += new EventHandler<DetectPackageCompleteEventArgs>(this.InstallerWinUi_DetectPackageComplete);
-                    PlanComplete += new EventHandler<PlanCompleteEventArgs>(this.InstalleWinUi_PlanComplete);
+                    PlanComplete += new EventHandler<PlanCompleteEventArgs>(this.InstallerWinUi_PlanComplete);
                     ApplyComplete += new EventHandler<ApplyCompleteEventArgs>(this.InstallerWinUi_ApplyComplete);
 
                     Engine.Detect();
@@ -125,7 +125,7 @@ namespace InstallerWinUi
                 // onto the bootstrapper dispatcher.
                 BootstrapperDispatcher.Invoke(new Action(() =>
                 {
-                    LaunchAction action = InstallUtility.CurentAction(e.State, Command.Display);
+                    LaunchAction action = InstallUtility.CurrentAction(e.State, Command.Display);
                     if (action == LaunchAction.Install || action == LaunchAction.Repair)
                     {
                         if(action == LaunchAction.Repair)
@@ -143,7 +143,7 @@ namespace InstallerWinUi
             }
         }
 
-        private void InstalleWinUi_PlanComplete(object sender, PlanCompleteEventArgs e)
+        private void InstallerWinUi_PlanComplete(object sender, PlanCompleteEventArgs e)
         {
             // A negative status means planning failed; nothing is applied, and the dispatcher is
             // shut down so the run quits with that status.
@@ -170,11 +170,11 @@ namespace InstallerWinUi
                 {
                     InstallUtility.CreateShortcut(Engine.StringVariables["TARGET"], LocalizationManager.currentLanguage);
                 }
-                string _pathToFastFotoExe = InstallUtility.GetPathToFastFotoExe(Engine.StringVariables["TARGET"]);
-                string _pathToFastFotoLnk = InstallUtility.GetPathToFastFotoLnk();
-                if (File.Exists(_pathToFastFotoExe) && File.Exists(_pathToFastFotoLnk))
+                string pathToFastFotoExe = InstallUtility.GetPathToFastFotoExe(Engine.StringVariables["TARGET"]);
+                string pathToFastFotoLnk = InstallUtility.GetPathToFastFotoLnk();
+                if (File.Exists(pathToFastFotoExe) && File.Exists(pathToFastFotoLnk))
                 {
-                    Process.Start("explorer", "\"" + _pathToFastFotoLnk + "\"");
+                    Process.Start("explorer", "\"" + pathToFastFotoLnk + "\"");
                 }
                 BootstrapperDispatcher.InvokeShutdown();
             }));

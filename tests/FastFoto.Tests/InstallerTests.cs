@@ -19,7 +19,7 @@ namespace FastFoto.Tests
         [InlineData(PackageState.Superseded, Display.Full, LaunchAction.Unknown)]
         public void ActionFollowsPackageStateAndDisplay(PackageState state, Display display, LaunchAction expected)
         {
-            Assert.Equal(expected, InstallUtility.CurentAction(state, display));
+            Assert.Equal(expected, InstallUtility.CurrentAction(state, display));
         }
 
         [Fact]

@@ -53,13 +53,13 @@ namespace InstallerWinUi.Utility
         /// Whether the current install contains
         /// the language option.
         /// </returns>
-        /// <param name="Command">
+        /// <param name="commandLineArgs">
         /// Command line arguments which we obtain from IBootstrapperApplication
         /// </param>
-        public static bool ContainsLanguageOption(string[] Command)
+        public static bool ContainsLanguageOption(string[] commandLineArgs)
         {
             // A null array throws here; an empty array returns false.
-            foreach (string item in Command)
+            foreach (string item in commandLineArgs)
             {
                 // This is a substring test, so any argument containing "/L" anywhere counts, and
                 // the match is case-sensitive.
@@ -101,54 +101,54 @@ namespace InstallerWinUi.Utility
         /// <summary>
         /// Invokes shutdown
         /// </summary>
-        /// <param name="BootstrapperDispatcher">
+        /// <param name="bootstrapperDispatcher">
         /// We send Dispatcher in BootstapperApplication class form our instance</param>
-        /// <param name="_fastFotoPackageState">
+        /// <param name="fastFotoPackageState">
         /// It's PackageState, which we obtain from IBootstrapperApplication
         /// </param>
-        /// <param name="Command">
-        /// is Command, which we obtain from IBootstrapperApplication, from parameter
+        /// <param name="display">
+        /// is the display mode of the Command, which we obtain from IBootstrapperApplication, from parameter
         /// MBA_CommandLine
         /// </param>
-        public static void InvokeShutdown(Dispatcher BootstrapperDispatcher, PackageState _fastFotoPackageState, Display Command)
+        public static void InvokeShutdown(Dispatcher bootstrapperDispatcher, PackageState fastFotoPackageState, Display display)
         {
             // Only a superseded or obsolete package stops the application; every other state
             // returns without doing anything.
-            if (_fastFotoPackageState == PackageState.Superseded || _fastFotoPackageState == PackageState.Obsolete)
+            if (fastFotoPackageState == PackageState.Superseded || fastFotoPackageState == PackageState.Obsolete)
             {
                 // In a silent run the dialog is skipped so nothing waits for user input, but
                 // shutdown still happens.
-                if (Command != Display.None)
+                if (display != Display.None)
                 {
                     WindowMessageDialog.ShowMessageDialog
                     (LocalizationManager.GetLocalizedString("new_version_installed"), WindowMessageDialog.Buttons.Ok);
                 }
-                BootstrapperDispatcher.InvokeShutdown();
+                bootstrapperDispatcher.InvokeShutdown();
             }
         }
 
         /// <summary>
         /// Gets Action from package state and command
         /// </summary>
-        /// <param name="eState">
+        /// <param name="state">
         /// It's PackageState, which we obtain from IBootstrapperApplication
         /// </param>
-        /// <param name="Command">
-        /// is Command, which we obtain from IBootstrapperApplication, from parameter
+        /// <param name="display">
+        /// is the display mode of the Command, which we obtain from IBootstrapperApplication, from parameter
         /// MBA_CommandLine
         /// </param>
-        public static LaunchAction CurentAction(PackageState eState, Display Command)
+        public static LaunchAction CurrentAction(PackageState state, Display display)
         {
             // States other than Absent and Present, including Superseded and Obsolete, give
             // Unknown, so callers must handle it.
-            switch (eState)
+            switch (state)
             {
                 case PackageState.Absent:
                     return LaunchAction.Install;
                 case PackageState.Present:
                     {
                         // a silent run repairs the existing installation, otherwise uninstall is offered
-                        if (Command == Display.None)
+                        if (display == Display.None)
                         {
                             return LaunchAction.Repair;
                         }

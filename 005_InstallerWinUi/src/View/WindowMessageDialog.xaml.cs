@@ -29,14 +29,14 @@ namespace InstallerWinUi.View
         /// The header row and left-aligned text are shown only for the yes/cancel prompt; the other
         /// two layouts center the message.
         /// </summary>
-        public WindowMessageDialog(string messege, Buttons buttons)
+        public WindowMessageDialog(string message, Buttons buttons)
         {
             InitializeComponent();
             labelMessageHeader.Visibility = buttons == Buttons.YesCancel ? Visibility.Visible : Visibility.Hidden;
             labelMessage.HorizontalContentAlignment = buttons == Buttons.YesCancel ? HorizontalAlignment.Left : HorizontalAlignment.Center;
 
             labelMessageHeader.Content = LocalizationManager.GetLocalizedString("cancel_setup");
-            labelMessage.Content = messege;
+            labelMessage.Content = message;
             this.Title = LocalizationManager.GetLocalizedString("instal_header");
 
             // Hidden rather than collapsed, so buttons sharing a grid column overlap and only the
@@ -63,12 +63,12 @@ namespace InstallerWinUi.View
         /// <summary>
         /// Blocks until the dialog closes, then returns the button pressed, or Close.
         /// </summary>
-        public static MessageDialogResult ShowMessageDialog(string messege, Buttons buttons)
+        public static MessageDialogResult ShowMessageDialog(string message, Buttons buttons)
         {
             _result = MessageDialogResult.Close;
-            WindowMessageDialog wind = new WindowMessageDialog(messege, buttons);
-            wind.Activate();
-            wind.ShowDialog();
+            WindowMessageDialog dialog = new WindowMessageDialog(message, buttons);
+            dialog.Activate();
+            dialog.ShowDialog();
             return _result;
         }
 

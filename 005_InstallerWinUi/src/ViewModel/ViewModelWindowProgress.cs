@@ -27,13 +27,13 @@ namespace InstallerWinUi.ViewModel
         private readonly string _softwareUpdaterPackageId = "SoftwareUpdaterId";
         #endregion
 
-        #region Refference
+        #region References
         private readonly string _pathToFastFotoExe;
         private readonly string _pathToFastFotoLnk;
         public BootstrapperApplication bootstrapper { get; private set; }
         #endregion
 
-        #region Fileds
+        #region Fields
         /// <summary>
         /// A value outside the defined results, used as a flag that makes the progress handler hold
         /// the engine while the quit question is open.
@@ -47,7 +47,7 @@ namespace InstallerWinUi.ViewModel
         private bool _isNewVersion = false;
         #endregion
 
-        #region Bindable propertys
+        #region Bindable properties
         public System.Windows.Visibility isProgressBarVisibile
         {
             get
@@ -56,7 +56,7 @@ namespace InstallerWinUi.ViewModel
             }
         }
 
-        private string _labelPercent = Convert.ToString(Convert.ToInt32("0"));
+        private string _labelPercent = "0";
         public string labelPercent
         {
             get
@@ -85,7 +85,7 @@ namespace InstallerWinUi.ViewModel
             }
         }
 
-        private LaunchAction _curentAction;
+        private LaunchAction _currentAction;
         private PackageState _fastFotoPackageState;
         #endregion
 
@@ -168,7 +168,7 @@ namespace InstallerWinUi.ViewModel
             // The window never closes from the title bar; during install, a confirmed quit hides
             // it and makes the next progress callback return Cancel.
             cancelEventArgs.Cancel = true;
-            if (_curentAction == LaunchAction.Install)
+            if (_currentAction == LaunchAction.Install)
             {
                 _result = _resultWait;
                 if (WindowMessageDialog.ShowMessageDialog(LocalizationManager.GetLocalizedString("quit_question"), WindowMessageDialog.Buttons.YesCancel) == WindowMessageDialog.MessageDialogResult.Yes)
@@ -183,7 +183,7 @@ namespace InstallerWinUi.ViewModel
 
         private void OnExecuteProgress(object sender, ExecuteProgressEventArgs e)
         {
-            while (_result == (_resultWait)) Thread.Sleep(500);
+            while (_result == _resultWait) Thread.Sleep(500);
 
             // Progress for these two packages is ignored, so the smoothed timer value is not
             // overwritten while they run.
@@ -214,7 +214,7 @@ namespace InstallerWinUi.ViewModel
             {
                 bootstrapper.Engine.Log(LogLevel.Verbose, String.Format("{0} Is New Version : {1}", "OnDetectPackageComplete", _isNewVersion));
                 bootstrapper.Engine.Log(LogLevel.Verbose, String.Format("{0} Is New Version : {1}", "OnDetectPackageComplete", e.State));
-                _curentAction = InstallUtility.CurentAction(e.State, bootstrapper.Command.Display);
+                _currentAction = InstallUtility.CurrentAction(e.State, bootstrapper.Command.Display);
 
                 // When a major upgrade or minor update of the main package was seen, its state is
                 // reported as Unknown.
@@ -262,10 +262,10 @@ namespace InstallerWinUi.ViewModel
         private void SetPlan()
         {
             bootstrapper.Engine.Log(LogLevel.Verbose, "FF State " + _fastFotoPackageState);
-            // Check unintall /uninstall 
+            // An embedded uninstall plans at once
             if (bootstrapper.Command.Display == Display.Embedded && bootstrapper.Command.Action == LaunchAction.Uninstall)
             {
-                _curentAction = LaunchAction.Uninstall;
+                _currentAction = LaunchAction.Uninstall;
                 StartPlan();
                 return;
             }
@@ -275,20 +275,20 @@ namespace InstallerWinUi.ViewModel
                 InstallUtility.InvokeShutdown(InstallerWinUi.BootstrapperDispatcher, _fastFotoPackageState, bootstrapper.Command.Display);
                 // In full UI, an uninstall result from detection means the program is already
                 // present, so the user picks repair or uninstall; dismissing the dialog exits.
-                if (_curentAction == LaunchAction.Uninstall)
+                if (_currentAction == LaunchAction.Uninstall)
                 {
-                    WindowMessageDialog.MessageDialogResult actionMaintance =
+                    WindowMessageDialog.MessageDialogResult maintenanceAction =
                     WindowMessageDialog.ShowMessageDialog(LocalizationManager.GetLocalizedString("repair_queston"), WindowMessageDialog.Buttons.RepairUninstall);
 
                     (_window as WindowProgress).DisableCloseButton();
               
-                    if (actionMaintance == WindowMessageDialog.MessageDialogResult.Repair)
+                    if (maintenanceAction == WindowMessageDialog.MessageDialogResult.Repair)
                     {                        
-                        _curentAction = LaunchAction.Repair; 
+                        _currentAction = LaunchAction.Repair; 
                     }                    
-                    else if(actionMaintance == WindowMessageDialog.MessageDialogResult.Uninstall)
+                    else if(maintenanceAction == WindowMessageDialog.MessageDialogResult.Uninstall)
                     {                        
-                        _curentAction = LaunchAction.Uninstall;
+                        _currentAction = LaunchAction.Uninstall;
                     }
                     else
                     {
@@ -306,8 +306,8 @@ namespace InstallerWinUi.ViewModel
             OnPropertyChanged("isProgressBarVisibile");
             OnPropertyChanged("labelInstaling");
 
-            //Need to delete lnk in desctop prevent crash 
-            if (_curentAction == LaunchAction.Uninstall)
+            // The shortcut is deleted first, to prevent a crash
+            if (_currentAction == LaunchAction.Uninstall)
             {
                 if (bootstrapper.Command.Display == Display.Full)
                 {
@@ -320,7 +320,7 @@ namespace InstallerWinUi.ViewModel
                 }   
             }
             
-            bootstrapper.Engine.Plan(_curentAction);
+            bootstrapper.Engine.Plan(_currentAction);
         }
 
         /// <summary>
@@ -328,7 +328,7 @@ namespace InstallerWinUi.ViewModel
         /// </summary>
         private void ApplyComplete(int status)
         {
-            if (_curentAction == LaunchAction.Install && status >= 0)
+            if (_currentAction == LaunchAction.Install && status >= 0)
             {
                 if (InstallUtility.ContainsLanguageOption(bootstrapper.Command.GetCommandLineArgs()))
                 {
@@ -340,7 +340,7 @@ namespace InstallerWinUi.ViewModel
                     Process.Start("explorer", "\"" + _pathToFastFotoLnk + "\"");
                 }
             }
-            if(_curentAction == LaunchAction.Repair && status >= 0)
+            if(_currentAction == LaunchAction.Repair && status >= 0)
             {
                 WindowMessageDialog.ShowMessageDialog(LocalizationManager.GetLocalizedString("repair_succsess"), WindowMessageDialog.Buttons.Ok); 
             }
@@ -381,10 +381,10 @@ namespace InstallerWinUi.ViewModel
 
             // An easing curve from 0 toward 25: after 10 s, -30 / (0.005 * 100 + 1.2) + 25 is
             // about 7.4; the curve rises fastest around 9 s and only approaches 25.
-            double curentProgress = -30f / (0.005f * sec * sec + 1.2f) + 25f;
-            installProgressValue = curentProgress;
+            double currentProgress = -30f / (0.005f * sec * sec + 1.2f) + 25f;
+            installProgressValue = currentProgress;
             // Truncated, not rounded, so the label can show one less than the bar.
-            labelPercent = ((int)curentProgress).ToString();
+            labelPercent = ((int)currentProgress).ToString();
         }
 
         #endregion
@@ -398,7 +398,7 @@ namespace InstallerWinUi.ViewModel
             get
             {
                 string label = "";
-                switch (_curentAction)
+                switch (_currentAction)
                 {
                     case LaunchAction.Install:
                         label = LocalizationManager.GetLocalizedString("label_install");
@@ -440,7 +440,7 @@ namespace InstallerWinUi.ViewModel
       #endregion
 
         [XmlRoot("root")]
-        public class CurentLnaguage
+        public class CurrentLanguage
         {
             [XmlElement("CurentLanguage")]
             public string language { get; set; }
