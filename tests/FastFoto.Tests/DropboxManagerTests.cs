@@ -55,7 +55,7 @@ namespace FastFoto.Tests
             paths.ForEach(path => File.WriteAllText(path, path));
             var notifications = new Notifications();
             DropboxManager.Init(dropbox, notifications);
-            ConfigManager.isDropboxСonfigured = true;
+            ConfigManager.isDropboxConfigured = true;
             ConfigManager.shouldDropboxSynchronizeEnchancement = true;
             ConfigManager.shouldDropboxSynchronizeBacksides = true;
             ConfigManager.shouldDropboxSynchronizeOriginal = false;
@@ -64,7 +64,7 @@ namespace FastFoto.Tests
             DropboxManager.eventOnCopyingComplete += onCompleted;
             try
             {
-                Assert.True(DropboxManager.TrySynсWithDropbox(paths));
+                Assert.True(DropboxManager.TrySyncWithDropbox(paths));
                 Assert.True(completed.Wait(TimeSpan.FromSeconds(30)));
                 // The copy thread shows its notice after the completion event.
                 Assert.True(notifications.dropboxShown.Wait(TimeSpan.FromSeconds(30)));
@@ -76,7 +76,7 @@ namespace FastFoto.Tests
             finally
             {
                 DropboxManager.eventOnCopyingComplete -= onCompleted;
-                ConfigManager.isDropboxСonfigured = false;
+                ConfigManager.isDropboxConfigured = false;
             }
         }
     }

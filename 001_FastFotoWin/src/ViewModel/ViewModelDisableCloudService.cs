@@ -33,7 +33,7 @@ namespace FastFotoWin.ViewModel
         {
             if (_cloudServiceName == CloudServiceName.dropbox)
             {
-                ConfigManager.isDropboxСonfigured = false;
+                ConfigManager.isDropboxConfigured = false;
             }
             else
             {

@@ -66,9 +66,9 @@ namespace FastFotoWin.ViewModel
 
         private void OnClickYes()
         {
-            ConfigManager.isDropboxСonfigured = true;
+            ConfigManager.isDropboxConfigured = true;
             // Returns false when no copy starts; the window then closes and no handlers are added.
-            _isCopying = DropboxManager.TrySynсWithDropbox(DropboxManager.dropboxConfigurator.fileList, false, true);
+            _isCopying = DropboxManager.TrySyncWithDropbox(DropboxManager.dropboxConfigurator.fileList, false, true);
             if (!_isCopying)
             {
                 UiManager.instance.HideWindow("window_dropbox");

@@ -132,7 +132,7 @@ namespace FastFotoWin.ViewModel
             // inside the same window; otherwise the window just closes.
             if (_isConfigurator)
             {
-                ConfigManager.isDropboxСonfigured = true;
+                ConfigManager.isDropboxConfigured = true;
                 UiManager.instance.ShowView("dropbox_is_setup", "window_dropbox");
             }
             else

@@ -115,7 +115,7 @@ namespace FastFotoWin.ViewModel
 
         #region import and upload
 
-        public bool isDropboxConfigured => ConfigManager.isDropboxСonfigured;
+        public bool isDropboxConfigured => ConfigManager.isDropboxConfigured;
         public bool isGoogleDriveConfigured => ConfigManager.isGoogleDriveConfigured;
 
         #endregion

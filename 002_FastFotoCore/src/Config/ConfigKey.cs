@@ -72,7 +72,7 @@ namespace FastFotoCore.Config
         /// The Dropbox keys below back the setup state and the photo-type filters used when
         /// copying.
         /// </summary>
-        public const string isDropboxСonfigured = "is_dropbox_configured";
+        public const string isDropboxConfigured = "is_dropbox_configured";
 
         public const string shouldDropboxSynchronizeOriginal = "should_dropbox_synchronize_original";
 

@@ -87,9 +87,9 @@ namespace FastFotoCore.Dropbox
         /// <summary>
         /// Persists the outcome before raising the event so handlers read the updated setting.
         /// </summary>
-        public void ConfigurationComplete(bool isSucsess)
+        public void ConfigurationComplete(bool isSuccess)
         {
-            ConfigManager.isDropboxСonfigured = isSucsess;
+            ConfigManager.isDropboxConfigured = isSuccess;
 
             if (this.eventDropboxConfigurate != null)
             {

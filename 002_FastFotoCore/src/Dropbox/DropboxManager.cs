@@ -62,7 +62,7 @@ namespace FastFotoCore.Dropbox
             ScanJob.scanJobDoneEvent += photosPaths =>
                 { 
                     if(ConfigManager.shouldImportAutomaticallyDropbox)
-                        TrySynсWithDropbox(photosPaths);
+                        TrySyncWithDropbox(photosPaths);
                 };
         }
 
@@ -70,9 +70,9 @@ namespace FastFotoCore.Dropbox
         /// Returns true only when a background copy was started; the copy itself reports through
         /// the events, not this result.
         /// </summary>
-        public static bool TrySynсWithDropbox(IEnumerable<string> scannedFotoPaths, bool isAutomaticUploading = true, bool shouldCopyFolderHierarchy = true)
+        public static bool TrySyncWithDropbox(IEnumerable<string> scannedFotoPaths, bool isAutomaticUploading = true, bool shouldCopyFolderHierarchy = true)
         {
-            bool isSynсStart = false;
+            bool isSyncStart = false;
             Log.Debug("dropbox_manager", "Start sync with dropbox");
 
             _isCancelCopying = false;
@@ -81,7 +81,7 @@ namespace FastFotoCore.Dropbox
             // starts.
             CheckDropboxState();
             
-            if (ConfigManager.isDropboxСonfigured)
+            if (ConfigManager.isDropboxConfigured)
             {
                 string[] pathsToPhotosSorted;
 
@@ -92,24 +92,24 @@ namespace FastFotoCore.Dropbox
                     pathsToPhotosSorted = scannedFotoPaths.Where(
                         xPath =>
                             {
-                                bool isCon = false;
+                                bool isSelected = false;
 
                                 if (ConfigManager.shouldDropboxSynchronizeBacksides)
                                 {
-                                    isCon |= FileUtility.IsPhotoBackside(xPath);
+                                    isSelected |= FileUtility.IsPhotoBackside(xPath);
                                 }
 
                                 if (ConfigManager.shouldDropboxSynchronizeEnchancement)
                                 {
-                                    isCon |= FileUtility.IsPhotoEnhanced(xPath);
+                                    isSelected |= FileUtility.IsPhotoEnhanced(xPath);
                                 }
 
                                 if (ConfigManager.shouldDropboxSynchronizeOriginal)
                                 {
-                                    isCon |= FileUtility.IsPhotoOriginal(xPath);
+                                    isSelected |= FileUtility.IsPhotoOriginal(xPath);
                                 }
 
-                                return isCon;
+                                return isSelected;
                             }).ToArray();
                 }
                 else
@@ -125,10 +125,10 @@ namespace FastFotoCore.Dropbox
                 
                 thread.Start();
 
-                isSynсStart = true;
+                isSyncStart = true;
             }
             
-            return isSynсStart;
+            return isSyncStart;
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace FastFotoCore.Dropbox
         
         public static void CheckDropboxState()
         {
-            if (ConfigManager.isDropboxСonfigured)
+            if (ConfigManager.isDropboxConfigured)
             {
                 // Falling back to enhanced-only sync means the next setup starts from that
                 // default.
@@ -153,7 +153,7 @@ namespace FastFotoCore.Dropbox
                         _dropboxEnvironment.isAccountLinked,
                         _dropboxEnvironment.isDropboxInstalled);
 
-                    ConfigManager.isDropboxСonfigured = false;
+                    ConfigManager.isDropboxConfigured = false;
 
                     ConfigManager.shouldDropboxSynchronizeOriginal = false;
                     ConfigManager.shouldDropboxSynchronizeEnchancement = true;
@@ -172,20 +172,20 @@ namespace FastFotoCore.Dropbox
         /// Progress counts successful copies only; a missing source file still raises progress with
         /// an unchanged count.
         /// </summary>
-        private static void CopyToDropboxFolder(string[] sincFiles, bool isAutomaticUploading, bool shouldCopyFolderHierarchy)
+        private static void CopyToDropboxFolder(string[] syncFiles, bool isAutomaticUploading, bool shouldCopyFolderHierarchy)
         {
-            Log.Debug("dropbox_manager", "Copy to dropbox folder. Foto count : {0}", sincFiles.Length);
+            Log.Debug("dropbox_manager", "Copy to dropbox folder. Foto count : {0}", syncFiles.Length);
 
             // fix loading image from scanner
             Thread.Sleep(500);
 
             int copiedPhotoCounter = 0;
             string pathWhereCopied = string.Empty;
-            bool shownMessageOfMaxPathLendth = false;
+            bool shownMessageOfMaxPathLength = false;
 
-            if (ShouldSynchronize(sincFiles))
+            if (ShouldSynchronize(syncFiles))
             {
-                foreach (var file in sincFiles)
+                foreach (var file in syncFiles)
                 {
                     FileInfo fileInfo = null;
 
@@ -199,11 +199,9 @@ namespace FastFotoCore.Dropbox
                         // drive is stripped: root D:\ turns D:\2020 into \2020.
                         string replacePath = new DirectoryInfo(ConfigManager.rootPathToSavePhoto).Parent?.FullName ?? ConfigManager.rootPathToSavePhoto.TrimEnd(Path.DirectorySeparatorChar);
 
-                        char c = Path.DirectorySeparatorChar;
-
                         // The stripped path begins with a separator, so the first segment is empty
                         // and Path.Combine ignores it.
-                        string[] dirs = fileInfo.DirectoryName.Replace(replacePath, string.Empty).Split(c);
+                        string[] dirs = fileInfo.DirectoryName.Replace(replacePath, string.Empty).Split(Path.DirectorySeparatorChar);
 
                         string fileName = System.IO.Path.GetFileNameWithoutExtension(file);
                         string ext = fileInfo.Extension;
@@ -245,11 +243,11 @@ namespace FastFotoCore.Dropbox
 
                         // Warns once per run; the copy is still attempted and fails into the catch
                         // if the path is too long.
-                        if (!shownMessageOfMaxPathLendth && newFilePath.Length >= ConfigConstant.windowsMaxFileLengthLimit)
+                        if (!shownMessageOfMaxPathLength && newFilePath.Length >= ConfigConstant.windowsMaxFileLengthLimit)
                         {
                             ErrorMessageDialog.Show(LocalizationManager.GetLocalizedString("message_path_is_too_long"));
 
-                            shownMessageOfMaxPathLendth = true;
+                            shownMessageOfMaxPathLength = true;
                         }
 
                         if (File.Exists(file))

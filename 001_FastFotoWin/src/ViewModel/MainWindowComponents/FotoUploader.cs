@@ -45,7 +45,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                 ErrorMessageDialog.Show("You have not selected any photo.");
                 return;
             }
-            if (ConfigManager.isDropboxСonfigured)
+            if (ConfigManager.isDropboxConfigured)
             {
                 var result = System.Windows.MessageBoxResult.Yes;
                 // The prompt appears only when automatic import is on; otherwise the result stays
@@ -58,7 +58,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                     // If the sync cannot start, the user is sent into Dropbox configuration
                     // instead of the progress window.
                     if (
-                        DropboxManager.TrySynсWithDropbox(allSelectedFotoPaths, false, false))
+                        DropboxManager.TrySyncWithDropbox(allSelectedFotoPaths, false, false))
                     {
                         UiManager.instance.ShowView("dropbox_copy_foto", "window_dropbox", false);
                         UiManager.instance.ShowWindow("window_dropbox");

@@ -26,7 +26,7 @@ namespace FastFotoCore.Dropbox.Base
         {
             get
             {
-                bool isFind = false;
+                bool isFound = false;
 
                 // Every candidate is checked; when several exist, the last one found sets
                 // _configPath.
@@ -36,14 +36,14 @@ namespace FastFotoCore.Dropbox.Base
 
                     if (File.Exists(path))
                     {
-                        isFind = true;
+                        isFound = true;
                         // The getter caches the found path as a side effect; pathToDropboxFolder
                         // depends on it.
                         this._configPath = path;
                     }
                 }
 
-                return isFind;
+                return isFound;
             }
         }
 
