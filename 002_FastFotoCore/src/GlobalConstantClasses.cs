@@ -161,10 +161,7 @@ namespace FastFotoCore
 	{
 		public event Action eventOnDeviceDetected = () => { };
 
-		/// <summary>
-		/// This timer is replaced in the constructor before it is ever started.
-		/// </summary>
-		private Timer _timer = new Timer() { Interval = 1000 };
+		private Timer _timer;
 		private bool _isDetecting;
 
 		protected ScannerDetector(double detectingInterval)

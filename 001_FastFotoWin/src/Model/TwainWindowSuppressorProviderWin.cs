@@ -52,7 +52,7 @@ namespace FastFotoWin.Model
         public static extern bool PostMessage(IntPtr hWnd, UInt32 Msg, IntPtr wParam, IntPtr lParam);
         #endregion
 
-        public Action onWindowSupressed { get; set; }
+        public Action onWindowSuppressed { get; set; }
         public bool shouldSuppress { get; set; }
 
         readonly Int32 _msgNotify;
@@ -108,8 +108,8 @@ namespace FastFotoWin.Model
                         // PostMessage is asynchronous; the callback runs before the window has
                         // actually closed.
                         PostMessage(m.LParam, _wmClose, IntPtr.Zero, IntPtr.Zero);
-                        if (onWindowSupressed != null)
-                            onWindowSupressed();
+                        if (onWindowSuppressed != null)
+                            onWindowSuppressed();
                     }
                 }
             }

@@ -491,9 +491,9 @@ namespace FastFotoCore.Config
 
                 // A stored value that is too long or holds ":", "/" or "\\" is cleaned and written
                 // back through the setter, so a hand-edited file heals itself on the first read.
-                if (value.Length > 40)
+                if (value.Length > ConfigConstant.filePrefixMaxLength)
                 {
-                    value = value.Substring(0, 40);
+                    value = value.Substring(0, ConfigConstant.filePrefixMaxLength);
                     defaultPhotoPrefixName = value;
                 }
 
@@ -511,7 +511,7 @@ namespace FastFotoCore.Config
                 var logLine = string.Format("Setuping new photo prefix name: {0}", value);
                 // At most 40 characters are kept, and path separators and ":" are removed so the
                 // name can be used in file and folder names.
-                var result = value.Length > 40 ? value.Substring(0, 40) : value;
+                var result = value.Length > ConfigConstant.filePrefixMaxLength ? value.Substring(0, ConfigConstant.filePrefixMaxLength) : value;
                 result = StringUtility.RemoveAllSubstrings(result, new[] { ":", "/", "\\" });
                 if (result != value)
                     logLine += string.Format(". After validating value is: {0}", result);
@@ -562,7 +562,7 @@ namespace FastFotoCore.Config
             set
             {
                 var logLine = string.Format("Setuping new photo prefix subject: {0}", value);
-                var result = value.Length > 40 ? value.Substring(0, 40) : value;
+                var result = value.Length > ConfigConstant.subjectMaxLength ? value.Substring(0, ConfigConstant.subjectMaxLength) : value;
                 // Spaces become underscores, so a subject typed as "Beach trip" is stored as
                 // "Beach_trip". arrayPhotoTags later splits it back into "Beach" and "trip".
                 result = StringUtility.RemoveAllSubstrings(result.Replace(" ", "_"), new[] { ":", "/", "\\" });
@@ -608,7 +608,7 @@ namespace FastFotoCore.Config
         {
             get
             {
-                var result = new List<KeyValuePair<string, Int32>>(100);
+                var result = new List<KeyValuePair<string, Int32>>(ConfigConstant.maxCountSavedFilePrefixNames);
 
                 var jArr = (JArray)_configJson.SelectToken("saved_file_prefix_names");
                 if (jArr != null)
@@ -728,9 +728,9 @@ namespace FastFotoCore.Config
             subjectsList.Insert(0, subject);
             // The list keeps only the 20 most recent subjects, newest first, and duplicates are
             // not removed.
-            while (subjectsList.Count > 20)
+            while (subjectsList.Count > ConfigConstant.maxCountSavedFilenameSubjects)
             {
-                subjectsList.RemoveAt(20);
+                subjectsList.RemoveAt(ConfigConstant.maxCountSavedFilenameSubjects);
             }
 
             SetValue("photo_prefix_custom_subjects", subjectsList.ToArray(), false);
@@ -746,7 +746,7 @@ namespace FastFotoCore.Config
             {
                 // At most 100 prefixes are remembered. When the list is full, the oldest entry
                 // (the first one) is dropped before a new prefix is added.
-                if (savedList.Count == 100)
+                if (savedList.Count == ConfigConstant.maxCountSavedFilePrefixNames)
                 {
                     savedList.Remove(savedList.FirstOrDefault());
                 }
@@ -768,11 +768,9 @@ namespace FastFotoCore.Config
 
         public static void ClearCustomPrefixData()
         {
-            var empty = string.Empty;
-
-            photoPrefixSubject = empty;
-            photoPrefixMonth = empty;
-            photoPrefixYear = empty;
+            photoPrefixSubject = string.Empty;
+            photoPrefixMonth = string.Empty;
+            photoPrefixYear = string.Empty;
             dateTag = null;
         }
 
@@ -793,11 +791,10 @@ namespace FastFotoCore.Config
                 catch (Exception e)
                 {
                     Log.Debug("config", "Exception has occurred during recalculating date tag. Message: {0}", e.Message);
-                    var errorString = string.Empty;
                     // Clearing the year re-enters RecalculateDateTag through the property setter.
                     // With the year now empty, that call sets dateTag to null.
-                    photoPrefixYear = errorString;
-                    photoPrefixMonth = errorString;
+                    photoPrefixYear = string.Empty;
+                    photoPrefixMonth = string.Empty;
                 }
             }
             else
@@ -947,18 +944,18 @@ namespace FastFotoCore.Config
 
         public static bool TryGetSocketPort(out int port)
         {
-            bool errorOccured = false;
+            bool isRead = false;
             port = 0;
             try
             {
                 port = TryGetValue("socket_port", 13300);
-                errorOccured = true;
+                isRead = true;
             }
             catch (Exception e)
             {
                 Log.Debug("config", "Cannot read socket port from config. Exception message: \"{0}\".", e.Message);
             }
-            return errorOccured;
+            return isRead;
         }
         #endregion
 
@@ -997,7 +994,7 @@ namespace FastFotoCore.Config
             set { SetValue("is_google_drive_configured", value, true, true); }
         }
 
-        public static bool isDropboxСonfigured
+        public static bool isDropboxConfigured
         {
             get { return TryGetValue("is_dropbox_configured", false); }
             set { SetValue("is_dropbox_configured", value, true, true); }

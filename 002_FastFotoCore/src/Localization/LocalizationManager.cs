@@ -73,8 +73,7 @@ namespace FastFotoCore.Localization
         public static bool HasKey(string key)
         {
             JToken value;
-            var hasKey = jsonObject != null && jsonObject.TryGetValue(key, out value);
-            return hasKey;
+            return jsonObject != null && jsonObject.TryGetValue(key, out value);
         }
 
         private static void ParseJSon()

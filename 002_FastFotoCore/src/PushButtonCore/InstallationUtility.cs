@@ -28,8 +28,6 @@ namespace FastFotoCore.PushButtonCore
 
         protected bool isProgramsChanged;
 
-        private static InstallationUtility current => _current;
-
         protected InstallationUtility() { }
         
         public static void AssignImplementation(InstallationUtility implementation)
@@ -39,28 +37,28 @@ namespace FastFotoCore.PushButtonCore
 
         public static void CheckProgramsInstallation()
         {
-            current.DoCheckProgramsInstallation();
+            _current.DoCheckProgramsInstallation();
         }
         
         protected abstract void DoCheckProgramsInstallation();
 
         public static bool IsProgramInstalled(PushButtonProgram program, out string path)
         {
-            return current.DoIsProgramInstalled(program, out path);
+            return _current.DoIsProgramInstalled(program, out path);
         }
         
         protected abstract bool DoIsProgramInstalled(PushButtonProgram program, out string path);
         
         public static bool IsProgramInstalled(PushButtonProgram program)
         {
-            return current.DoIsProgramInstalled(program);
+            return _current.DoIsProgramInstalled(program);
         }
 
         protected abstract bool DoIsProgramInstalled(PushButtonProgram program);
 
         public static void LaunchProgram(PushButtonProgram program)
         {
-            current.DoLaunchProgram(program);
+            _current.DoLaunchProgram(program);
         }
 
         protected abstract void DoLaunchProgram(PushButtonProgram program);

@@ -49,7 +49,7 @@ namespace FastFotoCore.ScanJob
         /// Starts with an empty handler so it can be raised without a null check; the handler also
         /// serves as a lock object.
         /// </summary>
-        public event Action<String, String, int> eventPhotoProcessed = (fileDestEnhc, fileDestOrig, photoNumber) => { };
+        public event Action<String, String, int> eventPhotoProcessed = (fileDestOrig, fileDestEnhc, photoNumber) => { };
 
         public PhotoProcessor(string enhancementServiceFileName)
         {
@@ -245,11 +245,11 @@ namespace FastFotoCore.ScanJob
             {
                 if(!photoScan.Value.isPhotoFromDesktopApp)
                 {
-                    ProcessPhotoFromScanner(photoScan, out fileDstOrig, out fileDstEnhc);
+                    ProcessPhotoFromScanner(photoScan, out fileDstEnhc, out fileDstOrig);
                 }
                 else
                 {
-                    ProcessPhotoFromDesktopApp(photoScan, out fileDstOrig);
+                    ProcessPhotoFromDesktopApp(photoScan, out fileDstEnhc);
                 }
             }
             catch (Exception ex)
@@ -268,7 +268,7 @@ namespace FastFotoCore.ScanJob
                 // Locking the delegate serialises event calls coming from several worker threads.
                 lock (eventPhotoProcessed)
                 {
-                    eventPhotoProcessed(fileDstEnhc, fileDstOrig, photoScan.Value.photoNumber);
+                    eventPhotoProcessed(fileDstOrig, fileDstEnhc, photoScan.Value.photoNumber);
                 }
 
                 Log.Debug("photo_processor", "Process image ended: {0} (number={1} isBack={2})",
@@ -293,8 +293,8 @@ namespace FastFotoCore.ScanJob
             // The enhancement service is expected to write "<base>.jpg" and "<base>_a.jpg" next to
             // the source bitmap; a path without a dot would make Substring throw.
             var baseFileDst = fileSrc.Substring(0, dotIndex);
-            var fileDstOrig1 = baseFileDst + ".jpg";
-            var fileDstEnhc1 = baseFileDst + "_a.jpg";
+            var fileTempOrig = baseFileDst + ".jpg";
+            var fileTempEnhc = baseFileDst + ConfigConstant.postfixEnhancedWithExtension;
 
             // Perform enhancement
             var succeeded = _enhancementProvider.ProcessImage(photoScan.Value.bitmapPath,
@@ -321,9 +321,9 @@ namespace FastFotoCore.ScanJob
                 //original photo
                 try
                 {
-                    if (File.Exists(fileDstOrig1))
+                    if (File.Exists(fileTempOrig))
                     {
-                        using (FileStream fs = new FileStream(fileDstOrig1, FileMode.Open, FileAccess.ReadWrite))
+                        using (FileStream fs = new FileStream(fileTempOrig, FileMode.Open, FileAccess.ReadWrite))
                         {
                             MetaDataEditor.AddMetaInfo(fs, arrayTag, ConfigManager.dateTag, new FFMetaData() { isRedEyes = false, isBack = photoScan.Value.isBackScan, isAutoEnh = false, isColorRestorated = false, isScanned = true });
                             break;
@@ -342,9 +342,9 @@ namespace FastFotoCore.ScanJob
                 //enhanced photo
                 try
                 {
-                    if (File.Exists(fileDstEnhc1))
+                    if (File.Exists(fileTempEnhc))
                     {
-                        using (FileStream fs = new FileStream(fileDstEnhc1, FileMode.Open, FileAccess.ReadWrite))
+                        using (FileStream fs = new FileStream(fileTempEnhc, FileMode.Open, FileAccess.ReadWrite))
                         {
                             MetaDataEditor.AddMetaInfo(fs, arrayTag, ConfigManager.dateTag,
                                 new FFMetaData()
@@ -370,7 +370,7 @@ namespace FastFotoCore.ScanJob
             var exists = false;
             const int maxRetryCount = 100;
             ushort retryCount = 0;
-            var fileBackSuffix = photoScan.Value.isBackScan ? "_b.jpg" : ".jpg";
+            var fileBackSuffix = photoScan.Value.isBackScan ? ConfigConstant.postfixBacksideWithExtension : ConfigConstant.postfixOriginalWithExtension;
 
             int index;
             do
@@ -379,8 +379,8 @@ namespace FastFotoCore.ScanJob
                 var folderPath = EnsureFolderPath();
                 // Example: first number 41 and photoNumber 3 give index 44.
                 index = photoScan.Value.photoNumber + _firstPhotoNumber;
-                fileDstOrig = CombineFilePath(folderPath, ConfigManager.actualPhotoPrefixName, "", index) + fileBackSuffix;
-                fileDstEnhc = CombineFilePath(folderPath, ConfigManager.actualPhotoPrefixName, "_a", index) + fileBackSuffix;
+                fileDstOrig = CombineFilePath(folderPath, ConfigManager.actualPhotoPrefixName, ConfigConstant.postfixPhotoOriginal, index) + fileBackSuffix;
+                fileDstEnhc = CombineFilePath(folderPath, ConfigManager.actualPhotoPrefixName, ConfigConstant.postfixPhotoEnhanced, index) + fileBackSuffix;
 
                 exists = File.Exists(fileDstOrig) || File.Exists(fileDstEnhc);
                 if (exists)
@@ -419,14 +419,14 @@ namespace FastFotoCore.ScanJob
             try
             {
                 // Move files
-                if (!String.IsNullOrEmpty(fileDstOrig) && File.Exists(fileDstOrig1))
+                if (!String.IsNullOrEmpty(fileDstOrig) && File.Exists(fileTempOrig))
                 {
-                    File.Move(fileDstOrig1, fileDstOrig);
+                    File.Move(fileTempOrig, fileDstOrig);
                 }
 
-                if (!String.IsNullOrEmpty(fileDstEnhc) && File.Exists(fileDstEnhc1))
+                if (!String.IsNullOrEmpty(fileDstEnhc) && File.Exists(fileTempEnhc))
                 {
-                    File.Move(fileDstEnhc1, fileDstEnhc);
+                    File.Move(fileTempEnhc, fileDstEnhc);
                 }
             }
             catch (Exception ex)
@@ -461,7 +461,7 @@ namespace FastFotoCore.ScanJob
             var fileSrc = photoScan.Value.bitmapPath;
             var dotIndex = fileSrc.LastIndexOf(".");
             var baseFileDst = fileSrc.Substring(0, dotIndex);
-            enhcPhotoPath = baseFileDst + "_a.jpg";
+            enhcPhotoPath = baseFileDst + ConfigConstant.postfixEnhancedWithExtension;
 
             var isSucceeded = _enhancementProvider.ProcessImage(photoScan.Value.bitmapPath,
                                                                 photoScan.Value.isBackScan,

@@ -78,7 +78,6 @@ namespace FastFotoCore.ScanJob
 
         private ScanJob()
         {
-            _dictPhotoIdToFramesCount = new Dictionary<int, int>();
             _photoProcessor = new PhotoProcessor(ConfigConstant.enhancementServiceExecutablePath);
             _photoProcessor.eventPhotoProcessed += HandlePhotoProcessed;
             _viewScanProgress = UiManager.instance.GetView("scan_progress") as IProgressable;
@@ -526,14 +525,13 @@ namespace FastFotoCore.ScanJob
             List<string> resultDS = new List<string>();
 
             Protocols.TwainRequest controlMessage = default(Protocols.TwainRequest);
-            Protocols.TwainResponse resultMessage = new Protocols.TwainResponse();
 
             controlMessage.dg = TWAIN.DG.CONTROL;
             controlMessage.dat = TWAIN.DAT.IDENTITY;
             controlMessage.msg = TWAIN.MSG.GETFIRST;
             controlMessage.sz_memRef = null;
 
-            resultMessage = SendTwainMessage(controlMessage);
+            var resultMessage = SendTwainMessage(controlMessage);
             if (resultMessage.sts != TWAINCSToolkit.STS.SUCCESS)
             {
                 return false;
@@ -614,14 +612,13 @@ namespace FastFotoCore.ScanJob
             }
 
             Protocols.TwainRequest controlMessage = default(Protocols.TwainRequest);
-            Protocols.TwainResponse resultMessage = new Protocols.TwainResponse();
 
             controlMessage.dg = TWAIN.DG.CONTROL;
             controlMessage.dat = TWAIN.DAT.IDENTITY;
             controlMessage.msg = TWAIN.MSG.OPENDS;
             controlMessage.sz_memRef = _currentScanner;
 
-            resultMessage = SendTwainMessage(controlMessage);
+            var resultMessage = SendTwainMessage(controlMessage);
 
             if (resultMessage.sts != TWAINCSToolkit.STS.SUCCESS)
             {

@@ -61,7 +61,7 @@ namespace FastFotoCore.TransportClientServer
         /// </summary>
         public void SendMessageAsync<T>(T message, int inheritedId = 0) where T : struct
         {
-            WriteMessageToThread(message, inheritedId);
+            WriteMessageToStream(message, inheritedId);
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace FastFotoCore.TransportClientServer
         /// </summary>
         public void SendMessageSync<T>(T message, Action<Object> handler, int inheritedId = 0) where T : struct
         {
-            int messageId = WriteMessageToThread(message, inheritedId);
+            int messageId = WriteMessageToStream(message, inheritedId);
             WaitAndProcessMessageResponse(messageId, handler);
         }
 
@@ -116,14 +116,12 @@ namespace FastFotoCore.TransportClientServer
         {
             var message = System.Text.Encoding.UTF8.GetString(bytes);
 
-            TransportMessage result;
             // The binder limits $type values to protocol and basic types. A frame naming any other
             // type fails deserialisation, which the read loop treats as a lost connection.
-            result = (TransportMessage)JsonConvert.DeserializeObject(message, new JsonSerializerSettings() { Formatting = Formatting.None, TypeNameHandling = TypeNameHandling.Auto, SerializationBinder = new ProtocolSerializationBinder() });
-            return result;
+            return (TransportMessage)JsonConvert.DeserializeObject(message, new JsonSerializerSettings() { Formatting = Formatting.None, TypeNameHandling = TypeNameHandling.Auto, SerializationBinder = new ProtocolSerializationBinder() });
         }
 
-        private int WriteMessageToThread<T>(T message, int inheritedId = 0) where T : struct
+        private int WriteMessageToStream<T>(T message, int inheritedId = 0) where T : struct
         {
             int messageId;
             lock (_writeMessageSyncObject)
@@ -137,7 +135,7 @@ namespace FastFotoCore.TransportClientServer
                     messageId = inheritedId;
                 var transportMessage = new TransportMessage(message, messageId);
                 byte[] messageBytes = SerializeMessage(transportMessage);
-                WriteToThread(messageBytes);
+                WriteToStream(messageBytes);
             }
             return messageId;
         }
@@ -273,7 +271,7 @@ namespace FastFotoCore.TransportClientServer
         /// Write errors disconnect instead of throwing, so a send can fail without the caller
         /// knowing.
         /// </summary>
-        private void WriteToThread(byte[] msg)
+        private void WriteToStream(byte[] msg)
         {
             try
             {

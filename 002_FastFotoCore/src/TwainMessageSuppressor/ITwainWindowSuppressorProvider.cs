@@ -9,6 +9,6 @@ namespace FastFotoCore.TwainMessageSuppressor
     {
         bool shouldSuppress { get; set; }
 
-        Action onWindowSupressed { get; set; }
+        Action onWindowSuppressed { get; set; }
     }
 }

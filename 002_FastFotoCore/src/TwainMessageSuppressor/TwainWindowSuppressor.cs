@@ -27,10 +27,10 @@ namespace FastFotoCore.TwainMessageSuppressor
             _suppressorProvider = suppressorProvider;
             // Subscribes on every Init call. Re-initialising with the same provider raises
             // onWindowSuppressed once per subscription.
-            _suppressorProvider.onWindowSupressed += OnWindowSupressed;
+            _suppressorProvider.onWindowSuppressed += OnWindowSuppressed;
         }
 
-        private static void OnWindowSupressed()
+        private static void OnWindowSuppressed()
         {
             if (onWindowSuppressed != null)
                 onWindowSuppressed();

@@ -95,8 +95,7 @@ namespace FastFotoCore.Ui
 
         public IView GetView(string viewName)
         {
-            var view = _uiFactory.GetView(viewName);
-            return view;
+            return _uiFactory.GetView(viewName);
         }
 
         /// <summary>

@@ -84,7 +84,7 @@ namespace FastFotoCore.Utils
         {
             // The threshold is 2 GiB (2^31 bytes) and the comparison is strict, so exactly 2 GiB
             // counts as not enough.
-            return GetAvailableFreeSpaceOnSystemDisk() > 2147483648L;
+            return GetAvailableFreeSpaceOnSystemDisk() > ConfigConstant.minFreeDriveSpaceRequired;
         }
 
         public static long GetAvailableFreeSpaceOnSystemDisk()
@@ -120,17 +120,17 @@ namespace FastFotoCore.Utils
 
         public static bool IsPhotoOriginal(string pathToPhoto)
         {
-            return DoesPhotoHavePostfix(pathToPhoto, "");
+            return DoesPhotoHavePostfix(pathToPhoto, ConfigConstant.postfixPhotoOriginal);
         }
 
         public static bool IsPhotoEnhanced(string pathToPhoto)
         {
-            return DoesPhotoHavePostfix(pathToPhoto, "_a");
+            return DoesPhotoHavePostfix(pathToPhoto, ConfigConstant.postfixPhotoEnhanced);
         }
 
         public static bool IsPhotoBackside(string pathToPhoto)
         {
-            return DoesPhotoHavePostfix(pathToPhoto, "_b");
+            return DoesPhotoHavePostfix(pathToPhoto, ConfigConstant.postfixPhotoBackside);
         }
 
         /// <summary>
@@ -142,8 +142,7 @@ namespace FastFotoCore.Utils
         private static bool DoesPhotoHavePostfix(string pathToPhoto, string postfix)
         {
             var regex = new Regex($@"_?\d{{4,}}{postfix}\.jpe?g$", RegexOptions.RightToLeft);
-            var match = regex.Match(pathToPhoto);
-            return match.Success;
+            return regex.Match(pathToPhoto).Success;
         }
     }
 }

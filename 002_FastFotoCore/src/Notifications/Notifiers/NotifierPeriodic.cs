@@ -66,19 +66,19 @@ namespace FastFotoCore.Notifications.Notifiers
                 // A notifier that has never been shown fires as soon as its main condition holds,
                 // without waiting a period.
                 bool shouldShow = lastTimeNotificationWasShown == null;
-                string s = shouldShow ? "Notification will be shown for the first time." : string.Empty;
+                string logMessage = shouldShow ? "Notification will be shown for the first time." : string.Empty;
 
                 if (!shouldShow)
                 {
                     // Example: last shown on day 0 with a 10-week period gives 0 + 70 days, so the
                     // next reminder is due on day 70.
                     DateTime timeNotificationShouldBeShown = lastTimeNotificationWasShown.Value.AddDays(GetPeriodLengthInWeeks() * _daysInWeek);
-                    s += string.Format("Time notification should be shown at: {0}; now: {1}. ", timeNotificationShouldBeShown, DateTime.Now);
+                    logMessage += string.Format("Time notification should be shown at: {0}; now: {1}. ", timeNotificationShouldBeShown, DateTime.Now);
                     shouldShow = DateTime.Now.CompareTo(timeNotificationShouldBeShown) >= 0;
-                    s += string.Format("Should notify? {0}", (shouldShow ? "Yes." : "No."));
+                    logMessage += string.Format("Should notify? {0}", (shouldShow ? "Yes." : "No."));
                 }
 
-                Log.Debug("notifications", s);
+                Log.Debug("notifications", logMessage);
 
                 if (shouldShow)
                 {

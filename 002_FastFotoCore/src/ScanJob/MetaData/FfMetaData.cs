@@ -21,9 +21,7 @@ namespace FastFotoCore.ScanJob.MetaData
         /// </summary>
         public string GetSerializedValue()
         {
-            byte value = 0;
-
-            value = (byte)((Convert.ToInt64(isRedEyes) << 4) + (Convert.ToInt64(isAutoEnh) << 3) + (Convert.ToInt64(isColorRestorated) << 2) +
+            byte value = (byte)((Convert.ToInt64(isRedEyes) << 4) + (Convert.ToInt64(isAutoEnh) << 3) + (Convert.ToInt64(isColorRestorated) << 2) +
                            (Convert.ToInt64(isScanned) << 1) + Convert.ToInt64(isBack));
 
             return $"{value:x2}";

@@ -66,8 +66,7 @@ namespace FastFotoCore.ScanJob.MetaData
 
                 stream.Read(data, 0, (int)dataLength);
 
-                string dataStr = System.Text.Encoding.ASCII.GetString(data);
-                headers.Add(dataStr);
+                headers.Add(System.Text.Encoding.ASCII.GetString(data));
             }
 
             return headers;
@@ -173,7 +172,7 @@ namespace FastFotoCore.ScanJob.MetaData
 
             if (sectionPosition > 0)
             {
-                // save the reminder of the data stream
+                // save the remainder of the data stream
                 byte[] buf = new byte[stream.Length - sectionPosition];
                 stream.Seek(sectionPosition, SeekOrigin.Begin);
                 stream.Read(buf, 0, (int)(stream.Length - sectionPosition));
@@ -267,8 +266,8 @@ namespace FastFotoCore.ScanJob.MetaData
                 }
                 else
                 {
-                    var sectionLenth = ReadSectionLength(stream);
-                    var offset = sectionLenth - 2;//two bytes for length
+                    var sectionLength = ReadSectionLength(stream);
+                    var offset = sectionLength - 2;//two bytes for length
                     stream.Seek(offset, SeekOrigin.Current);//skip section
                 }                
             }
@@ -297,8 +296,7 @@ namespace FastFotoCore.ScanJob.MetaData
                 Array.Reverse(length);
             }
 
-            long dataLength = BitConverter.ToUInt16(length, 0);
-            return dataLength;
+            return BitConverter.ToUInt16(length, 0);
         }
 
         /// <summary>
