@@ -63,7 +63,7 @@ namespace FastFotoCore.Config
                 var defaultPhotoLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "FastFoto");
                 // The folder is created on every read. A failure is only logged, and the path is
                 // returned even if it does not exist.
-                var pathValue            = TryGetValue("path_to_save_photo", defaultPhotoLocation);
+                var pathValue            = TryGetValue(ConfigKey.pathToSavePhoto, defaultPhotoLocation);
 
                 try
                 {
@@ -101,8 +101,8 @@ namespace FastFotoCore.Config
 
         public static string language
         {
-            get { return TryGetValue("language", LocalizationManager.defaultLanguage); }
-            set { SetValue("language", value, true); }
+            get { return TryGetValue(ConfigKey.language, LocalizationManager.defaultLanguage); }
+            set { SetValue(ConfigKey.language, value, true); }
         }
 
         public static string languageAbbreviation
@@ -116,20 +116,20 @@ namespace FastFotoCore.Config
 
         public static bool isAutoEnhance
         {
-            get { return TryGetValue("auto_enchance", true); }
-            set { SetValue("auto_enchance", value); }
+            get { return TryGetValue(ConfigKey.isAutoEnchance, true); }
+            set { SetValue(ConfigKey.isAutoEnchance, value); }
         }
 
         public static bool shouldRestoreFadedColor
         {
-            get { return TryGetValue("should_restore_faded_color", false); }
-            set { SetValue("should_restore_faded_color", value); }
+            get { return TryGetValue(ConfigKey.shouldRestoreFadedColor, false); }
+            set { SetValue(ConfigKey.shouldRestoreFadedColor, value); }
         }
 
         public static bool shouldRemoveRedEyes
         {
-            get { return TryGetValue("should_remove_red_eyes", false); }
-            set { SetValue("should_remove_red_eyes", value); }
+            get { return TryGetValue(ConfigKey.shouldRemoveRedEyes, false); }
+            set { SetValue(ConfigKey.shouldRemoveRedEyes, value); }
         }
 
         public static bool hasEnchancement
@@ -146,14 +146,14 @@ namespace FastFotoCore.Config
 
         public static bool shouldScanInHighResolution
         {
-            get { return TryGetValue("should_scan_high_resolution", false); }
-            set { SetValue("should_scan_high_resolution", value); }
+            get { return TryGetValue(ConfigKey.shouldScanInHighResolution, false); }
+            set { SetValue(ConfigKey.shouldScanInHighResolution, value); }
         }
 
         public static bool shouldScanPhotoBack
         {
-            get { return TryGetValue("should_scan_photo_back", false); }
-            set { SetValue("should_scan_photo_back", value); }
+            get { return TryGetValue(ConfigKey.shouldScanPhotoBack, false); }
+            set { SetValue(ConfigKey.shouldScanPhotoBack, value); }
         }
 
         public static bool shouldReduceWhiteStreaks
@@ -164,15 +164,15 @@ namespace FastFotoCore.Config
 
         public static bool shouldApplyEnchancementsToOriginal
         {
-            get { return TryGetValue("apply_enchancements_to_original", false); }
-            set { SetValue("apply_enchancements_to_original", value); }
+            get { return TryGetValue(ConfigKey.shouldApplyEnchancementsToOriginal, false); }
+            set { SetValue(ConfigKey.shouldApplyEnchancementsToOriginal, value); }
         }
 
         public static ScanSensitivity blankPageRemovalScanSensitivity
         {
             get
             {
-                var valueAsString  = TryGetValue("blank_page_removal_sensitivity", _defaultScanSensitivity.ToString());
+                var valueAsString  = TryGetValue(ConfigKey.blankPageRemovalSensitivity, _defaultScanSensitivity.ToString());
                 var outValue = _defaultScanSensitivity;
                 // Enum.TryParse overwrites the out variable, so an unparsable stored string yields
                 // the enum's zero value rather than the default.
@@ -181,14 +181,14 @@ namespace FastFotoCore.Config
             }
             set
             {
-                SetValue("blank_page_removal_sensitivity", value.ToString());
+                SetValue(ConfigKey.blankPageRemovalSensitivity, value.ToString());
             }
         }
 
         public static string currentPhotoViewer
         {
-            get { return TryGetValue("current_photo_viewer", PhotoViewersConductor.GetDefaultViewerName()); }
-            set { SetValue("current_photo_viewer", value, false); }
+            get { return TryGetValue(ConfigKey.currentPhotoViewer, PhotoViewersConductor.GetDefaultViewerName()); }
+            set { SetValue(ConfigKey.currentPhotoViewer, value, false); }
         }
 
         public static bool TrySetPathToSavePhoto(string path)
@@ -199,7 +199,7 @@ namespace FastFotoCore.Config
             if (isSettedSuccessfully)
             {
                 Log.Debug("config", "Setuping new path to save photos: {0}", path);
-                SetValue("path_to_save_photo", path);
+                SetValue(ConfigKey.pathToSavePhoto, path);
 
                 if (!Directory.Exists(actualPathToSavePhoto))
                 {
@@ -458,20 +458,20 @@ namespace FastFotoCore.Config
 
         public static bool shouldSavePhotosToApplePhotos
         {
-            get { return TryGetValue("should_save_photos_to_apple_photos", false); }
-            set { SetValue("should_save_photos_to_apple_photos", value, false); }
+            get { return TryGetValue(ConfigKey.shouldSavePhotosToApplePhotos, false); }
+            set { SetValue(ConfigKey.shouldSavePhotosToApplePhotos, value, false); }
         }
 
         public static int prevUsedMacOsVersion
         {
-            get { return TryGetValue("mac_os_version", 0); }
-            set { SetValue("mac_os_version", value, false); }
+            get { return TryGetValue(ConfigKey.macOsVersion, 0); }
+            set { SetValue(ConfigKey.macOsVersion, value, false); }
         }
 
         public static bool wasNotificationReinstallShown
         {
-            get { return TryGetValue("was_notification_reinstall_shown", false); }
-            set { SetValue("was_notification_reinstall_shown", value, false); }
+            get { return TryGetValue(ConfigKey.wasNotificationReinstallShown, false); }
+            set { SetValue(ConfigKey.wasNotificationReinstallShown, value, false); }
         }
 
         #endregion
@@ -479,15 +479,15 @@ namespace FastFotoCore.Config
         #region Photo prefix related stuff
         public static bool shouldShowViewNameFile
         {
-            get { return TryGetValue("should_show_view_name_file", true); }
-            set { SetValue("should_show_view_name_file", value, false); }
+            get { return TryGetValue(ConfigKey.shouldShowViewNameFile, true); }
+            set { SetValue(ConfigKey.shouldShowViewNameFile, value, false); }
         }
 
         public static string defaultPhotoPrefixName
         {
             get {
 
-                var value = TryGetValue("photo_prefix_name", "FastFoto");
+                var value = TryGetValue(ConfigKey.photoPrefixName, "FastFoto");
 
                 // A stored value that is too long or holds ":", "/" or "\\" is cleaned and written
                 // back through the setter, so a hand-edited file heals itself on the first read.
@@ -517,7 +517,7 @@ namespace FastFotoCore.Config
                     logLine += string.Format(". After validating value is: {0}", result);
 
                 Log.Debug("config", logLine);
-                SetValue("photo_prefix_name", result);
+                SetValue(ConfigKey.photoPrefixName, result);
             }
         }
 
@@ -558,7 +558,7 @@ namespace FastFotoCore.Config
 
         public static string photoPrefixSubject
         {
-            get { return TryGetValue("photo_prefix_subject", ""); }
+            get { return TryGetValue(ConfigKey.photoPrefixSubject, ""); }
             set
             {
                 var logLine = string.Format("Setuping new photo prefix subject: {0}", value);
@@ -570,36 +570,36 @@ namespace FastFotoCore.Config
                     logLine += string.Format(". After validating value is: {0}", result);
 
                 Log.Debug("config", logLine);
-                SetValue("photo_prefix_subject", result);
+                SetValue(ConfigKey.photoPrefixSubject, result);
             }
         }
 
         public static string[] photoPrefixCustomSubjects
         {
-            get { return TryGetArray("photo_prefix_custom_subjects", new string[0]); }
+            get { return TryGetArray(ConfigKey.photoPrefixCustomSubjects, new string[0]); }
         }
 
         public static string photoPrefixYear
         {
-            get { return TryGetValue("photo_prefix_year", string.Empty); }
+            get { return TryGetValue(ConfigKey.photoPrefixYear, string.Empty); }
             set
             {
-                SetValue("photo_prefix_year", value, false);
+                SetValue(ConfigKey.photoPrefixYear, value, false);
                 RecalculateDateTag();
             }
         }
 
         public static string[] photoPrefixCustomYears
         {
-            get { return TryGetArray("photo_prefix_custom_years", new string[0]); }
+            get { return TryGetArray(ConfigKey.photoPrefixCustomYears, new string[0]); }
         }
 
         public static string photoPrefixMonth
         {
-            get { return TryGetValue("photo_prefix_month", string.Empty); }
+            get { return TryGetValue(ConfigKey.photoPrefixMonth, string.Empty); }
             set
             {
-                SetValue("photo_prefix_month", value, false);
+                SetValue(ConfigKey.photoPrefixMonth, value, false);
                 RecalculateDateTag();
             }
         }
@@ -610,14 +610,14 @@ namespace FastFotoCore.Config
             {
                 var result = new List<KeyValuePair<string, Int32>>(ConfigConstant.maxCountSavedFilePrefixNames);
 
-                var jArr = (JArray)_configJson.SelectToken("saved_file_prefix_names");
+                var jArr = (JArray)_configJson.SelectToken(ConfigKey.savedFilePrefixNames);
                 if (jArr != null)
                 {
                     result = jArr.ToObject<List<KeyValuePair<string, Int32>>>();
                 }
                 else
                 {
-                    SetValue("saved_file_prefix_names", result, false);
+                    SetValue(ConfigKey.savedFilePrefixNames, result, false);
                 }
 
                 return result;
@@ -631,16 +631,16 @@ namespace FastFotoCore.Config
                 DateTime result;
                 // date_tag is written with ToShortDateString and read with TryParse, both in the
                 // current culture. The literal "none" fails to parse and means no tag.
-                if (!DateTime.TryParse(TryGetValue("date_tag", "none"), out result))
+                if (!DateTime.TryParse(TryGetValue(ConfigKey.dateTag, "none"), out result))
                     return null;
                 return result;
             }
             set
             {
                 if (value == null)
-                    SetValue("date_tag", "none");
+                    SetValue(ConfigKey.dateTag, "none");
                 else
-                    SetValue("date_tag", value.Value.ToShortDateString());
+                    SetValue(ConfigKey.dateTag, value.Value.ToShortDateString());
             }
         }
 
@@ -660,8 +660,8 @@ namespace FastFotoCore.Config
 
         public static bool shouldCreateCustomSubfolder
         {
-            get { return TryGetValue("should_create_custom_subfolder", true); }
-            set { SetValue("should_create_custom_subfolder", value); }
+            get { return TryGetValue(ConfigKey.shouldCreateCustomSubfolder, true); }
+            set { SetValue(ConfigKey.shouldCreateCustomSubfolder, value); }
         }
 
         public static string filenameExample
@@ -719,7 +719,7 @@ namespace FastFotoCore.Config
         {
             var yearsList = photoPrefixCustomYears.ToList();
             yearsList.Add(year);
-            SetValue("photo_prefix_custom_years", yearsList.ToArray(), false);
+            SetValue(ConfigKey.photoPrefixCustomYears, yearsList.ToArray(), false);
         }
 
         public static void SavePhotoPrefixCustomSubject(string subject)
@@ -733,7 +733,7 @@ namespace FastFotoCore.Config
                 subjectsList.RemoveAt(ConfigConstant.maxCountSavedFilenameSubjects);
             }
 
-            SetValue("photo_prefix_custom_subjects", subjectsList.ToArray(), false);
+            SetValue(ConfigKey.photoPrefixCustomSubjects, subjectsList.ToArray(), false);
         }
 
 
@@ -757,7 +757,7 @@ namespace FastFotoCore.Config
                 savedList[index] = new KeyValuePair<string, Int32>(prefix, count);
             }
 
-            SetValue("saved_file_prefix_names", savedList, false);
+            SetValue(ConfigKey.savedFilePrefixNames, savedList, false);
         }
 
         public static int GetFilePrefixLastNumber(String prefix)
@@ -821,15 +821,15 @@ namespace FastFotoCore.Config
 
         public static bool isConfigurationCompleted
         {
-            get { return TryGetValue("is_configuration_completed", false); }
-            set { SetValue("is_configuration_completed", value); }
+            get { return TryGetValue(ConfigKey.isConfigurationCompleted, false); }
+            set { SetValue(ConfigKey.isConfigurationCompleted, value); }
         }
 
         public static PushButtonProgram bindedPushButtonProgram
         {
             get
             {
-                var valueAsString = TryGetValue("binded_push_button_program", _defaultPushButtonProgram.ToString());
+                var valueAsString = TryGetValue(ConfigKey.bindedPushButtonProgram, _defaultPushButtonProgram.ToString());
                 var outValue = _defaultPushButtonProgram;
                 Enum.TryParse(valueAsString, out outValue);
                 return outValue;
@@ -841,7 +841,7 @@ namespace FastFotoCore.Config
                 if (value != bindedPushButtonProgram)
                 {
                     ErrorMessageDialog.ErrorMessageDialog.Show(string.Format(LocalizationManager.GetLocalizedString("scan_button_confirmation"), GetNameForPushButtonProgram(value)));
-                    SetValue("binded_push_button_program", value.ToString());
+                    SetValue(ConfigKey.bindedPushButtonProgram, value.ToString());
                 }
             }
         }
@@ -873,17 +873,17 @@ namespace FastFotoCore.Config
                 var defaultDateTime = DateTime.Now;
                 // Stored in invariant culture so the value reads back the same whatever the user's
                 // regional settings. If parsing fails, TryParse leaves DateTime.MinValue.
-                DateTime.TryParse(TryGetValue("installation_time", DateTime.Now.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture, DateTimeStyles.None, out defaultDateTime);
+                DateTime.TryParse(TryGetValue(ConfigKey.installationTime, DateTime.Now.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture, DateTimeStyles.None, out defaultDateTime);
                 return defaultDateTime;
             }
         }
 
-        public static int socketPort { set { SetValue("socket_port", value); } }
+        public static int socketPort { set { SetValue(ConfigKey.socketPort, value); } }
 
         public static Int32 scannedPhotosCount
         {
-            get { return TryGetValue("scanned_photos_count", 0); }
-            set { SetValue("scanned_photos_count", value); }
+            get { return TryGetValue(ConfigKey.scannedPhotosCount, 0); }
+            set { SetValue(ConfigKey.scannedPhotosCount, value); }
         }
 
         public static DateTime? timeStartScanning
@@ -891,7 +891,7 @@ namespace FastFotoCore.Config
             get
             {
                 DateTime result;
-                if (!DateTime.TryParse(TryGetValue("start_scanning_time", "none"), CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
+                if (!DateTime.TryParse(TryGetValue(ConfigKey.timeStartScanning, "none"), CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
                     return null;
                 return result;
             }
@@ -900,7 +900,7 @@ namespace FastFotoCore.Config
                 var valueAsString = value.HasValue ? value.Value.ToString(CultureInfo.InvariantCulture) : "none";
                 // Kept in the restore point so that undoing settings does not reset the scan start
                 // time.
-                SetValue("start_scanning_time", valueAsString, false, true);
+                SetValue(ConfigKey.timeStartScanning, valueAsString, false, true);
             }
         }
 
@@ -936,9 +936,9 @@ namespace FastFotoCore.Config
         {
             // Only the first call records a time, so later launches keep the original installation
             // time.
-            if (!HasKey("installation_time"))
+            if (!HasKey(ConfigKey.installationTime))
             {
-                SetValue("installation_time", DateTime.Now.ToString(CultureInfo.InvariantCulture));
+                SetValue(ConfigKey.installationTime, DateTime.Now.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -948,7 +948,7 @@ namespace FastFotoCore.Config
             port = 0;
             try
             {
-                port = TryGetValue("socket_port", 13300);
+                port = TryGetValue(ConfigKey.socketPort, 13300);
                 isRead = true;
             }
             catch (Exception e)
@@ -964,25 +964,25 @@ namespace FastFotoCore.Config
 
         public static bool shouldDropboxSynchronizeOriginal
         {
-            get { return TryGetValue("should_dropbox_synchronize_original", false); }
+            get { return TryGetValue(ConfigKey.shouldDropboxSynchronizeOriginal, false); }
             set { SetShouldDropboxSynchronizeOriginal(value); }
         }
 
         public static bool shouldDropboxSynchronizeEnchancement
         {
-            get { return TryGetValue("should_dropbox_synchronize_enchancement", true); }
+            get { return TryGetValue(ConfigKey.shouldDropboxSynchronizeEnchancement, true); }
             set { SetShouldDropboxSynchronizeEnchancement(value); }
         }
 
         public static bool shouldDropboxSynchronizeBacksides
         {
-            get { return TryGetValue("should_dropbox_synchronize_backsides", false); }
+            get { return TryGetValue(ConfigKey.shouldDropboxSynchronizeBacksides, false); }
             set { SetShouldDropboxSynchronizeBacksides(value); }
         }
 
         public static bool shouldImportAutomaticallyDropbox
         {
-            get { return TryGetValue("should_import_automatically_dropbox", true); }
+            get { return TryGetValue(ConfigKey.shouldImportAutomaticallyDropbox, true); }
             set { SetShouldImportAutomaticallyDropbox(value); }
         }
         #endregion
@@ -990,44 +990,44 @@ namespace FastFotoCore.Config
 
         public static bool isGoogleDriveConfigured
         {
-            get { return TryGetValue("is_google_drive_configured", false); }
-            set { SetValue("is_google_drive_configured", value, true, true); }
+            get { return TryGetValue(ConfigKey.isGoogleDriveConfigured, false); }
+            set { SetValue(ConfigKey.isGoogleDriveConfigured, value, true, true); }
         }
 
         public static bool isDropboxConfigured
         {
-            get { return TryGetValue("is_dropbox_configured", false); }
-            set { SetValue("is_dropbox_configured", value, true, true); }
+            get { return TryGetValue(ConfigKey.isDropboxConfigured, false); }
+            set { SetValue(ConfigKey.isDropboxConfigured, value, true, true); }
         }
 
         public static bool shouldGoogleDriveSynchronizeOriginal
         {
-            get { return TryGetValue("should_google_drive_synchronize_original", false); }
+            get { return TryGetValue(ConfigKey.shouldGoogleDriveSynchronizeOriginal, false); }
             set { SetShouldGoogleDriveSynchronizeOriginal(value); }
         }
 
         public static bool shouldGoogleDriveSynchronizeEnchancement
         {
-            get { return TryGetValue("should_google_drive_synchronize_enchancement", true); }
+            get { return TryGetValue(ConfigKey.shouldGoogleDriveSynchronizeEnchancement, true); }
             set { SetShouldGoogleDriveSynchronizeEnchancement(value); }
         }
 
         public static bool shouldGoogleDriveSynchronizeBacksides
         {
-            get { return TryGetValue("should_google_drive_synchronize_backsides", false); }
+            get { return TryGetValue(ConfigKey.shouldGoogleDriveSynchronizeBacksides, false); }
             set { SetShouldGoogleDriveSynchronizeBacksides(value); }
         }
 
         public static bool shouldImportAutomaticallyGoogleDrive
         {
-            get { return TryGetValue("should_import_automatically_google_drive", true); }
+            get { return TryGetValue(ConfigKey.shouldImportAutomaticallyGoogleDrive, true); }
             set { SetShouldImportAutomaticallyGoogleDrive(value); }
         }
 
         public static string googleDriveFastFotoFolderId
         {
-            get { return TryGetValue("google_drive_fast_foto_folder_id", String.Empty); }
-            set { SetValue("google_drive_fast_foto_folder_id", value, false, true); }
+            get { return TryGetValue(ConfigKey.googleDriveFastFotoFolderId, String.Empty); }
+            set { SetValue(ConfigKey.googleDriveFastFotoFolderId, value, false, true); }
         }
 
         /// <summary>
@@ -1056,18 +1056,18 @@ namespace FastFotoCore.Config
                 // Reading an expired token also clears the stored token, so callers never get a
                 // stale one, and the getter returns an empty string.
                 if (!isGoogleDriveAccessTokenExpired)
-                    accessToken = TryGetValue("google_drive_access_token", String.Empty);
+                    accessToken = TryGetValue(ConfigKey.googleDriveAccessToken, String.Empty);
                 else
                     googleDriveAccessToken = String.Empty;
                 return accessToken;
             }
-            set { SetValue("google_drive_access_token", value, false, true); }
+            set { SetValue(ConfigKey.googleDriveAccessToken, value, false, true); }
         }
 
         public static string googleDriveRefreshToken
         {
-            get { return TryGetValue("google_drive_refresh_token", String.Empty); }
-            set { SetValue("google_drive_refresh_token", value, false, true); }
+            get { return TryGetValue(ConfigKey.googleDriveRefreshToken, String.Empty); }
+            set { SetValue(ConfigKey.googleDriveRefreshToken, value, false, true); }
         }
 
         public static bool isGoogleDriveAccessTokenExpired
@@ -1082,14 +1082,14 @@ namespace FastFotoCore.Config
             get
             {
                 DateTime result;
-                if (!DateTime.TryParse(TryGetValue("time_google_drive_access_token_expires", "none"), CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
+                if (!DateTime.TryParse(TryGetValue(ConfigKey.timeGoogleDriveAccessTokenExpires, "none"), CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
                     return null;
                 return result;
             }
             set
             {
                 var valueAsString = value.HasValue ? value.Value.ToString(CultureInfo.InvariantCulture) : "none";
-                SetValue("time_google_drive_access_token_expires", valueAsString, false, true);
+                SetValue(ConfigKey.timeGoogleDriveAccessTokenExpires, valueAsString, false, true);
             }
         }
         #endregion
@@ -1100,12 +1100,12 @@ namespace FastFotoCore.Config
             {
                 var accessToken = String.Empty;
                 if (!isFacebookAccessTokenExpired)
-                    accessToken = TryGetValue("facebook_access_token", String.Empty);
+                    accessToken = TryGetValue(ConfigKey.facebookAccessToken, String.Empty);
                 else
                     facebookAccessToken = String.Empty;
                 return accessToken;
             }
-            set { SetValue("facebook_access_token", value, false, false); }
+            set { SetValue(ConfigKey.facebookAccessToken, value, false, false); }
         }
 
         public static bool isFacebookAccessTokenExpired
@@ -1118,14 +1118,14 @@ namespace FastFotoCore.Config
             get
             {
                 DateTime result;
-                if (!DateTime.TryParse(TryGetValue("time_facebook_access_token_expires", "none"), CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
+                if (!DateTime.TryParse(TryGetValue(ConfigKey.timeFacebookAccessTokenExpires, "none"), CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
                     return null;
                 return result;
             }
             set
             {
                 var valueAsString = !value.HasValue ? "none" : value.Value.ToString(CultureInfo.InvariantCulture);
-                SetValue("time_facebook_access_token_expires", valueAsString);
+                SetValue(ConfigKey.timeFacebookAccessTokenExpires, valueAsString);
             }
         }
 
@@ -1152,42 +1152,42 @@ namespace FastFotoCore.Config
         #region cloud services setters
         private static void SetShouldDropboxSynchronizeOriginal(bool value, bool shouldSaveToRestorationPoint = false)
         {
-            SetValue("should_dropbox_synchronize_original", value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
+            SetValue(ConfigKey.shouldDropboxSynchronizeOriginal, value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
         }
 
         private static void SetShouldDropboxSynchronizeEnchancement(bool value, bool shouldSaveToRestorationPoint = false)
         {
-            SetValue("should_dropbox_synchronize_enchancement", value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
+            SetValue(ConfigKey.shouldDropboxSynchronizeEnchancement, value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
         }
 
         private static void SetShouldDropboxSynchronizeBacksides(bool value, bool shouldSaveToRestorationPoint = false)
         {
-            SetValue("should_dropbox_synchronize_backsides", value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
+            SetValue(ConfigKey.shouldDropboxSynchronizeBacksides, value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
         }
 
         private static void SetShouldImportAutomaticallyDropbox(bool value, bool shouldSaveToRestorationPoint = false)
         {
-            SetValue("should_import_automatically_dropbox", value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
+            SetValue(ConfigKey.shouldImportAutomaticallyDropbox, value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
         }
 
         private static void SetShouldGoogleDriveSynchronizeOriginal(bool value, bool shouldSaveToRestorationPoint = false)
         {
-            SetValue("should_google_drive_synchronize_original", value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
+            SetValue(ConfigKey.shouldGoogleDriveSynchronizeOriginal, value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
         }
 
         private static void SetShouldGoogleDriveSynchronizeEnchancement(bool value, bool shouldSaveToRestorationPoint = false)
         {
-            SetValue("should_google_drive_synchronize_enchancement", value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
+            SetValue(ConfigKey.shouldGoogleDriveSynchronizeEnchancement, value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
         }
 
         private static void SetShouldGoogleDriveSynchronizeBacksides(bool value, bool shouldSaveToRestorationPoint = false)
         {
-            SetValue("should_google_drive_synchronize_backsides", value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
+            SetValue(ConfigKey.shouldGoogleDriveSynchronizeBacksides, value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
         }
 
         private static void SetShouldImportAutomaticallyGoogleDrive(bool value, bool shouldSaveToRestorationPoint = false)
         {
-            SetValue("should_import_automatically_google_drive", value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
+            SetValue(ConfigKey.shouldImportAutomaticallyGoogleDrive, value, shouldSaveToRestorationPoint: shouldSaveToRestorationPoint);
         }
 
         #endregion
