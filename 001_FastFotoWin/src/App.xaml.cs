@@ -36,20 +36,20 @@ namespace FastFotoWin
             GoogleDriveUtility.Init(notificationProvider);
             ConfigManager.TrySaveInstallationTime();
 
-            TrayIcon.eventOnClick += () => UiManager.instance.ShowWindow("window_tray_menu");
-            TrayIcon.eventOnDoubleClick += () => UiManager.instance.ShowWindow("window_main");
+            TrayIcon.eventOnClick += () => UiManager.instance.ShowWindow(UiWindowName.windowTrayMenu);
+            TrayIcon.eventOnDoubleClick += () => UiManager.instance.ShowWindow(UiWindowName.windowMain);
             TrayIcon.eventOnClickStart += LaunchUtility.StartScan;
             TrayIcon.eventOnClickExit += Shutdown;
 
             if (!ConfigManager.isConfigurationCompleted)
             {
-                UiManager.instance.ShowView("detect_scanner", "window_setup", _shouldStartScanAutomatically);
-                UiManager.instance.ShowWindow("window_setup");
+                UiManager.instance.ShowView(UiViewName.viewSetupDetectScanner, UiWindowName.windowSetup, _shouldStartScanAutomatically);
+                UiManager.instance.ShowWindow(UiWindowName.windowSetup);
             }
             else if (_shouldStartScanAutomatically)
                 LaunchUtility.StartScan();
             else
-                UiManager.instance.ShowWindow("window_main");
+                UiManager.instance.ShowWindow(UiWindowName.windowMain);
         }
     }
 }

@@ -235,7 +235,7 @@ namespace FastFotoWin
                     }
                     else
                     {
-                        UiManager.instance.ShowWindow("window_setup");
+                        UiManager.instance.ShowWindow(UiWindowName.windowSetup);
                     }
                 }
                 else
@@ -248,7 +248,7 @@ namespace FastFotoWin
                 // The main window is not shown while configuration is incomplete or the scan
                 // window is open.
                 if (ConfigManager.isConfigurationCompleted
-                    && !(((WindowScan)UiManager.instance.GetWindow("window_scan")).isShown)) UiManager.instance.ShowWindow("window_main");
+                    && !(((WindowScan)UiManager.instance.GetWindow(UiWindowName.windowScan)).isShown)) UiManager.instance.ShowWindow(UiWindowName.windowMain);
             }
         }
 

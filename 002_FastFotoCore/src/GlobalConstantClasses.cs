@@ -233,12 +233,12 @@ namespace FastFotoCore
 				return !isPhotoRotating &&
 					!isPhotoDeleting &&
 					!isCropModeEnable &&
-					!UiManager.instance.GetIsWindowOpen("window_facebook_share") &&
-					!UiManager.instance.GetIsWindowOpen("window_enchancement_progress_main_window") &&
-					!UiManager.instance.GetIsWindowOpen("window_add_date_tag") &&
-					!UiManager.instance.GetIsWindowOpen("window_dropbox") &&
-					!UiManager.instance.GetIsWindowOpen("window_browser") &&
-					!UiManager.instance.GetIsWindowOpen("window_google_drive");
+					!UiManager.instance.GetIsWindowOpen(UiWindowName.windowFacebookShare) &&
+					!UiManager.instance.GetIsWindowOpen(UiWindowName.windowEnchancementProgress) &&
+					!UiManager.instance.GetIsWindowOpen(UiWindowName.windowAddDateTag) &&
+					!UiManager.instance.GetIsWindowOpen(UiWindowName.windowDropbox) &&
+					!UiManager.instance.GetIsWindowOpen(UiWindowName.windowBrowser) &&
+					!UiManager.instance.GetIsWindowOpen(UiWindowName.windowGoogleDrive);
 			}
 		}
 
@@ -246,40 +246,40 @@ namespace FastFotoCore
 		{
 			if (_canLaunchScanning)
 			{
-				UiManager.instance.HideWindow("window_main");
-				UiManager.instance.HideWindow("window_cancel");
+				UiManager.instance.HideWindow(UiWindowName.windowMain);
+				UiManager.instance.HideWindow(UiWindowName.windowCancel);
 				// If the repeat-scan view is showing, the progress view is shown in its place. No
 				// new job is started here.
-				if (UiManager.instance.GetIsViewShownOnWindow("scan_repeat", "window_scan"))
+				if (UiManager.instance.GetIsViewShownOnWindow(UiViewName.viewScanRepeat, UiWindowName.windowScan))
 				{
 					Log.Debug("push_button", "LaunchUtility: ShowView(UiViewName.viewScanProgress)");
-					UiManager.instance.ShowView("scan_progress", "window_scan");
+					UiManager.instance.ShowView(UiViewName.viewScanProgress, UiWindowName.windowScan);
 				}
 				else if (BaseScanJob.currentScanJob == null)
 				{
 					// When settings have unsaved changes, the cancel dialog is shown and the
 					// settings window stays open.
-					if (UiManager.instance.GetIsWindowOpen("window_settings") && ConfigManager.isConfigChanged)
+					if (UiManager.instance.GetIsWindowOpen(UiWindowName.windowSettings) && ConfigManager.isConfigChanged)
 					{
-						UiManager.instance.ShowWindow("window_cancel", DialogCancelType.CancelSettingsChanges);
+						UiManager.instance.ShowWindow(UiWindowName.windowCancel, DialogCancelType.CancelSettingsChanges);
 					}
 					else if (!ConfigManager.isConfigChanged)
 					{
-						UiManager.instance.HideWindow("window_settings");
+						UiManager.instance.HideWindow(UiWindowName.windowSettings);
 					}
 
 					if (ConfigManager.shouldShowViewNameFile)
 					{
 						Log.Debug("push_button", "LaunchUtility: ShowView({0})", "scan_name_file");
-						UiManager.instance.ShowView("scan_name_file", "window_scan");
+						UiManager.instance.ShowView(UiViewName.viewScanNameFile, UiWindowName.windowScan);
 					}
 					else if (ScanJob.ScanJob.StartScanJob() != null)
 					{
 						Log.Debug("push_button", "LaunchUtility: ShowView({0})", "scan_progress");
-						UiManager.instance.ShowView("scan_progress", "window_scan");
+						UiManager.instance.ShowView(UiViewName.viewScanProgress, UiWindowName.windowScan);
 					}
 
-					UiManager.instance.ShowWindow("window_scan");
+					UiManager.instance.ShowWindow(UiWindowName.windowScan);
 				}
 			}
 			else

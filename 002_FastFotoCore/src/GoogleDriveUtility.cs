@@ -68,7 +68,7 @@ namespace FastFotoCore
 
         public static void Login()
         {
-            UiManager.instance.ShowWindow("window_browser", BrowserPageName.googleLogin);
+            UiManager.instance.ShowWindow(UiWindowName.windowBrowser, BrowserPageName.googleLogin);
         }
 
         /// <summary>
@@ -82,8 +82,8 @@ namespace FastFotoCore
                 RequestTokens("grant_type=authorization_code&code=" + Uri.EscapeDataString(code) + "&redirect_uri=" + Uri.EscapeDataString(_redirectUri));
                 EnsureFolder();
                 ConfigManager.isGoogleDriveConfigured = true;
-                UiManager.instance.ShowView("google_drive_what_photo_copy", "window_google_drive", true);
-                UiManager.instance.ShowWindow("window_google_drive");
+                UiManager.instance.ShowView(UiViewName.viewGoogleDriveWhatPhotoCopy, UiWindowName.windowGoogleDrive, true);
+                UiManager.instance.ShowWindow(UiWindowName.windowGoogleDrive);
             }
             catch (WebException e)
             {

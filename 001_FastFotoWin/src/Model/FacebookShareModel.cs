@@ -180,8 +180,8 @@ namespace FastFotoWin.Model
                 // empty list, 0 >= 0, so the done view shows at once.
                 if (photoNumber >= photosPaths.Count)
                 {
-                    UiManager.instance.ShowView("facebook_done", "window_facebook_share", new object[]{ this });
-                    UiManager.instance.ShowWindow("window_facebook_share", new object[]{photosPaths});
+                    UiManager.instance.ShowView(UiViewName.viewFacebookDone, UiWindowName.windowFacebookShare, new object[]{ this });
+                    UiManager.instance.ShowWindow(UiWindowName.windowFacebookShare, new object[]{photosPaths});
                 }
 
             }
@@ -219,8 +219,8 @@ namespace FastFotoWin.Model
             {
                 // The message shows only while the share or progress view is on screen, so a
                 // failure during a background load does not pop up a dialog.
-                if (UiManager.instance.GetIsViewShownOnWindow("facebook_share", "window_facebook_share") ||
-                    UiManager.instance.GetIsViewShownOnWindow("facebook_progress", "window_facebook_share"))
+                if (UiManager.instance.GetIsViewShownOnWindow(UiViewName.viewFacebookShare, UiWindowName.windowFacebookShare) ||
+                    UiManager.instance.GetIsViewShownOnWindow(UiViewName.viewFacebookProgress, UiWindowName.windowFacebookShare))
                 {
                     FastFotoCore.ErrorMessageDialog.ErrorMessageDialog.Show(LocalizationManager.GetLocalizedString("there_is_no_internet_connection"));
                 }
@@ -228,7 +228,7 @@ namespace FastFotoWin.Model
 
             // The share window is hidden after any failure, not only a lost connection; the
             // message box comes first so it can check which view was up.
-            UiManager.instance.HideWindow("window_facebook_share");
+            UiManager.instance.HideWindow(UiWindowName.windowFacebookShare);
         }
         private bool CheckIsNoInternet(Exception ex)
         {

@@ -29,7 +29,7 @@ namespace FastFotoWin.Model
             if (photoViewerName == _explorerViewer)
                 Process.Start(ConfigManager.rootPathToSavePhoto);
             else
-                UiManager.instance.ShowWindow("window_main");
+                UiManager.instance.ShowWindow(UiWindowName.windowMain);
         }
 
         protected override void DoSetCurrentViewer(string viewerName)

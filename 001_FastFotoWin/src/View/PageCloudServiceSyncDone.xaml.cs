@@ -8,7 +8,7 @@ using FastFotoWin.ViewModel.GoogleDrive;
 
 namespace FastFotoWin.View
 {
-    [AttView("cloud_service_sync_done")]
+    [AttView(UiViewName.viewCloudServiceSyncDone)]
     public partial class PageCloudServiceSyncDone : Page, IView
     {
         /// <summary>
@@ -17,8 +17,8 @@ namespace FastFotoWin.View
         /// </summary>
         private readonly Dictionary<string, Type> _dictViewModelTypes = new Dictionary<string, Type>
         {
-            {"dropbox", typeof(ViewModelDropboxSyncDone)},
-            {"google_drive", typeof(ViewModelGoogleDriveSyncDone)}
+            {CloudServiceName.dropbox, typeof(ViewModelDropboxSyncDone)},
+            {CloudServiceName.googleDrive, typeof(ViewModelGoogleDriveSyncDone)}
         };
 
         public PageCloudServiceSyncDone()

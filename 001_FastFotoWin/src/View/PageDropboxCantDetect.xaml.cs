@@ -8,7 +8,7 @@ using FastFotoCore.PushButtonCore;
 
 namespace FastFotoWin.View
 {
-    [AttView("dropbox_cant_detect")]
+    [AttView(UiViewName.viewDropboxCantDetect)]
     public partial class PageDropboxCantDetect : Page, IView
     {
         public PageDropboxCantDetect()

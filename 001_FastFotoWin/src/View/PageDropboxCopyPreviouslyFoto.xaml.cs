@@ -9,7 +9,7 @@ using FastFotoCore.PushButtonCore;
 
 namespace FastFotoWin.View
 {
-    [AttView("dropbox_copy_foto")]
+    [AttView(UiViewName.viewDropboxCopyFoto)]
     public partial class PageDropboxCopyPreviouslyFoto : Page, IView
     {
         public PageDropboxCopyPreviouslyFoto()

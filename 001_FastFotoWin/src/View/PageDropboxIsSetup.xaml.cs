@@ -8,7 +8,7 @@ using FastFotoCore.PushButtonCore;
 
 namespace FastFotoWin.View
 {
-    [AttView("dropbox_is_setup")]
+    [AttView(UiViewName.viewDropboxIsSetup)]
     public partial class PageDropboxIsSetup : Page, IView
     {
         public PageDropboxIsSetup()

@@ -9,7 +9,7 @@ using FastFotoCore.PushButtonCore;
 
 namespace FastFotoWin.View
 {
-    [AttView("dropbox_what_foto_copy")]
+    [AttView(UiViewName.viewDropboxWhatFotoCopy)]
     public partial class PageDropboxWhatFotoCopy : Page, IView
     {
         public PageDropboxWhatFotoCopy()

@@ -13,7 +13,7 @@ namespace FastFotoWin.View
     /// <summary>
     /// アプリ終了直前で行う写真補正の進捗表示画面
     /// </summary>
-    [AttView("enhancement_progress")]
+    [AttView(UiViewName.viewEnhancementProgress)]
     public partial class PageEnhancementProgress : Page, IProgressable, IView
     {
         private ViewModelEnhancementProgress _viewModel;

@@ -5,7 +5,7 @@ using FastFotoWin.ViewModel;
 
 namespace FastFotoWin.View
 {
-    [AttView("facebook_done")]
+    [AttView(UiViewName.viewFacebookDone)]
     public partial class PageFacebookDone : Page, IView
     {
         public PageFacebookDone()

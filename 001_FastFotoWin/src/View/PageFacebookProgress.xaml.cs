@@ -5,7 +5,7 @@ using FastFotoWin.ViewModel;
 
 namespace FastFotoWin.View
 {
-    [AttView("facebook_progress")]
+    [AttView(UiViewName.viewFacebookProgress)]
     public partial class PageFacebookProgressBar : Page, IView
     {
         public PageFacebookProgressBar()

@@ -6,7 +6,7 @@ using FastFotoWin.ViewModel;
 
 namespace FastFotoWin.View
 {
-    [AttView("facebook_share")]
+    [AttView(UiViewName.viewFacebookShare)]
     public partial class PageFacebookShare : Page, IView
     {
         public PageFacebookShare()

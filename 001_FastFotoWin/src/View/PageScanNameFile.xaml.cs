@@ -5,7 +5,7 @@ using FastFotoWin.ViewModel;
 
 namespace FastFotoWin.View
 {
-	[AttView("scan_name_file")]
+	[AttView(UiViewName.viewScanNameFile)]
 	public partial class PageScanNameFile : Page, IView
 	{
 		public PageScanNameFile()

@@ -12,7 +12,7 @@ namespace FastFotoWin.View
     /// <summary>
     /// スキャン進捗  (ProgressPage.xamlの2.0アップデート版)
     /// </summary>
-    [AttView("scan_progress")]
+    [AttView(UiViewName.viewScanProgress)]
     public partial class PageScanProgress : Page, IProgressable, IView
     {
         private ViewModelScanProgress _viewModel;

@@ -13,7 +13,7 @@ namespace FastFotoWin.View
     /// 「さらにスキャンを続けますか?」を確認するViewです。それ以外のスキャン状態表示はしません。
     ///  複合機のスキャンはUI側でボタンを押さない限り行いません。
     /// </summary>
-    [AttView("scan_repeat")]
+    [AttView(UiViewName.viewScanRepeat)]
     public partial class PageScanRepeat : Page, IView
     {
         private ViewModelScanRepeat _viewModel;

@@ -10,7 +10,7 @@ namespace FastFotoWin.View
     /// <summary>
     /// Interaction logic for PageSetupCongratulations.xaml
     /// </summary>
-    [AttView("congratulations")]
+    [AttView(UiViewName.viewSetupCongratulations)]
     public partial class PageSetupCongratulations : Page, IView
     {
         public PageSetupCongratulations()

@@ -12,7 +12,7 @@ namespace FastFotoWin.View
     /// Interaction logic for PageSetupDetectScanner.xaml
     /// </summary>
 
-    [AttView("detect_scanner")]
+    [AttView(UiViewName.viewSetupDetectScanner)]
     public partial class PageSetupDetectScanner : Page, IView
     {
         public PageSetupDetectScanner()

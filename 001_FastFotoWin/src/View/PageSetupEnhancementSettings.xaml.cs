@@ -14,7 +14,7 @@ namespace FastFotoWin.View
     /// <summary>
     /// Interaction logic for PageSetupEnhancementSettings.xaml
     /// </summary>
-    [AttView("setup_enhancement_settings")]
+    [AttView(UiViewName.viewSetupEnhancementSettings)]
     public partial class PageSetupEnhancementSettings : Page, IView
     {
         public PageSetupEnhancementSettings()

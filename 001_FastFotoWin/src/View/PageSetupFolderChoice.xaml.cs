@@ -12,7 +12,7 @@ namespace FastFotoWin.View
     /// <summary>
     /// Interaction logic for PageSetupFolderChoice.xaml
     /// </summary>
-    [AttView("folder_choice")]
+    [AttView(UiViewName.viewSetupFolderChoice)]
     public partial class PageSetupFolderChoice : Page, IView
     {
         public PageSetupFolderChoice()

@@ -9,7 +9,7 @@ namespace FastFotoWin.View
     /// <summary>
     ///     Interaction logic for WindowAddDateTag.xaml
     /// </summary>
-    [AttWindow("window_add_date_tag")]
+    [AttWindow(UiWindowName.windowAddDateTag)]
     public partial class WindowAddDateTag : Window, IWindow
     {
         public WindowAddDateTag()
@@ -34,7 +34,7 @@ namespace FastFotoWin.View
             DataContext = new ViewModelAddDateTag(this, windowParams);
 
             // Make dialog modal from main window.
-            Owner = UiManager.instance.GetWindow("window_main") as Window;
+            Owner = UiManager.instance.GetWindow(UiWindowName.windowMain) as Window;
             ShowDialog();
         }
 

@@ -10,7 +10,7 @@ using FastFotoWin.ViewModel.Browser;
 
 namespace FastFotoWin.View
 {
-	[AttWindow("window_browser")]
+	[AttWindow(UiWindowName.windowBrowser)]
 	public partial class WindowBrowser : Window, IWindow
 	{
 		private ViewModelBrowserBase _windowModelBrowserBase = null;
@@ -29,9 +29,9 @@ namespace FastFotoWin.View
 		/// </summary>
 		private Dictionary<string,Func<ViewModelBrowserBase> > _dictModelBrowserCreators = new Dictionary<string, Func<ViewModelBrowserBase> >()
 		{
-			{ "google_login", () => new ViewModelGoogleLogin() },
-			{ "google_drive_permissions", () => new ViewModelGoogleDrivePermissions() },
-			{ "facebook_login", () => new ViewModelFacebookLogin() }
+			{ BrowserPageName.googleLogin, () => new ViewModelGoogleLogin() },
+			{ BrowserPageName.googleDrivePermissions, () => new ViewModelGoogleDrivePermissions() },
+			{ BrowserPageName.facebookLogin, () => new ViewModelFacebookLogin() }
 		};
 
 		public string mainFrameTitle

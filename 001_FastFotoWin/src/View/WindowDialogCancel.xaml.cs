@@ -7,7 +7,7 @@ using FastFotoWin.ViewModel;
 
 namespace FastFotoWin.View
 {
-	[AttWindow("window_cancel")]
+	[AttWindow(UiWindowName.windowCancel)]
 	public partial class WindowDialogCancel : Window, IWindow
 	{
 		DialogCancelType _currentDialogType;

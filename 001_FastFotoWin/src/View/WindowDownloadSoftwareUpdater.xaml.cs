@@ -6,7 +6,7 @@ using FastFotoWin.ViewModel;
 
 namespace FastFotoWin.View
 {
-	[AttWindow("window_download_software_updater")]
+	[AttWindow(UiWindowName.windowDownloadSoftwareUpdater)]
 	public partial class WindowDownloadSoftwareUpdater : Window, IWindow
 	{
 		public WindowDownloadSoftwareUpdater()
@@ -40,7 +40,7 @@ namespace FastFotoWin.View
 
 			// Owner comes from the scan window; if that lookup returns null, the state handler
 			// fails when it touches Owner.
-			var owner = UiManager.instance.GetWindow("window_scan_and_more") as Window;
+			var owner = UiManager.instance.GetWindow(UiWindowName.windowScanAndMore) as Window;
 			Owner = owner;
 
 			// Modal, so the lines below run only after the dialog closes.

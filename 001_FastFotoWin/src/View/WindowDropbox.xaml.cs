@@ -9,7 +9,7 @@ namespace FastFotoWin.View
     /// <summary>
     /// Interaction logic for WindowDropbox.xaml
     /// </summary>
-    [AttWindow("window_dropbox")]
+    [AttWindow(UiWindowName.windowDropbox)]
     public partial class WindowDropbox : WindowWithPages, IWindow
     {
         public WindowDropbox() : base()

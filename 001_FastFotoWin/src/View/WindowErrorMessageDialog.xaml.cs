@@ -38,7 +38,7 @@ namespace FastFotoWin.View
             windowMessageDialog.Activate();
             // The dialog is owned by the scan window only while it is shown; otherwise it opens
             // with no owner.
-            var windowScan = UiManager.instance.GetWindow("window_scan") as WindowScan;
+            var windowScan = UiManager.instance.GetWindow(UiWindowName.windowScan) as WindowScan;
             if (windowScan != null && windowScan.isShown)
             {
                 windowMessageDialog.Owner = windowScan;

@@ -9,7 +9,7 @@ using FastFotoWin.View.Core;
 
 namespace FastFotoWin.View
 {
-    [AttWindow("window_facebook_share")]
+    [AttWindow(UiWindowName.windowFacebookShare)]
     public partial class WindowFacebookShare : WindowWithPages, IWindow
     {
         /// <summary>

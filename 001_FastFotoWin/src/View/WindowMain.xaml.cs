@@ -8,7 +8,7 @@ using FastFotoWin.ViewModel;
 
 namespace FastFotoWin.View
 {
-    [AttWindow("window_main")]
+    [AttWindow(UiWindowName.windowMain)]
     public partial class WindowMain : Window, IWindow
     {
         public WindowMain()

@@ -10,7 +10,7 @@ namespace FastFotoWin.View
     /// <summary>
     /// Interaction logic for WindowScan.xaml
     /// </summary>
-    [AttWindow("window_scan")]
+    [AttWindow(UiWindowName.windowScan)]
     public partial class WindowScan : WindowWithPages
     {
         public WindowScan()

@@ -6,7 +6,7 @@ using FastFotoWin.ViewModel;
 
 namespace FastFotoWin.View
 {
-    [AttWindow("window_scan_and_more")]
+    [AttWindow(UiWindowName.windowScanAndMore)]
     public partial class WindowScanDocumentsAndMore : Window, IWindow
     {
         public WindowScanDocumentsAndMore()
@@ -44,7 +44,7 @@ namespace FastFotoWin.View
             this.DataContext = new ViewModelScanDocumentsAndMore();
 
             // set up owner
-            this.Owner = UiManager.instance.GetWindow("window_main") as Window;
+            this.Owner = UiManager.instance.GetWindow(UiWindowName.windowMain) as Window;
 
             // ShowDialog is modal and returns only after the window closes or hides, so code after
             // Show in the caller runs later.

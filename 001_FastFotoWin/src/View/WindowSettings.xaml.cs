@@ -9,7 +9,7 @@ using FastFotoWin.ViewModel;
 
 namespace FastFotoWin.View
 {
-    [AttWindow("window_settings")]
+    [AttWindow(UiWindowName.windowSettings)]
     public partial class WindowSettings : Window, IWindow
     {
         ViewModelSettings _viewModel;
@@ -60,11 +60,11 @@ namespace FastFotoWin.View
             //set up owner
             if (ConfigManager.isConfigurationCompleted)
             {
-                this.Owner = UiManager.instance.GetWindow("window_main") as Window;
+                this.Owner = UiManager.instance.GetWindow(UiWindowName.windowMain) as Window;
             }
             else
             {
-                this.Owner = UiManager.instance.GetWindow("window_setup") as Window;
+                this.Owner = UiManager.instance.GetWindow(UiWindowName.windowSetup) as Window;
             }
 
             this.DataContext = _viewModel;

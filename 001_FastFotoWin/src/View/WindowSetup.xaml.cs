@@ -9,7 +9,7 @@ namespace FastFotoWin.View
     /// Windows setup (i.e. configuration) used first start of the app
     /// Incapsulates localization of the first start
     /// </summary>
-    [AttWindow("window_setup")]
+    [AttWindow(UiWindowName.windowSetup)]
     public partial class WindowSetup : WindowWithPages
     {
         public WindowSetup()
@@ -25,25 +25,25 @@ namespace FastFotoWin.View
         protected override void DoOnTryingClose()
         {
             // if user finished setup
-            var cancelWindow = UiManager.instance.GetWindow("window_cancel") as WindowDialogCancel;
+            var cancelWindow = UiManager.instance.GetWindow(UiWindowName.windowCancel) as WindowDialogCancel;
             // The cancel dialog is offered only while setup is unfinished, meaning the
             // congratulations page is not shown, and only if that dialog exists and is not closed.
-            if (!UiManager.instance.GetIsViewShownOnWindow("congratulations", "window_setup") && cancelWindow != null && !cancelWindow.isClosed)
+            if (!UiManager.instance.GetIsViewShownOnWindow(UiViewName.viewSetupCongratulations, UiWindowName.windowSetup) && cancelWindow != null && !cancelWindow.isClosed)
             {
-                UiManager.instance.ShowWindow("window_cancel", DialogCancelType.CancelSetup);
+                UiManager.instance.ShowWindow(UiWindowName.windowCancel, DialogCancelType.CancelSetup);
             }
             else
             {
                 // If setup is unfinished and no usable cancel dialog exists, the window stays open
                 // and nothing happens.
-                if (UiManager.instance.GetIsViewShownOnWindow("congratulations", "window_setup"))
+                if (UiManager.instance.GetIsViewShownOnWindow(UiViewName.viewSetupCongratulations, UiWindowName.windowSetup))
                 {
                     this.Hide();
                     // After a finished setup the main window opens, unless the scan window is
                     // already open.
-                    if (!UiManager.instance.GetIsWindowOpen("window_scan"))
+                    if (!UiManager.instance.GetIsWindowOpen(UiWindowName.windowScan))
                     {
-                        UiManager.instance.ShowWindow("window_main");
+                        UiManager.instance.ShowWindow(UiWindowName.windowMain);
                     }
                 }
             }

@@ -11,7 +11,7 @@ namespace FastFotoWin.View
     /// <summary>
     /// Menu on tray clicking
     /// </summary>
-    [AttWindow("window_tray_menu")]
+    [AttWindow(UiWindowName.windowTrayMenu)]
     public partial class WindowTrayMenu : Window, IWindow
     {
         private ViewModelTrayMenu _viewModel = new ViewModelTrayMenu();

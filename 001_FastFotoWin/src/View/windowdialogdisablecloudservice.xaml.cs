@@ -10,7 +10,7 @@ namespace FastFotoWin.View
     /// <summary>
     /// Interaction logic for WindowDialogDisableCloudService.xaml
     /// </summary>
-    [AttWindow("window_disable_cloud_service")]
+    [AttWindow(UiWindowName.windowDisableCloudService)]
     public partial class WindowDialogDisableCloudService : Window, IWindow
     {
         private string _cloudServiceName;

@@ -7,7 +7,7 @@ using FastFotoWin.ViewModel;
 
 namespace FastFotoWin.View
 {
-    [AttWindow("window_enchancement_progress_main_window")]
+    [AttWindow(UiWindowName.windowEnchancementProgress)]
     public partial class WindowEnchancementProgressMainWindow : Window, IWindow, IProgressable, IView
     {
         public ViewModelWindowEnchancementProgressMainWindow _viewModel;
@@ -66,7 +66,7 @@ namespace FastFotoWin.View
 
 
             //make dialog modal from main window
-            Owner = UiManager.instance.GetWindow("window_main") as Window;
+            Owner = UiManager.instance.GetWindow(UiWindowName.windowMain) as Window;
             // DataContext is set before ShowDialog because ShowDialog does not return until the
             // window closes.
             DataContext = _viewModel;

@@ -73,7 +73,7 @@ namespace FastFotoWin.ViewModel
             }
             else
             {
-                UiManager.instance.HideWindow("window_add_date_tag");
+                UiManager.instance.HideWindow(UiWindowName.windowAddDateTag);
             }
         }
 
@@ -99,7 +99,7 @@ namespace FastFotoWin.ViewModel
                     OnPropertyChanged(nameof(progress));
                     OnPropertyChanged(nameof(labelProgress));
                 }
-                UiManager.instance.HideWindow("window_add_date_tag");
+                UiManager.instance.HideWindow(UiWindowName.windowAddDateTag);
             }) { Name = "add_date_tag" }.Start();
         }
 

@@ -13,7 +13,7 @@ namespace FastFotoWin.ViewModel
         public ViewModelCancelCrop(System.Windows.Window windowDialog)
             : base(windowDialog)
         {
-            _windowDialog.Owner = (System.Windows.Window)UiManager.instance.GetWindow("window_main");
+            _windowDialog.Owner = (System.Windows.Window)UiManager.instance.GetWindow(UiWindowName.windowMain);
         }
 
         public override System.Windows.Visibility isLabelQuestionHeaderVisible

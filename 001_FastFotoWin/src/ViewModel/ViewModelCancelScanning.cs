@@ -9,7 +9,7 @@ namespace FastFotoWin.ViewModel
     {
         public ViewModelCancelScanning(System.Windows.Window windowDialog) : base(windowDialog)
         {
-            _windowDialog.Owner = (System.Windows.Window)FastFotoCore.Ui.UiManager.instance.GetWindow("window_scan");
+            _windowDialog.Owner = (System.Windows.Window)FastFotoCore.Ui.UiManager.instance.GetWindow(UiWindowName.windowScan);
         }
 
         protected override void DoOnClickYes()

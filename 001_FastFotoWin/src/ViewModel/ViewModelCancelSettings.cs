@@ -12,7 +12,7 @@ namespace FastFotoWin.ViewModel
         public ViewModelCancelSettings(System.Windows.Window windowDialog) :
             base(windowDialog)
         {
-            _windowDialog.Owner = (System.Windows.Window)FastFotoCore.Ui.UiManager.instance.GetWindow("window_settings");
+            _windowDialog.Owner = (System.Windows.Window)FastFotoCore.Ui.UiManager.instance.GetWindow(UiWindowName.windowSettings);
 
         }
 
@@ -22,7 +22,7 @@ namespace FastFotoWin.ViewModel
         protected override void DoOnClickYes() //Save
         {
             LocalizationManager.ChangeLanguage();
-            UiManager.instance.HideWindow("window_settings");
+            UiManager.instance.HideWindow(UiWindowName.windowSettings);
             _windowDialog.Close();
         }
 
@@ -32,7 +32,7 @@ namespace FastFotoWin.ViewModel
             // applied.
             ConfigManager.RestoreFromLastPoint();
             LocalizationManager.ChangeLanguage();
-            UiManager.instance.HideWindow("window_settings");
+            UiManager.instance.HideWindow(UiWindowName.windowSettings);
             _windowDialog.Close();
             
         }

@@ -10,7 +10,7 @@ namespace FastFotoWin.ViewModel
         public ViewModelCancelSetup(System.Windows.Window windowDialog)
             : base(windowDialog)
         {
-            _windowDialog.Owner = (System.Windows.Window)FastFotoCore.Ui.UiManager.instance.GetWindow("window_setup");
+            _windowDialog.Owner = (System.Windows.Window)FastFotoCore.Ui.UiManager.instance.GetWindow(UiWindowName.windowSetup);
         }
 
         /// <summary>

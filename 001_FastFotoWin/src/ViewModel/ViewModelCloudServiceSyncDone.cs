@@ -31,7 +31,7 @@ namespace FastFotoWin.ViewModel
 
         protected override void OnButtonDoneClick()
         {
-            UiManager.instance.HideWindow("window_dropbox");
+            UiManager.instance.HideWindow(UiWindowName.windowDropbox);
         }
     }
 }

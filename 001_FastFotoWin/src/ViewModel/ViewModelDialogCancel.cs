@@ -68,13 +68,13 @@ namespace FastFotoWin.ViewModel
         /// </summary>
         private void OnClickYes()
         {
-            UiManager.instance.HideWindow("window_cancel");
+            UiManager.instance.HideWindow(UiWindowName.windowCancel);
             DoOnClickYes();
         }
 
         private void OnClickNo()
         {
-            UiManager.instance.HideWindow("window_cancel");
+            UiManager.instance.HideWindow(UiWindowName.windowCancel);
             DoOnCancel();
         }
 

@@ -14,7 +14,7 @@ namespace FastFotoWin.ViewModel
     {
         public ViewModelDialogCancelDeleteFoto(Window windowDialog) : base(windowDialog)
         {
-            _windowDialog.Owner = (System.Windows.Window)UiManager.instance.GetWindow("window_main");
+            _windowDialog.Owner = (System.Windows.Window)UiManager.instance.GetWindow(UiWindowName.windowMain);
         }
 
         public override Visibility isLabelQuestionHeaderVisible
@@ -60,7 +60,7 @@ namespace FastFotoWin.ViewModel
         {
             get
             {
-                var mainWindow = ((WindowMain) UiManager.instance.GetWindow("window_main"));
+                var mainWindow = ((WindowMain) UiManager.instance.GetWindow(UiWindowName.windowMain));
                 // Casts every selected item to Photo; a selected item of another type would throw.
                 var photos = mainWindow.photosListBox.SelectedItems.Cast<Photo>().Where(p => p.isFotoEnabled).ToList();
                 var s = photos.Count > 1 ? "s" : string.Empty;

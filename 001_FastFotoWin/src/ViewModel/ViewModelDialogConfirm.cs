@@ -11,7 +11,7 @@ namespace FastFotoWin.ViewModel
     {
         protected ViewModelDialogConfirm(Window windowDialog) : base(windowDialog)
         {
-            _windowDialog.Owner = (Window)UiManager.instance.GetWindow("window_main");
+            _windowDialog.Owner = (Window)UiManager.instance.GetWindow(UiWindowName.windowMain);
         }
 
         public override Visibility isLabelQuestionHeaderVisible => Visibility.Collapsed;

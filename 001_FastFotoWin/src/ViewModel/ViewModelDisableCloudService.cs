@@ -16,7 +16,7 @@ namespace FastFotoWin.ViewModel
         {
             _cloudServiceName = cloudServiceName;
             buttonYes = new RelayCommand(OnClickYes);
-            buttonNo = new RelayCommand(() => UiManager.instance.HideWindow("window_disable_cloud_service"));
+            buttonNo = new RelayCommand(() => UiManager.instance.HideWindow(UiWindowName.windowDisableCloudService));
         }
 
         public RelayCommand buttonYes { get; }
@@ -41,7 +41,7 @@ namespace FastFotoWin.ViewModel
                 ConfigManager.googleDriveAccessToken = string.Empty;
                 ConfigManager.googleDriveRefreshToken = string.Empty;
             }
-            UiManager.instance.HideWindow("window_disable_cloud_service");
+            UiManager.instance.HideWindow(UiWindowName.windowDisableCloudService);
         }
     }
 }

@@ -16,9 +16,9 @@ namespace FastFotoWin.ViewModel
             buttonDownload = new RelayCommand(() =>
             {
                 Process.Start(ConfigConstant.urlSoftwareUpdater);
-                UiManager.instance.HideWindow("window_download_software_updater");
+                UiManager.instance.HideWindow(UiWindowName.windowDownloadSoftwareUpdater);
             });
-            buttonCancel = new RelayCommand(() => UiManager.instance.HideWindow("window_download_software_updater"));
+            buttonCancel = new RelayCommand(() => UiManager.instance.HideWindow(UiWindowName.windowDownloadSoftwareUpdater));
         }
 
         public RelayCommand buttonDownload { get; }

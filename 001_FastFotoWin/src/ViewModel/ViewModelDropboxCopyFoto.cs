@@ -71,7 +71,7 @@ namespace FastFotoWin.ViewModel
             _isCopying = DropboxManager.TrySyncWithDropbox(DropboxManager.dropboxConfigurator.fileList, false, true);
             if (!_isCopying)
             {
-                UiManager.instance.HideWindow("window_dropbox");
+                UiManager.instance.HideWindow(UiWindowName.windowDropbox);
                 return;
             }
             PropertyChangedAll(this);
@@ -89,10 +89,10 @@ namespace FastFotoWin.ViewModel
             DropboxManager.eventOnCopyingComplete -= OnCopyingComplete;
             DropboxManager.dropboxConfigurator.ConfigurationComplete(true);
             if (_copiedPhotosCount == _allPhotosCount)
-                UiManager.instance.ShowView("cloud_service_sync_done", "window_dropbox",
-                    "dropbox");
+                UiManager.instance.ShowView(UiViewName.viewCloudServiceSyncDone, UiWindowName.windowDropbox,
+                    CloudServiceName.dropbox);
             else
-                UiManager.instance.HideWindow("window_dropbox");
+                UiManager.instance.HideWindow(UiWindowName.windowDropbox);
         }
 
         private void OnCopyingProgressUpdate(int count)
@@ -110,7 +110,7 @@ namespace FastFotoWin.ViewModel
         {
             DropboxManager.dropboxConfigurator.ConfigurationComplete(true);
             DropboxManager.dropboxConfigurator.HideDropboxWindow();
-            UiManager.instance.HideWindow("window_dropbox");
+            UiManager.instance.HideWindow(UiWindowName.windowDropbox);
         }
 
         private void OnClickCancel()

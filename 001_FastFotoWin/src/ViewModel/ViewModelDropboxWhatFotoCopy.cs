@@ -133,11 +133,11 @@ namespace FastFotoWin.ViewModel
             if (_isConfigurator)
             {
                 ConfigManager.isDropboxConfigured = true;
-                UiManager.instance.ShowView("dropbox_is_setup", "window_dropbox");
+                UiManager.instance.ShowView(UiViewName.viewDropboxIsSetup, UiWindowName.windowDropbox);
             }
             else
             {
-                UiManager.instance.HideWindow("window_dropbox");
+                UiManager.instance.HideWindow(UiWindowName.windowDropbox);
             }
         }
 

@@ -98,7 +98,7 @@ namespace FastFotoWin.ViewModel
 
         private void OnClickCancel()
         {
-            UiManager.instance.ShowWindow("window_cancel", DialogCancelType.CancelEnhancement);
+            UiManager.instance.ShowWindow(UiWindowName.windowCancel, DialogCancelType.CancelEnhancement);
 
         }
 

@@ -46,7 +46,7 @@ namespace FastFotoWin.ViewModel
 
         private void OnButtonDoneClick()
         {
-            UiManager.instance.HideWindow("window_facebook_share");
+            UiManager.instance.HideWindow(UiWindowName.windowFacebookShare);
         }
 
         private void ShowTimeline()

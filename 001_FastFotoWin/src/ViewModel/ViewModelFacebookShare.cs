@@ -130,7 +130,7 @@ namespace FastFotoWin.ViewModel
             onButtonShareClick = new RelayCommand(OnShareButtonClick);
             onButtonCancelClick = new RelayCommand(() =>
             {
-                UiManager.instance.HideWindow("window_facebook_share");
+                UiManager.instance.HideWindow(UiWindowName.windowFacebookShare);
                 
             });
 
@@ -209,7 +209,7 @@ namespace FastFotoWin.ViewModel
         
         private void OnShareButtonClick()
         {
-            UiManager.instance.ShowView("facebook_progress", "window_facebook_share", _model);
+            UiManager.instance.ShowView(UiViewName.viewFacebookProgress, UiWindowName.windowFacebookShare, _model);
             // The raw comment field is sent, so an empty comment goes as null or empty.
             _model.UploadPhotos(_photosToUpload, selectedAlbum, _commentsText);
         }
@@ -220,8 +220,8 @@ namespace FastFotoWin.ViewModel
         /// </summary>
         private void OnSwitchUserClick()
         {
-            UiManager.instance.HideWindow("window_facebook_share");
-            UiManager.instance.ShowWindow("window_browser", "facebook_login", (Action) OnLoginWindowClosed, "Facebook Login");
+            UiManager.instance.HideWindow(UiWindowName.windowFacebookShare);
+            UiManager.instance.ShowWindow(UiWindowName.windowBrowser, BrowserPageName.facebookLogin, (Action) OnLoginWindowClosed, "Facebook Login");
             _model.ForgetAccessToken();
         }
 
@@ -233,8 +233,8 @@ namespace FastFotoWin.ViewModel
         {
             if (!string.IsNullOrEmpty(ConfigManager.facebookAccessToken))
             {
-                UiManager.instance.ShowView("facebook_share", "window_facebook_share", _photosToUpload);
-                UiManager.instance.ShowWindow("window_facebook_share", _photosToUpload);
+                UiManager.instance.ShowView(UiViewName.viewFacebookShare, UiWindowName.windowFacebookShare, _photosToUpload);
+                UiManager.instance.ShowWindow(UiWindowName.windowFacebookShare, _photosToUpload);
             }
         }
     }

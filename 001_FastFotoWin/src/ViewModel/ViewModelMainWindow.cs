@@ -549,7 +549,7 @@ namespace FastFotoWin.ViewModel
                 // to, so the crop is discarded without asking.
                 if (photoCollection.Contains(_lastSelectedFoto) == true)//Prevent if the foto as been deleted
                 {
-                    if (ViewModelDialogCancel.ShowDialog("window_cancel", DialogCancelType.CancelCrop) == MessageBoxResult.Cancel)
+                    if (ViewModelDialogCancel.ShowDialog(UiWindowName.windowCancel, DialogCancelType.CancelCrop) == MessageBoxResult.Cancel)
                     {
                         selectedItem = _lastSelectedFoto;
                         // Setting SelectedItem raises SelectionChanged again, which restarts the
@@ -805,12 +805,12 @@ namespace FastFotoWin.ViewModel
 
         private void OnClickScanAndMore()
         {
-            FastFotoCore.Ui.UiManager.instance.ShowWindow("window_scan_and_more");
+            FastFotoCore.Ui.UiManager.instance.ShowWindow(UiWindowName.windowScanAndMore);
         }
 
         private void OnClickSettings()
         {
-            FastFotoCore.Ui.UiManager.instance.ShowWindow("window_settings");
+            FastFotoCore.Ui.UiManager.instance.ShowWindow(UiWindowName.windowSettings);
         }
 
         /// <summary>
@@ -862,9 +862,9 @@ namespace FastFotoWin.ViewModel
             Log.Debug("main_window", "Delete foto");
             List<Photo> fotoToDelete = _windowMain.photosListBox.SelectedItems.Cast<Photo>().Where(p => p.isFotoEnabled == true).ToList();
             bool isCancelRequested = false;
-            if (fotoToDelete.Count > 0 && ViewModelDialogCancel.ShowDialog("window_cancel", DialogCancelType.CancelDeletePhoto, fotoToDelete.Count) == MessageBoxResult.Yes)
+            if (fotoToDelete.Count > 0 && ViewModelDialogCancel.ShowDialog(UiWindowName.windowCancel, DialogCancelType.CancelDeletePhoto, fotoToDelete.Count) == MessageBoxResult.Yes)
             {
-                FastFotoCore.Ui.UiInterface.IProgressable windowEnchanceProgress = (FastFotoCore.Ui.UiManager.instance.GetWindow("window_enchancement_progress_main_window") as FastFotoCore.Ui.UiInterface.IProgressable);
+                FastFotoCore.Ui.UiInterface.IProgressable windowEnchanceProgress = (FastFotoCore.Ui.UiManager.instance.GetWindow(UiWindowName.windowEnchancementProgress) as FastFotoCore.Ui.UiInterface.IProgressable);
                 // This flag is set before the thread starts. Clearing it is left to the removal
                 // code.
                 LaunchUtility.isPhotoDeleting = true;
@@ -880,7 +880,7 @@ namespace FastFotoWin.ViewModel
 
                 // ShowWindow is called after Start, so the removal may already be reporting
                 // progress before the window is shown. The count given here is the progress total.
-                FastFotoCore.Ui.UiManager.instance.ShowWindow("window_enchancement_progress_main_window",
+                FastFotoCore.Ui.UiManager.instance.ShowWindow(UiWindowName.windowEnchancementProgress,
                     fotoToDelete.Count,
                     new Action(() => { isCancelRequested = true; }),
                     "mivolix_fastfoto",

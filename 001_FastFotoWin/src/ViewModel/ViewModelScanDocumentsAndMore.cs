@@ -49,7 +49,7 @@ namespace FastFotoWin.ViewModel
             if (InstallationUtility.IsProgramInstalled(program))
                 InstallationUtility.LaunchProgram(program);
             else
-                UiManager.instance.ShowWindow("window_download_software_updater");
+                UiManager.instance.ShowWindow(UiWindowName.windowDownloadSoftwareUpdater);
         }
 
         private void OnInstallationsUpdated()

@@ -96,7 +96,7 @@ namespace FastFotoWin.ViewModel
                 ConfigManager.SavePhotoPrefixCustomYear(photoYear);
 
             if (ScanJob.StartScanJob() != null)
-                UiManager.instance.ShowView("scan_progress", "window_scan");
+                UiManager.instance.ShowView(UiViewName.viewScanProgress, UiWindowName.windowScan);
         }
     }
 }

@@ -28,7 +28,7 @@ namespace FastFotoWin.ViewModel
 
 		private void OnClickScanNextBatch()
 		{
-            UiManager.instance.ShowView("scan_progress", "window_scan", new object[0]);
+            UiManager.instance.ShowView(UiViewName.viewScanProgress, UiWindowName.windowScan, new object[0]);
 		}
 
 		public int scannedPhotosCount

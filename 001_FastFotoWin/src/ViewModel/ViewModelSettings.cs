@@ -155,9 +155,9 @@ namespace FastFotoWin.ViewModel
         public void OnTryingClose()
         {
             if (ConfigManager.isConfigChanged)
-                UiManager.instance.ShowWindow("window_cancel", DialogCancelType.CancelSettingsChanges);
+                UiManager.instance.ShowWindow(UiWindowName.windowCancel, DialogCancelType.CancelSettingsChanges);
             else
-                UiManager.instance.HideWindow("window_settings");
+                UiManager.instance.HideWindow(UiWindowName.windowSettings);
         }
 
         public void OnHide()
@@ -173,14 +173,14 @@ namespace FastFotoWin.ViewModel
                 return;
             }
             LocalizationManager.ChangeLanguage();
-            UiManager.instance.HideWindow("window_settings");
+            UiManager.instance.HideWindow(UiWindowName.windowSettings);
         }
 
         private void OnClickCancel()
         {
             ConfigManager.RestoreFromLastPoint();
             LocalizationManager.ChangeLanguage();
-            UiManager.instance.HideWindow("window_settings");
+            UiManager.instance.HideWindow(UiWindowName.windowSettings);
         }
 
         private void OnClickChangeFolder()
@@ -194,7 +194,7 @@ namespace FastFotoWin.ViewModel
 
         private void DisableCloudService(string cloudServiceName)
         {
-            UiManager.instance.ShowWindow("window_disable_cloud_service", cloudServiceName);
+            UiManager.instance.ShowWindow(UiWindowName.windowDisableCloudService, cloudServiceName);
         }
 
         private void OnConfigChanged()

@@ -54,7 +54,7 @@ namespace FastFotoWin.ViewModel
         public ViewModelSetupCongratulations()
         {
 
-            _window = UiManager.instance.GetWindow("window_setup") as Window;
+            _window = UiManager.instance.GetWindow(UiWindowName.windowSetup) as Window;
             _window.Title = LocalizationManager.GetLocalizedString("title_congratulation");
             Log.Debug("congratulation_screen"," _window.Title {0}", _window.Title);
 
@@ -156,11 +156,11 @@ namespace FastFotoWin.ViewModel
         }
         private void OnClickOk()
         {
-            UiManager.instance.HideWindow("window_setup");
+            UiManager.instance.HideWindow(UiWindowName.windowSetup);
 
             // The main window is shown only when no scan window is open.
-            if (!UiManager.instance.GetIsWindowOpen("window_scan"))
-                UiManager.instance.ShowWindow("window_main");
+            if (!UiManager.instance.GetIsWindowOpen(UiWindowName.windowScan))
+                UiManager.instance.ShowWindow(UiWindowName.windowMain);
 
         }
         public string labelInstruction { get { return LocalizationManager.GetLocalizedString("instruction_for_scanning"); } }

@@ -34,8 +34,8 @@ namespace FastFotoCore.Dropbox
         {
             if (!DropboxManager.dropboxEnvironment.isDropboxInstalled)
             {
-                UiManager.instance.ShowView("dropbox_cant_detect", "window_dropbox");
-                UiManager.instance.ShowWindow("window_dropbox", UiManager.instance.GetWindow("window_main"));
+                UiManager.instance.ShowView(UiViewName.viewDropboxCantDetect, UiWindowName.windowDropbox);
+                UiManager.instance.ShowWindow(UiWindowName.windowDropbox, UiManager.instance.GetWindow(UiWindowName.windowMain));
                 this.ConfigurationComplete(false);
             }
             else if (!DropboxManager.dropboxEnvironment.isAccountLinked)
@@ -47,14 +47,14 @@ namespace FastFotoCore.Dropbox
             }
             else
             {
-                UiManager.instance.ShowView("dropbox_what_foto_copy", "window_dropbox", true);
-                UiManager.instance.ShowWindow("window_dropbox", UiManager.instance.GetWindow("window_main"));
+                UiManager.instance.ShowView(UiViewName.viewDropboxWhatFotoCopy, UiWindowName.windowDropbox, true);
+                UiManager.instance.ShowWindow(UiWindowName.windowDropbox, UiManager.instance.GetWindow(UiWindowName.windowMain));
             }
         }
 
         public void HideDropboxWindow()
         {
-            UiManager.instance.HideWindow("window_dropbox");
+            UiManager.instance.HideWindow(UiWindowName.windowDropbox);
         }
 
         /// <summary>
@@ -75,11 +75,11 @@ namespace FastFotoCore.Dropbox
             if (ConfigManager.shouldImportAutomaticallyDropbox && this._fileList.Count > 0 &&
                 !this._fileList[0].Contains(DropboxManager.dropboxEnvironment.pathToDropboxFolder))
             {
-                UiManager.instance.ShowView("dropbox_copy_foto", "window_dropbox");
+                UiManager.instance.ShowView(UiViewName.viewDropboxCopyFoto, UiWindowName.windowDropbox);
             }
             else
             {
-                UiManager.instance.HideWindow("window_dropbox");
+                UiManager.instance.HideWindow(UiWindowName.windowDropbox);
                 this.ConfigurationComplete(true);
             }
         }

@@ -80,7 +80,7 @@ namespace FastFotoCore.ScanJob
         {
             _photoProcessor = new PhotoProcessor(ConfigConstant.enhancementServiceExecutablePath);
             _photoProcessor.eventPhotoProcessed += HandlePhotoProcessed;
-            _viewScanProgress = UiManager.instance.GetView("scan_progress") as IProgressable;
+            _viewScanProgress = UiManager.instance.GetView(UiViewName.viewScanProgress) as IProgressable;
         }
 
         /// <summary>
@@ -190,8 +190,8 @@ namespace FastFotoCore.ScanJob
             }
             else if (_processPagesCount + _processedCancelCount < _scannedPagesCount)
             {
-                _viewEnhancementProgress = UiManager.instance.GetView("enhancement_progress") as IProgressable;
-                UiManager.instance.ShowView((IView)_viewEnhancementProgress, "window_scan", _dictPhotoIdToFramesCount.Count);
+                _viewEnhancementProgress = UiManager.instance.GetView(UiViewName.viewEnhancementProgress) as IProgressable;
+                UiManager.instance.ShowView((IView)_viewEnhancementProgress, UiWindowName.windowScan, _dictPhotoIdToFramesCount.Count);
                 _viewEnhancementProgress.UpdateProgress(_processedPhotosCount);
 
                 // The flag is set and the count read again under the lock that
@@ -233,8 +233,8 @@ namespace FastFotoCore.ScanJob
 
             TwainWindowSuppressor.shouldSuppress = false;
 
-            UiManager.instance.HideWindow("window_scan");
-            UiManager.instance.HideWindow("window_cancel");
+            UiManager.instance.HideWindow(UiWindowName.windowScan);
+            UiManager.instance.HideWindow(UiWindowName.windowCancel);
 
             Log.Debug("scan_job", "Is restricted path to save photos null? {0}. Is any photo scanned? {1}.", _restrictedPathToSavePhoto == null, _pathsToSavedFotos.Count > 0);
             if (_restrictedPathToSavePhoto != null && _pathsToSavedFotos.Count > 0)
@@ -264,7 +264,7 @@ namespace FastFotoCore.ScanJob
                 ConfigManager.ClearCustomPrefixData();
             }
 
-            UiManager.instance.ShowWindow("window_main");
+            UiManager.instance.ShowWindow(UiWindowName.windowMain);
             // Runs for every ending, so prefix data is cleared even when pages were processed.
             ConfigManager.ClearCustomPrefixData();
 
@@ -437,7 +437,7 @@ namespace FastFotoCore.ScanJob
             else
             {
                 // Without a cancel the user is offered another batch rather than ending the job.
-                UiManager.instance.ShowView("scan_repeat", "window_scan", _dictPhotoIdToFramesCount.Count);
+                UiManager.instance.ShowView(UiViewName.viewScanRepeat, UiWindowName.windowScan, _dictPhotoIdToFramesCount.Count);
             }
         }
 

@@ -42,7 +42,7 @@ namespace FastFotoCore.ScanJob
 
         public ScanJobTest()
         {
-            _viewScanProgress = UiManager.instance.GetView("scan_progress") as IProgressable;
+            _viewScanProgress = UiManager.instance.GetView(UiViewName.viewScanProgress) as IProgressable;
         }
 
         public void StartScanning()
@@ -77,9 +77,9 @@ namespace FastFotoCore.ScanJob
             }
             else if (_processedPhotosCount < _scannedPhotosCount)
             {
-                _viewEnhancementProgress = UiManager.instance.GetView("enhancement_progress") as IProgressable;
+                _viewEnhancementProgress = UiManager.instance.GetView(UiViewName.viewEnhancementProgress) as IProgressable;
 
-                UiManager.instance.ShowView((IView)_viewEnhancementProgress, "window_scan", _scannedPhotosCount);
+                UiManager.instance.ShowView((IView)_viewEnhancementProgress, UiWindowName.windowScan, _scannedPhotosCount);
 
                 _viewEnhancementProgress?.UpdateProgress(_processedPhotosCount);
             }
@@ -153,7 +153,7 @@ namespace FastFotoCore.ScanJob
                 _timerScanning.Stop();
                 _timerScanning.Dispose();
 
-                UiManager.instance.ShowView("scan_repeat", "window_scan", _scannedPhotosCount);
+                UiManager.instance.ShowView(UiViewName.viewScanRepeat, UiWindowName.windowScan, _scannedPhotosCount);
             }
         }
 
@@ -186,10 +186,10 @@ namespace FastFotoCore.ScanJob
 
         private void OnEnhancementFinish()
         {
-            UiManager.instance.ShowView("scan_name_file", "window_scan", false);
-            UiManager.instance.HideWindow("window_scan");
-            UiManager.instance.HideWindow("window_cancel");
-            UiManager.instance.ShowWindow("window_main");
+            UiManager.instance.ShowView(UiViewName.viewScanNameFile, UiWindowName.windowScan, false);
+            UiManager.instance.HideWindow(UiWindowName.windowScan);
+            UiManager.instance.HideWindow(UiWindowName.windowCancel);
+            UiManager.instance.ShowWindow(UiWindowName.windowMain);
 
             End(null, null);
         }

@@ -39,7 +39,7 @@ namespace FastFotoWin.Model.Data
             finally
             {
                 LaunchUtility.isPhotoDeleting = false;
-                UiManager.instance.HideWindow("window_enchancement_progress_main_window");
+                UiManager.instance.HideWindow(UiWindowName.windowEnchancementProgress);
             }
         }
     }

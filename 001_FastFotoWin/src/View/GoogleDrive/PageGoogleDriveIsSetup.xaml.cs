@@ -11,7 +11,7 @@ namespace FastFotoWin.View.GoogleDrive
     /// </summary>
     /// <seealso cref="System.Windows.Controls.Page" />
     /// <seealso cref="FastFotoCore.Ui.UiInterface.IView" />
-    [AttView("google_drive_is_setup")]
+    [AttView(UiViewName.viewGoogleDriveIsSetup)]
     public partial class PageGoogleDriveIsSetup : Page, IView
     {
         public PageGoogleDriveIsSetup()

@@ -8,7 +8,7 @@ namespace FastFotoWin.View.GoogleDrive
     /// <summary>
     /// Interaction logic for PageGoogleDriveUploadPhotos.xaml
     /// </summary>
-    [AttView("google_drive_upload_photos")]
+    [AttView(UiViewName.viewGoogleDriveUploadPhotos)]
     public partial class PageGoogleDriveUploadPhotos : Page, IView
     {
         public PageGoogleDriveUploadPhotos()

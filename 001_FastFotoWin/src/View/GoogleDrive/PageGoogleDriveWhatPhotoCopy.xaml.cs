@@ -8,7 +8,7 @@ namespace FastFotoWin.View.GoogleDrive
     /// <summary>
     /// Interaction logic for PageGoogleDriveWhatPhotoCopy.xaml
     /// </summary>
-    [AttView("google_drive_what_photo_copy")]
+    [AttView(UiViewName.viewGoogleDriveWhatPhotoCopy)]
     public partial class PageGoogleDriveWhatPhotoCopy : Page, IView
     {
         /// <summary>

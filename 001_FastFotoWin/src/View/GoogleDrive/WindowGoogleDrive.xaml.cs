@@ -10,7 +10,7 @@ namespace FastFotoWin.View.GoogleDrive
     /// <summary>
     /// Interaction logic for WindowGoogleDrive.xaml
     /// </summary>
-    [AttWindow("window_google_drive")]
+    [AttWindow(UiWindowName.windowGoogleDrive)]
     public partial class WindowGoogleDrive : WindowWithPages, IWindow
     {
         public WindowGoogleDrive()

@@ -89,13 +89,13 @@ namespace FastFotoWin.ViewModel.Browser
                         DateTime.Now.AddSeconds(secondsAccessTokenExpiresIn - _bufferSecondsAccessTokenExpiresIn);
                 }
                 Log.Debug("facebook", "4");
-                UiManager.instance.HideWindow("window_browser");
+                UiManager.instance.HideWindow(UiWindowName.windowBrowser);
             }
             // Redirect URI is close, hide the browser
             else if (uri != null && uri.AbsoluteUri.EndsWith("close"))
             {
                 Log.Debug("facebook", "5");
-                UiManager.instance.HideWindow("window_browser");
+                UiManager.instance.HideWindow(UiWindowName.windowBrowser);
             }
         }
 
@@ -112,7 +112,7 @@ namespace FastFotoWin.ViewModel.Browser
             // closes the browser and reports no connection.
             if (!IsBrowserLoadsPageSuccessfully())
             {
-                UiManager.instance.HideWindow("window_browser");
+                UiManager.instance.HideWindow(UiWindowName.windowBrowser);
                 ErrorMessageDialog.Show(LocalizationManager.GetLocalizedString("there_is_no_internet_connection"));
             }
             else

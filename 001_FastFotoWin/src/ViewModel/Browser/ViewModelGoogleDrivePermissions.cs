@@ -26,7 +26,7 @@ namespace FastFotoWin.ViewModel.Browser
         {
             if (!IsBrowserLoadsPageSuccessfully())
             {
-                UiManager.instance.HideWindow("window_browser");
+                UiManager.instance.HideWindow(UiWindowName.windowBrowser);
                 ErrorMessageDialog.Show(LocalizationManager.GetLocalizedString("there_is_no_internet_connection"));
             }
             else
@@ -41,7 +41,7 @@ namespace FastFotoWin.ViewModel.Browser
                     // window open.
                     if (pageTitle.StartsWith("Success code=") || pageTitle.StartsWith("Denied"))
                     {
-                        UiManager.instance.HideWindow("window_browser");
+                        UiManager.instance.HideWindow(UiWindowName.windowBrowser);
 
                         if (pageTitle.StartsWith("Success code="))
                         {

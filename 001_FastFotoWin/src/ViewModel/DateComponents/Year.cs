@@ -104,11 +104,11 @@ namespace FastFotoWin.ViewModel.DateComponents
             // allYears.
             _allYears = new ObservableCollection<string>();
 
-            int curentYear = DateTime.Now.Year;
+            int currentYear = DateTime.Now.Year;
             // Goes from newest to oldest. For 2024 the list starts "2020s", "2024" … "2020",
             // separator, "2010s", and ends with "1900s", "1909" … "1900", with no separator after
             // 1900.
-            for (int i = curentYear; i >= 1900; i--)
+            for (int i = currentYear; i >= ConfigConstant.minimumYearComboboxYears; i--)
             {
                 string currentDecade = (i - i % 10) + "s";
                 // Each decade label is added once, just before the first (highest) year of that
@@ -120,7 +120,7 @@ namespace FastFotoWin.ViewModel.DateComponents
 
                 _allYears.Add(i + "");
 
-                if (i % 10 == 0 && i > 1900)
+                if (i % 10 == 0 && i > ConfigConstant.minimumYearComboboxYears)
                 {
                     _allYears.Add(_separator);
                 }

@@ -27,11 +27,11 @@ public class ViewModelGoogleDriveIsSetup : ViewModelBase
 		if( 	ConfigManager.shouldImportAutomaticallyGoogleDrive && 
 				FileUtility.GetImagesCountInFolder( ConfigManager.rootPathToSavePhoto ) > 0 )
 		{
-			UiManager.instance.ShowView( "google_drive_upload_photos", "window_google_drive", new object[]{ true } );
+			UiManager.instance.ShowView( UiViewName.viewGoogleDriveUploadPhotos, UiWindowName.windowGoogleDrive, new object[]{ true } );
 		}
 		else
 		{
-			UiManager.instance.HideWindow( "window_google_drive" );
+			UiManager.instance.HideWindow( UiWindowName.windowGoogleDrive );
 		}
 	}
 

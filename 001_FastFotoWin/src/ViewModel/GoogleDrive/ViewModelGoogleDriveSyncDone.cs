@@ -22,7 +22,7 @@ public class ViewModelGoogleDriveSyncDone : ViewModelCloudServiceSyncDone
 	/// </summary>
 	protected override void OnButtonDoneClick()
 	{
-		UiManager.instance.HideWindow( "window_google_drive" );
+		UiManager.instance.HideWindow( UiWindowName.windowGoogleDrive );
 	}
 }
 

@@ -94,11 +94,11 @@ public class ViewModelUploadPhotos : ViewModelBase
 		// window instead.
 		if( _uploadedPhotosCount == _totalPhotosCount )
 		{
-			UiManager.instance.ShowView( "cloud_service_sync_done", "window_google_drive", new object[]{ "google_drive" } );
+			UiManager.instance.ShowView( UiViewName.viewCloudServiceSyncDone, UiWindowName.windowGoogleDrive, new object[]{ CloudServiceName.googleDrive } );
 		}
 		else
 		{
-			UiManager.instance.HideWindow( "window_google_drive" );
+			UiManager.instance.HideWindow( UiWindowName.windowGoogleDrive );
 		}
 	}
 
@@ -118,13 +118,13 @@ public class ViewModelUploadPhotos : ViewModelBase
 	{
 		GoogleDriveUtility.eventOnUploadingExistingPhotosCanceled -= OnUploadingOldPhotosCanceled;
 
-		UiManager.instance.HideWindow( "window_google_drive" );
+		UiManager.instance.HideWindow( UiWindowName.windowGoogleDrive );
 	}
 	
 	
 	private void  OnClickNo()
 	{
-		UiManager.instance.HideWindow( "window_google_drive" );
+		UiManager.instance.HideWindow( UiWindowName.windowGoogleDrive );
 	}
 
 	
@@ -145,7 +145,7 @@ public class ViewModelUploadPhotos : ViewModelBase
 	{
 		GoogleDriveUtility.eventOnUploadingPhotosCanceled -= OnUploadingPhotosCanceled;
 
-		UiManager.instance.HideWindow( "window_google_drive" );
+		UiManager.instance.HideWindow( UiWindowName.windowGoogleDrive );
 	}
 
 
@@ -156,11 +156,11 @@ public class ViewModelUploadPhotos : ViewModelBase
 
 		if( _uploadedPhotosCount == _totalPhotosCount )
 		{
-			UiManager.instance.ShowView( "cloud_service_sync_done", "window_google_drive", new object[]{ "google_drive" } );
+			UiManager.instance.ShowView( UiViewName.viewCloudServiceSyncDone, UiWindowName.windowGoogleDrive, new object[]{ CloudServiceName.googleDrive } );
 		}
 		else
 		{
-			UiManager.instance.HideWindow( "window_google_drive" );
+			UiManager.instance.HideWindow( UiWindowName.windowGoogleDrive );
 		}
 	}
 

@@ -75,11 +75,11 @@ public class ViewModelWhatPhotoCopy : ViewModelBase
 		// window closes.
 		if( _isConfigurator )
 		{
-			UiManager.instance.ShowView( "google_drive_is_setup", "window_google_drive" );
+			UiManager.instance.ShowView( UiViewName.viewGoogleDriveIsSetup, UiWindowName.windowGoogleDrive );
 		}
 		else
 		{
-			UiManager.instance.HideWindow( "window_google_drive" );
+			UiManager.instance.HideWindow( UiWindowName.windowGoogleDrive );
 		}
 	}
 

@@ -297,7 +297,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
 
         private void OnClickCancelCrop()
         {
-            if (ViewModelDialogCancel.ShowDialog("window_cancel", DialogCancelType.CancelCrop) == MessageBoxResult.Yes)
+            if (ViewModelDialogCancel.ShowDialog(UiWindowName.windowCancel, DialogCancelType.CancelCrop) == MessageBoxResult.Yes)
             {
                 CancelCrop();
             }
@@ -344,7 +344,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                 var param = new object[2];
                 param[0] = editablePhoto;
                 param[1] = new Action(EnsureInitialFoto);
-                UiManager.instance.ShowWindow("window_add_date_tag", param);
+                UiManager.instance.ShowWindow(UiWindowName.windowAddDateTag, param);
 
                 if (onDateTagChange != null)
                 {
@@ -401,7 +401,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                 {
                     _isRotateExecute = true;
                     // Assigned before the worker starts, since it reports progress to it.
-                    _windowEnchanceProgress = UiManager.instance.GetWindow("window_enchancement_progress_main_window") as IProgressable;
+                    _windowEnchanceProgress = UiManager.instance.GetWindow(UiWindowName.windowEnchancementProgress) as IProgressable;
                     new Thread(delegate ()
                     {
                         try
@@ -425,7 +425,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                         GC.Collect();
                         UpdateCache(false);
                         LaunchUtility.isPhotoRotating = false;
-                        UiManager.instance.HideWindow("window_enchancement_progress_main_window");
+                        UiManager.instance.HideWindow(UiWindowName.windowEnchancementProgress);
                     })
                     { }.Start();
 
@@ -436,7 +436,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                     progressParam[1] = (Action)(() => isCancelRequested = true);
                     progressParam[2] = "mivolix_fastfoto";
                     progressParam[3] = "rotating_progress_header_text";
-                    UiManager.instance.ShowWindow("window_enchancement_progress_main_window", progressParam);
+                    UiManager.instance.ShowWindow(UiWindowName.windowEnchancementProgress, progressParam);
                 }
             }
         }
@@ -550,7 +550,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                 _processedEnhancedFotoCount = 0;
                 _isCancelEnchancements = false;
                 _isEnchancedFotoRegistered = false;
-                _windowEnchanceProgress = UiManager.instance.GetWindow("window_enchancement_progress_main_window") as IProgressable;
+                _windowEnchanceProgress = UiManager.instance.GetWindow(UiWindowName.windowEnchancementProgress) as IProgressable;
                 new Thread(delegate ()
                 {
                     EnsureInitialFoto();
@@ -609,7 +609,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                     if (!_isCancelEnchancements && _dicEnchancedFoto.Count - (_processedCancelFotoCount + _processedEnhancedFotoCount) == 0)
                     {
                         UpdateCache(false);
-                        UiManager.instance.HideWindow("window_enchancement_progress_main_window");
+                        UiManager.instance.HideWindow(UiWindowName.windowEnchancementProgress);
                     }
                 })
                 { Name = "win_ench_progress", Priority = ThreadPriority.AboveNormal }.Start();
@@ -617,7 +617,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                 var progressParam = new object[2];
                 progressParam[0] = editablePhoto.Count;
                 progressParam[1] = (Action)CancelProcessingFoto;
-                UiManager.instance.ShowWindow("window_enchancement_progress_main_window", progressParam);
+                UiManager.instance.ShowWindow(UiWindowName.windowEnchancementProgress, progressParam);
             }
         }
 
@@ -661,7 +661,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                         if (_isEnchancedFotoRegistered && _dicEnchancedFoto.Count - (_processedCancelFotoCount + _processedEnhancedFotoCount) == 0)
                         {
                             UpdateCache(false);
-                            UiManager.instance.HideWindow("window_enchancement_progress_main_window");
+                            UiManager.instance.HideWindow(UiWindowName.windowEnchancementProgress);
                         }
                     }
                 }
@@ -739,7 +739,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                 }
 
                 UpdateCache(false);
-                UiManager.instance.HideWindow("window_enchancement_progress_main_window");
+                UiManager.instance.HideWindow(UiWindowName.windowEnchancementProgress);
                 if (_dicEnchancedFoto != null)
                 {
                     lock (_dicEnchancedFoto)
@@ -769,7 +769,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
             {
                 if (allSelectedFoto.Count > editablePhoto.Count)
                 {
-                    if (ViewModelDialogCancel.ShowDialog("window_cancel", DialogCancelType.CancelEditPhoto) == MessageBoxResult.Yes)
+                    if (ViewModelDialogCancel.ShowDialog(UiWindowName.windowCancel, DialogCancelType.CancelEditPhoto) == MessageBoxResult.Yes)
                         isCanEdit = true;
                 }
                 else

@@ -42,13 +42,13 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
             // With no stored token the login window opens first; sharing continues only from its
             // close callback, and only if a token was obtained.
             if (string.IsNullOrEmpty(ConfigManager.facebookAccessToken))
-                UiManager.instance.ShowWindow("window_browser", "facebook_login", new Action(OnFacebookLoginWindowClosed), "Facebook Login");
+                UiManager.instance.ShowWindow(UiWindowName.windowBrowser, BrowserPageName.facebookLogin, new Action(OnFacebookLoginWindowClosed), "Facebook Login");
             else
             {
                 // The window is opened before the view is placed into it, because the view is
                 // addressed by that window's name.
-                UiManager.instance.ShowWindow("window_facebook_share", allSelectedFoto);
-                UiManager.instance.ShowView("facebook_share", "window_facebook_share", allSelectedFoto);
+                UiManager.instance.ShowWindow(UiWindowName.windowFacebookShare, allSelectedFoto);
+                UiManager.instance.ShowView(UiViewName.viewFacebookShare, UiWindowName.windowFacebookShare, allSelectedFoto);
             }
         }
 
@@ -60,8 +60,8 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
         {
             if (!string.IsNullOrEmpty(ConfigManager.facebookAccessToken))
             {
-                UiManager.instance.ShowWindow("window_facebook_share", allSelectedFoto);
-                UiManager.instance.ShowView("facebook_share", "window_facebook_share", allSelectedFoto);
+                UiManager.instance.ShowWindow(UiWindowName.windowFacebookShare, allSelectedFoto);
+                UiManager.instance.ShowView(UiViewName.viewFacebookShare, UiWindowName.windowFacebookShare, allSelectedFoto);
             }
         }
 

@@ -51,7 +51,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                 // The prompt appears only when automatic import is on; otherwise the result stays
                 // Yes and the upload proceeds without asking.
                 if (ConfigManager.shouldImportAutomaticallyDropbox)
-                    result = ViewModelDialogCancel.ShowDialog("window_cancel",
+                    result = ViewModelDialogCancel.ShowDialog(UiWindowName.windowCancel,
                                                               DialogCancelType.CancelUploadDropbox);
                 if (result == System.Windows.MessageBoxResult.Yes)
                 {
@@ -60,8 +60,8 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                     if (
                         DropboxManager.TrySyncWithDropbox(allSelectedFotoPaths, false, false))
                     {
-                        UiManager.instance.ShowView("dropbox_copy_foto", "window_dropbox", false);
-                        UiManager.instance.ShowWindow("window_dropbox");
+                        UiManager.instance.ShowView(UiViewName.viewDropboxCopyFoto, UiWindowName.windowDropbox, false);
+                        UiManager.instance.ShowWindow(UiWindowName.windowDropbox);
                     }
                     else
                         DropboxManager.dropboxConfigurator.StartConfigurate();
@@ -99,7 +99,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
             {
             var result=System.Windows.MessageBoxResult.Yes;
             if (ConfigManager.shouldImportAutomaticallyGoogleDrive)
-                result = ViewModelDialogCancel.ShowDialog("window_cancel",
+                result = ViewModelDialogCancel.ShowDialog(UiWindowName.windowCancel,
                                                           DialogCancelType.CancelUploadGoogleDrive);
                 if (result == System.Windows.MessageBoxResult.Yes)
                 {
@@ -107,8 +107,8 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                     // Uploading is started before the progress window is shown, so the window
                     // opens on an upload already running.
                     GoogleDriveUtility.RunUploadingPhotos(allSelectedFotoPaths, false);
-                    UiManager.instance.ShowView("google_drive_upload_photos", "window_google_drive", false);
-                    UiManager.instance.ShowWindow("window_google_drive");
+                    UiManager.instance.ShowView(UiViewName.viewGoogleDriveUploadPhotos, UiWindowName.windowGoogleDrive, false);
+                    UiManager.instance.ShowWindow(UiWindowName.windowGoogleDrive);
                 }
             }
             else GoogleDriveUtility.Login();

@@ -80,12 +80,12 @@ namespace FastFotoWin.ViewModel
             _timerNotDetected.Stop();
             if (_startScanAfterDetect && ConfigManager.isConfigurationCompleted)
             {
-                UiManager.instance.HideWindow("window_setup");
+                UiManager.instance.HideWindow(UiWindowName.windowSetup);
                 LaunchUtility.StartScan();
             }
             else
             {
-                UiManager.instance.ShowView("folder_choice", "window_setup");
+                UiManager.instance.ShowView(UiViewName.viewSetupFolderChoice, UiWindowName.windowSetup);
             }
         }
     }

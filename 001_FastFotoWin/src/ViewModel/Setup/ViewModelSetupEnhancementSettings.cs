@@ -11,12 +11,12 @@ namespace FastFotoWin.ViewModel
     {
         public ViewModelSetupEnhancementSettings()
         {
-            buttonBack = new RelayCommand(() => UiManager.instance.ShowView("folder_choice", "window_setup"));
-            buttonContinue = new RelayCommand(() => UiManager.instance.ShowView("congratulations", "window_setup"));
+            buttonBack = new RelayCommand(() => UiManager.instance.ShowView(UiViewName.viewSetupFolderChoice, UiWindowName.windowSetup));
+            buttonContinue = new RelayCommand(() => UiManager.instance.ShowView(UiViewName.viewSetupCongratulations, UiWindowName.windowSetup));
             buttonSettings = new RelayCommand(() =>
             {
                 // Settings is modal: once it closes, the page shows what ConfigManager now holds.
-                UiManager.instance.ShowWindow("window_settings", "switchToEnchancement");
+                UiManager.instance.ShowWindow(UiWindowName.windowSettings, "switchToEnchancement");
                 PropertyChangedAll(this);
             });
         }

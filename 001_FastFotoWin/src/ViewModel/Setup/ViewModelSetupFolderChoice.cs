@@ -15,8 +15,8 @@ namespace FastFotoWin.ViewModel
         public ViewModelSetupFolderChoice(Page page)
         {
             buttonChangeFolder = new RelayCommand(OnClickChangeFolder);
-            buttonBack = new RelayCommand(() => UiManager.instance.ShowView("detect_scanner", "window_setup", false));
-            buttonContinue = new RelayCommand(() => UiManager.instance.ShowView("setup_enhancement_settings", "window_setup"));
+            buttonBack = new RelayCommand(() => UiManager.instance.ShowView(UiViewName.viewSetupDetectScanner, UiWindowName.windowSetup, false));
+            buttonContinue = new RelayCommand(() => UiManager.instance.ShowView(UiViewName.viewSetupEnhancementSettings, UiWindowName.windowSetup));
         }
 
         public RelayCommand buttonChangeFolder { get; }

@@ -7,31 +7,31 @@ namespace FastFotoCore.Ui.Model
     {
         public static void OnTryCloseWindowScan()
         {
-            if (UiManager.instance.GetIsViewShownOnWindow("scan_progress", "window_scan"))
+            if (UiManager.instance.GetIsViewShownOnWindow(UiViewName.viewScanProgress, UiWindowName.windowScan))
             {
                 if (FastFotoCore.ScanJob.BaseScanJob.currentScanJob != null)
                 {
                     FastFotoCore.ScanJob.BaseScanJob.currentScanJob.CancelScanning();
                 }
             }
-            else if (UiManager.instance.GetIsViewShownOnWindow("enhancement_progress", "window_scan"))
+            else if (UiManager.instance.GetIsViewShownOnWindow(UiViewName.viewEnhancementProgress, UiWindowName.windowScan))
             {
                 // Assumes a scan job exists while enhancement progress is shown. It skips the
                 // prompt if cancellation is already under way, so the dialog is not opened twice.
                 if (!FastFotoCore.ScanJob.BaseScanJob.currentScanJob.isCancellingEnhancements)
                 {
-                    UiManager.instance.ShowWindow("window_cancel", new object[] { DialogCancelType.CancelEnhancement });
+                    UiManager.instance.ShowWindow(UiWindowName.windowCancel, new object[] { DialogCancelType.CancelEnhancement });
                 }
             }
-            else if (UiManager.instance.GetIsViewShownOnWindow("scan_name_file", "window_scan"))
+            else if (UiManager.instance.GetIsViewShownOnWindow(UiViewName.viewScanNameFile, UiWindowName.windowScan))
             {
                 // Resets the name view with a false parameter before hiding, so it is in that
                 // state the next time the window opens.
-                UiManager.instance.ShowView("scan_name_file", "window_scan", new object[] { false });
-                UiManager.instance.HideWindow("window_scan");
-                UiManager.instance.ShowWindow("window_main");
+                UiManager.instance.ShowView(UiViewName.viewScanNameFile, UiWindowName.windowScan, new object[] { false });
+                UiManager.instance.HideWindow(UiWindowName.windowScan);
+                UiManager.instance.ShowWindow(UiWindowName.windowMain);
             }
-            else if (UiManager.instance.GetIsViewShownOnWindow("scan_repeat", "window_scan") && FastFotoCore.ScanJob.BaseScanJob.currentScanJob != null)
+            else if (UiManager.instance.GetIsViewShownOnWindow(UiViewName.viewScanRepeat, UiWindowName.windowScan) && FastFotoCore.ScanJob.BaseScanJob.currentScanJob != null)
             {
                 FastFotoCore.ScanJob.BaseScanJob.currentScanJob.FinishScanning();
             }
