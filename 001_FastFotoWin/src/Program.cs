@@ -9,7 +9,6 @@ using FastFotoCore.PushButtonCore;
 using FastFotoCore.Ui;
 using FastFotoWin.PushButton;
 using FastFotoWin.View;
-using Utils = FastFotoCore.LaunchUtility;
 using Clipboard = System.Windows.Clipboard;
 using Application = System.Windows.Application;
 
@@ -92,9 +91,8 @@ namespace FastFotoWin
                 DoubleLaunchParam pushParam = StiUtils.CheckLaunch();
                 Log.Debug("test", "Going to send pushParam, pushParam.isPushButtonLaunch: {0}", pushParam.isPushButtonLaunch);
 
-                byte[] buffer;
                 // DoubleLaunchParam -> byte[]
-                buffer = new byte[] { (byte)(pushParam.isPushButtonLaunch ? 1 : 0) };
+                byte[] buffer = new byte[] { (byte)(pushParam.isPushButtonLaunch ? 1 : 0) };
 
                 // The port comes from the config, where the first copy's listener stores the port
                 // it bound. With no stored port there is nowhere to send, so the exit code is 1.
@@ -189,9 +187,9 @@ namespace FastFotoWin
                                         int result = stream.Read(bytes, 0, bytes.Length);
 
                                         // byte -> DoubleLaunchParam
-                                        DoubleLaunchParam lParam = new DoubleLaunchParam() { isPushButtonLaunch = result > 0 && bytes[0] == 1 };
+                                        DoubleLaunchParam launchParam = new DoubleLaunchParam() { isPushButtonLaunch = result > 0 && bytes[0] == 1 };
 
-                                        HandleDuplicateLaunch(lParam);
+                                        HandleDuplicateLaunch(launchParam);
                                     }
                                 }
                                 catch (Exception e)
@@ -231,7 +229,7 @@ namespace FastFotoWin
                 {
                     if (ConfigManager.isConfigurationCompleted)
                     {
-                        Application.Current.Dispatcher.Invoke(Utils.StartScan);
+                        Application.Current.Dispatcher.Invoke(LaunchUtility.StartScan);
                     }
                     else
                     {

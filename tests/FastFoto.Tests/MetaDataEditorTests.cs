@@ -35,7 +35,7 @@ namespace FastFoto.Tests
             stream.Position = 0;
             var meta = MetaDataEditor.GetCustomMetadata(stream);
             Assert.True(meta.isBack && meta.isScanned && meta.isAutoEnh);
-            Assert.False(meta.isRedEyes || meta.isColorRestorated);
+            Assert.False(meta.isRedEyes || meta.isColorRestored);
 
             var text = Encoding.ASCII.GetString(stream.ToArray());
             Assert.Contains("1985:07:01 00:00:00", text);

@@ -19,7 +19,7 @@ namespace FastFotoWin.ViewModel
 
         private void OnClickOk()
         {
-            DropboxManager.dropboxConfigurator.CheckPrevioslyScannedFoto();
+            DropboxManager.dropboxConfigurator.CheckPreviouslyScannedFoto();
         }
 
         public string labelAllSetup

@@ -37,7 +37,7 @@ namespace FastFotoWin.ViewModel
         private string _folderPath;
         private ObservableCollection<ComboBoxItem> _sortTypeCollection;
         private ComboBoxItem _currestSortType;
-        private ButtonsPanel _currenVisiblePanel;
+        private ButtonsPanel _currentVisiblePanel;
         private System.Windows.Controls.Primitives.ScrollBar _scrollBar;
         private readonly Color _colorFilterEnable = Color.FromRgb(0, 120, 215);
         private readonly Color _colorFilterDisable = Color.FromRgb(153, 153, 153);
@@ -172,7 +172,7 @@ namespace FastFotoWin.ViewModel
         {
             get
             {
-                if (_currenVisiblePanel == ButtonsPanel.Main)
+                if (_currentVisiblePanel == ButtonsPanel.Main)
                 {
                     return Visibility.Visible;
                 }
@@ -187,7 +187,7 @@ namespace FastFotoWin.ViewModel
         {
             get
             {
-                if (_currenVisiblePanel == ButtonsPanel.Share)
+                if (_currentVisiblePanel == ButtonsPanel.Share)
                 {
                     return Visibility.Visible;
                 }
@@ -202,7 +202,7 @@ namespace FastFotoWin.ViewModel
         {
             get
             {
-                if (_currenVisiblePanel == ButtonsPanel.Upload)
+                if (_currentVisiblePanel == ButtonsPanel.Upload)
                 {
                     return Visibility.Visible;
                 }
@@ -217,7 +217,7 @@ namespace FastFotoWin.ViewModel
         {
             get
             {
-                if (_currenVisiblePanel == ButtonsPanel.Edit)
+                if (_currentVisiblePanel == ButtonsPanel.Edit)
                 {
                     return Visibility.Visible;
                 }
@@ -232,7 +232,7 @@ namespace FastFotoWin.ViewModel
         {
             get
             {
-                if (_currenVisiblePanel == ButtonsPanel.Main)
+                if (_currentVisiblePanel == ButtonsPanel.Main)
                 {
                     return Visibility.Collapsed;
                 }
@@ -247,7 +247,7 @@ namespace FastFotoWin.ViewModel
         {
             get
             {
-                if (_currenVisiblePanel == ButtonsPanel.Edit)
+                if (_currentVisiblePanel == ButtonsPanel.Edit)
                 {
                     return Visibility.Collapsed;
                 }
@@ -909,11 +909,11 @@ namespace FastFotoWin.ViewModel
 
         /// <summary>
         /// Exactly one panel is visible at a time. Every visibility getter depends on
-        /// _currenVisiblePanel, so all of them are notified together.
+        /// _currentVisiblePanel, so all of them are notified together.
         /// </summary>
         private void SwitchButtonPanel(ButtonsPanel panel)
         {
-            _currenVisiblePanel = panel;
+            _currentVisiblePanel = panel;
 
             OnPropertyChanged("mainButtonVisibility");
             OnPropertyChanged("shareButtonVisibility");

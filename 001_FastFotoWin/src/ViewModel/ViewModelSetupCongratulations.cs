@@ -121,17 +121,17 @@ namespace FastFotoWin.ViewModel
                     // and 600, the gap is 520, so registration starts at 260 + 800 = 1060.
                     eRegLeft = (int) ((SystemParameters.PrimaryScreenWidth*_factorDpiX - congratulationRect.Width - eRegRect.Width)*.5 + congratulationRect.Width);
                     Log.Debug("eReg", "congratulationRect.Width {0}", congratulationRect.Width);
-                    Log.Debug("eReg", "congratulationRect.Heigth {0}", congratulationRect.Heigth);
+                    Log.Debug("eReg", "congratulationRect.Height {0}", congratulationRect.Height);
                     Log.Debug("eReg", "SystemParameters.PrimaryScreenWidth {0}", SystemParameters.PrimaryScreenWidth);
                     Log.Debug("eReg", "_factorDpiX {0}", _factorDpiX);
                     Log.Debug("eReg", "eRegRect.Width {0}", eRegRect.Width);
                     Log.Debug("eReg", "eRegLeft {0}", eRegLeft);
                 }
-                var eRegTop = (int)((SystemParameters.PrimaryScreenHeight * _factorDpiY - eRegRect.Heigth) * .5);
+                var eRegTop = (int)((SystemParameters.PrimaryScreenHeight * _factorDpiY - eRegRect.Height) * .5);
                 Log.Debug("eReg", "eRegTop {0}", eRegLeft);
                 Log.Debug("eReg", "SystemParameters.PrimaryScreenHeight {0}", SystemParameters.PrimaryScreenHeight);
                 Log.Debug("eReg", "_factorDpiY {0}", _factorDpiY);
-                Log.Debug("eReg", "eRegRect.Width {0}", eRegRect.Heigth);
+                Log.Debug("eReg", "eRegRect.Width {0}", eRegRect.Height);
                 SetWindowPos(eRegHandle, 0, eRegLeft, eRegTop, 0, 0,SWP_NOSIZE | SWP_NOZORDER | SWP_SHOWWINDOW);
             }
 
@@ -148,7 +148,7 @@ namespace FastFotoWin.ViewModel
                     left = (int) ((SystemParameters.PrimaryScreenWidth * _factorDpiX - congratulationRect.Width - eRegRect.Width) * .5);
                     Log.Debug("congratulation_screen", " congrats screen x {0}", left);
                 }
-                var top = (int) ((SystemParameters.PrimaryScreenHeight*_factorDpiY - congratulationRect.Heigth)*.5);
+                var top = (int) ((SystemParameters.PrimaryScreenHeight*_factorDpiY - congratulationRect.Height)*.5);
                 Log.Debug("congratulation_screen", " congrats screen y {0}", top);
                 SetWindowPos(_pageCongratulationHandle, 0, left, top, 0,0, SWP_NOSIZE | SWP_NOZORDER | SWP_SHOWWINDOW);
                 
@@ -181,7 +181,7 @@ namespace FastFotoWin.ViewModel
             public int Bottom;
 
             public int Width => Right - Left;
-            public int Heigth => Bottom - Top;
+            public int Height => Bottom - Top;
         }
     }
 }

@@ -195,8 +195,8 @@ namespace FastFotoCore.Config
         {
             // The folder must be writable before it is stored. Otherwise an error dialog is shown
             // and the stored path stays unchanged.
-            var isSettedSuccessfully = FileUtility.IsDirectoryWritable(path);
-            if (isSettedSuccessfully)
+            var isSetSuccessfully = FileUtility.IsDirectoryWritable(path);
+            if (isSetSuccessfully)
             {
                 Log.Debug("config", "Setuping new path to save photos: {0}", path);
                 SetValue(ConfigKey.pathToSavePhoto, path);
@@ -210,15 +210,15 @@ namespace FastFotoCore.Config
             {
                 ErrorMessageDialog.ErrorMessageDialog.Show(LocalizationManager.GetLocalizedString("error_choose_right_folder"));
             }
-            return isSettedSuccessfully;
+            return isSetSuccessfully;
         }
 
         public static void ResetPathToSavePhoto()
         {
             Log.Debug("config", "Resetting path save photos.");
-            var standartDefaultPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "FastFoto");
+            var standardDefaultPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "FastFoto");
 
-            var alternativeDefaultPath = standartDefaultPath;
+            var alternativeDefaultPath = standardDefaultPath;
 
             if (!FileUtility.IsDirectoryWritable(alternativeDefaultPath))
             {

@@ -61,7 +61,7 @@ namespace FastFotoCore.Dropbox
         /// Rebuilds the file list from scratch on every call, so an earlier manual selection is
         /// discarded.
         /// </summary>
-        public void CheckPrevioslyScannedFoto()
+        public void CheckPreviouslyScannedFoto()
         {
             this._fileList = new List<string>();
 

@@ -325,7 +325,7 @@ namespace FastFotoCore.ScanJob
                     {
                         using (FileStream fs = new FileStream(fileTempOrig, FileMode.Open, FileAccess.ReadWrite))
                         {
-                            MetaDataEditor.AddMetaInfo(fs, arrayTag, ConfigManager.dateTag, new FFMetaData() { isRedEyes = false, isBack = photoScan.Value.isBackScan, isAutoEnh = false, isColorRestorated = false, isScanned = true });
+                            MetaDataEditor.AddMetaInfo(fs, arrayTag, ConfigManager.dateTag, new FFMetaData() { isRedEyes = false, isBack = photoScan.Value.isBackScan, isAutoEnh = false, isColorRestored = false, isScanned = true });
                             break;
                         }
                     }
@@ -352,7 +352,7 @@ namespace FastFotoCore.ScanJob
                                     isRedEyes = photoScan.Value.shouldRemoveRedEyes,
                                     isBack = photoScan.Value.isBackScan,
                                     isAutoEnh = photoScan.Value.shouldAutoEnhance,
-                                    isColorRestorated = photoScan.Value.shouldRestoreFadedColor,
+                                    isColorRestored = photoScan.Value.shouldRestoreFadedColor,
                                     isScanned = true
                                 });
                             break;

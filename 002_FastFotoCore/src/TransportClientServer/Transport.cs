@@ -214,13 +214,13 @@ namespace FastFotoCore.TransportClientServer
         /// Polls every 50 ms until a reply with this id appears or the timeout passes. With a null
         /// handler it returns at once, without waiting.
         /// </summary>
-        private void WaitAndProcessMessageResponse(int messageNumber, Action<Object> handler, int timeoutMiliseconds = 10000)
+        private void WaitAndProcessMessageResponse(int messageNumber, Action<Object> handler, int timeoutMilliseconds = 10000)
         {
             if (handler != null)
             {
                 DateTime startingTime = DateTime.UtcNow;
                 DateTime currentTime = DateTime.UtcNow;
-                while (!responsesQueue.ContainsKey(messageNumber) && (currentTime - startingTime).TotalMilliseconds < timeoutMiliseconds)
+                while (!responsesQueue.ContainsKey(messageNumber) && (currentTime - startingTime).TotalMilliseconds < timeoutMilliseconds)
                 {
                     Thread.Sleep(50);
                     currentTime = DateTime.UtcNow;

@@ -625,26 +625,26 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
         /// Raised by the processor once per photo, possibly off the UI thread. The enhanced file
         /// replaces the user's photo in place.
         /// </summary>
-        void HandlePhotoProcessed(string origPhotoPath, string enhcanceFotoPath, int photoNumber)
+        void HandlePhotoProcessed(string origPhotoPath, string enhancedFotoPath, int photoNumber)
         {
             if (!_isCancelEnchancements)
             {
-                if (_dicEnchancedFoto.ContainsKey(enhcanceFotoPath))
+                if (_dicEnchancedFoto.ContainsKey(enhancedFotoPath))
                 {
                     try
                     {
                         // Counted on both success and failure, so the completion check still
                         // reaches zero when a move fails.
                         _processedEnhancedFotoCount++;
-                        var origPhotoPathInAppDataFolder = _dicEnchancedFoto[enhcanceFotoPath].photo.path;
-                        if (File.Exists(enhcanceFotoPath))
+                        var origPhotoPathInAppDataFolder = _dicEnchancedFoto[enhancedFotoPath].photo.path;
+                        if (File.Exists(enhancedFotoPath))
                         {
                             if (File.Exists(origPhotoPathInAppDataFolder))
                                 File.Delete(origPhotoPathInAppDataFolder);
 
-                            File.Move(enhcanceFotoPath, origPhotoPathInAppDataFolder);
-                            _dicEnchancedFoto[enhcanceFotoPath].photo.LoadImage();
-                            _dicEnchancedFoto[enhcanceFotoPath].isPhotoEnchance = true;
+                            File.Move(enhancedFotoPath, origPhotoPathInAppDataFolder);
+                            _dicEnchancedFoto[enhancedFotoPath].photo.LoadImage();
+                            _dicEnchancedFoto[enhancedFotoPath].isPhotoEnchance = true;
                         }
                     }
                     catch (Exception e)
@@ -673,7 +673,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
             else
             {
                 // After a cancel, late results are discarded rather than applied.
-                File.Delete(enhcanceFotoPath);
+                File.Delete(enhancedFotoPath);
             }
         }
 

@@ -10,7 +10,7 @@ namespace FastFotoCore.ScanJob.MetaData
     {
         public bool isRedEyes;
         public bool isAutoEnh;
-        public bool isColorRestorated;
+        public bool isColorRestored;
         public bool isScanned;
         public bool isBack;
         public string dateTag = "";
@@ -21,7 +21,7 @@ namespace FastFotoCore.ScanJob.MetaData
         /// </summary>
         public string GetSerializedValue()
         {
-            byte value = (byte)((Convert.ToInt64(isRedEyes) << 4) + (Convert.ToInt64(isAutoEnh) << 3) + (Convert.ToInt64(isColorRestorated) << 2) +
+            byte value = (byte)((Convert.ToInt64(isRedEyes) << 4) + (Convert.ToInt64(isAutoEnh) << 3) + (Convert.ToInt64(isColorRestored) << 2) +
                            (Convert.ToInt64(isScanned) << 1) + Convert.ToInt64(isBack));
 
             return $"{value:x2}";
@@ -39,7 +39,7 @@ namespace FastFotoCore.ScanJob.MetaData
             {
                 metaData.isRedEyes = Convert.ToBoolean((outVal >> 4) & 0x1);
                 metaData.isAutoEnh = Convert.ToBoolean((outVal >> 3) & 0x1);
-                metaData.isColorRestorated = Convert.ToBoolean((outVal >> 2) & 0x1);
+                metaData.isColorRestored = Convert.ToBoolean((outVal >> 2) & 0x1);
                 metaData.isScanned = Convert.ToBoolean((outVal >> 1) & 0x1);
                 metaData.isBack = Convert.ToBoolean(outVal & 0x1);
             }

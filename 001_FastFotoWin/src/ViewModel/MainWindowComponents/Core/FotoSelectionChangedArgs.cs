@@ -10,12 +10,12 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Core
 /// </summary>
 public class FotoSelectionChangedArgs
 {
-	public List< Photo > allSelectetItem { get; private set; }
+	public List< Photo > allSelectedItem { get; private set; }
 	public Photo         selectedItem    { get; private set; }
 
 	public FotoSelectionChangedArgs( List< Photo > allItems, Photo selectedItem )
 	{
-		allSelectetItem = allItems;
+		allSelectedItem = allItems;
 		this.selectedItem = selectedItem;
 	}
 }

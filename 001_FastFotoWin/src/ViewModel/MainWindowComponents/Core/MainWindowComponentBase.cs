@@ -17,18 +17,18 @@ public abstract class MainWindowComponentBase : ViewModelBase
 
 	public virtual void OnFotoSelectionChange( object sender, FotoSelectionChangedArgs args )
 	{
-		allSelectedFoto = args.allSelectetItem;
+		allSelectedFoto = args.allSelectedItem;
 		selectedPhoto   = args.selectedItem;
 
 		// The list is filtered only when some photo is read-only or invalid; otherwise
 		// editablePhoto is the same list object as allSelectedFoto.
-		if( args.allSelectetItem.Any( p =>  !p.canWritePhoto || !p.isValidPhoto ))
+		if( args.allSelectedItem.Any( p =>  !p.canWritePhoto || !p.isValidPhoto ))
 		{
-			editablePhoto = args.allSelectetItem.Where( p => p.isValidPhoto && p.canWritePhoto ).ToList();
+			editablePhoto = args.allSelectedItem.Where( p => p.isValidPhoto && p.canWritePhoto ).ToList();
 		}
 		else
 		{
-			editablePhoto  = args.allSelectetItem;
+			editablePhoto  = args.allSelectedItem;
 		}
 	}
 

@@ -95,7 +95,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility {
         /// slider and crop-mode changes rely on after the photo or frame moves.
         /// </summary>
         private void ValidatePreviewOffset(Vector offset = new Vector()) {
-            var previewRect = GetTranlatedPreviewRect();
+            var previewRect = GetTranslatedPreviewRect();
             var dragAreaRect = GetMinimumDragArea();
             double constX = offset.X, constY = offset.Y;
 
@@ -156,7 +156,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility {
         /// Measured after the scale transform through TranslatePoint, so the rectangle reflects the
         /// zoomed on-screen size rather than the layout size.
         /// </summary>
-        private Rect GetTranlatedPreviewRect() {
+        private Rect GetTranslatedPreviewRect() {
             var beginPoint = _previewImage.TranslatePoint(new Point(0, 0), _scrollCanvas);
             var endPoint = _previewImage.TranslatePoint(new Point(_previewImage.RenderSize.Width, _previewImage.RenderSize.Height), _scrollCanvas);
             return new Rect(beginPoint, endPoint);
