@@ -46,10 +46,10 @@ namespace FastFotoWin.Model
             _albumsIdToName = new ZBiDictionary<string, string>();
 
             _privacyValueToText = new ZBiDictionary<string, string>();
-            _privacyValueToText.Add("EVERYONE", LocalizationManager.GetLocalizedString("EVERYONE"));
-            _privacyValueToText.Add("FRIENDS_OF_FRIENDS", LocalizationManager.GetLocalizedString("FRIENDS_OF_FRIENDS"));
-            _privacyValueToText.Add("ALL_FRIENDS", LocalizationManager.GetLocalizedString("ALL_FRIENDS"));
-            _privacyValueToText.Add("SELF", LocalizationManager.GetLocalizedString("SELF"));
+            _privacyValueToText.Add(FacebookPrivacy.everyone, LocalizationManager.GetLocalizedString("EVERYONE"));
+            _privacyValueToText.Add(FacebookPrivacy.friendsOfFriends, LocalizationManager.GetLocalizedString("FRIENDS_OF_FRIENDS"));
+            _privacyValueToText.Add(FacebookPrivacy.allFriends, LocalizationManager.GetLocalizedString("ALL_FRIENDS"));
+            _privacyValueToText.Add(FacebookPrivacy.self, LocalizationManager.GetLocalizedString("SELF"));
         }
 
 
@@ -120,7 +120,7 @@ namespace FastFotoWin.Model
             if (comments == null) { comments = String.Empty; }
             try
             {
-                String privacyValue = "EVERYONE";
+                String privacyValue = FacebookPrivacy.everyone;
 
                 // Album names are looked up by their right-hand side, so a name the user typed
                 // that matches no uploadable album makes a new one with that name.

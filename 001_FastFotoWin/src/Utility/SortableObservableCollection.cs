@@ -25,7 +25,7 @@ namespace FastFotoWin.Utility
         {
             // The sort is snapshotted under the lock so the ordering is computed once, off the
             // screen thread, against a stable set of items.
-            var sortedItemsList = new List<T>();
+            List<T> sortedItemsList;
             lock (modifySyncObject)
             {
                 sortedItemsList = sortedItems.ToList();

@@ -40,8 +40,7 @@ namespace FastFotoWin.View
 
 			// Owner comes from the scan window; if that lookup returns null, the state handler
 			// fails when it touches Owner.
-			var owner = UiManager.instance.GetWindow(UiWindowName.windowScanAndMore) as Window;
-			Owner = owner;
+			Owner = UiManager.instance.GetWindow(UiWindowName.windowScanAndMore) as Window;
 
 			// Modal, so the lines below run only after the dialog closes.
 			ShowDialog();

@@ -63,9 +63,9 @@ namespace FastFotoWin.ViewModel
                 var mainWindow = ((WindowMain) UiManager.instance.GetWindow(UiWindowName.windowMain));
                 // Casts every selected item to Photo; a selected item of another type would throw.
                 var photos = mainWindow.photosListBox.SelectedItems.Cast<Photo>().Where(p => p.isFotoEnabled).ToList();
-                var s = photos.Count > 1 ? "s" : string.Empty;
+                var pluralSuffix = photos.Count > 1 ? "s" : string.Empty;
 
-                return string.Format(LocalizationManager.GetLocalizedString("cancel_delete_photo_text"), s);
+                return string.Format(LocalizationManager.GetLocalizedString("cancel_delete_photo_text"), pluralSuffix);
             }
         }
     }

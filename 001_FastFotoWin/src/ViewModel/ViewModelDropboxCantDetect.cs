@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using FastFotoCore.Config;
 using FastFotoCore.Dropbox;
 using FastFotoCore.Localization;
 
@@ -26,7 +27,7 @@ namespace FastFotoWin.ViewModel
         private void OnClickGoToDropbox()
         {
             // Opens the page in the default browser before closing the window.
-            Process.Start("https://www.dropbox.com/install");
+            Process.Start(ConfigConstant.urlDropbox);
             DropboxManager.dropboxConfigurator.HideDropboxWindow();
         }
 

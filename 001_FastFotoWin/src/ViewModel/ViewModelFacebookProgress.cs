@@ -35,8 +35,8 @@ namespace FastFotoWin.ViewModel
             {
                 // Plural suffix only when more than one photo is uploaded, e.g. 1 gives "" and 3
                 // gives "s".
-                var s = _uploaded > 1 ? "s" : "";
-                return String.Format(LocalizationManager.GetLocalizedString("facebook_photos_uploaded"), _uploaded, s);
+                var pluralSuffix = _uploaded > 1 ? "s" : "";
+                return String.Format(LocalizationManager.GetLocalizedString("facebook_photos_uploaded"), _uploaded, pluralSuffix);
             }
         }
 

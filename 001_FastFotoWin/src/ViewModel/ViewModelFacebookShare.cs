@@ -79,8 +79,8 @@ namespace FastFotoWin.ViewModel
         {
             get
             {
-                var s = _photosToUpload.Count > 1 ? "s" : "";
-                return string.Format(LocalizationManager.GetLocalizedString("facebook_share_header"), _photosToUpload.Count, s);
+                var pluralSuffix = _photosToUpload.Count > 1 ? "s" : "";
+                return string.Format(LocalizationManager.GetLocalizedString("facebook_share_header"), _photosToUpload.Count, pluralSuffix);
             }
         }
 
