@@ -63,7 +63,7 @@ namespace FastFotoCore.Localization
         {
             string result = "missing key";
             JToken value;
-            if (jsonObject != null && jsonObject.TryGetValue(key, out value))
+            if (jsonObject?.TryGetValue(key, out value) == true)
             {
                 result = (string)value;
             }
@@ -73,7 +73,7 @@ namespace FastFotoCore.Localization
         public static bool HasKey(string key)
         {
             JToken value;
-            return jsonObject != null && jsonObject.TryGetValue(key, out value);
+            return jsonObject?.TryGetValue(key, out value) == true;
         }
 
         private static void ParseJSon()
