@@ -18,8 +18,10 @@ namespace FastFotoCore.ScanJob
         private IProgressable _viewEnhancementProgress;
 
         /// <summary>
-        /// Timers raise events on pool threads, and these counters are updated without locks.
+        /// Timers raise events on pool threads, so the two ticks update these counters and the
+        /// enhancement timer under one lock.
         /// </summary>
+        private readonly object _timersSyncObject = new object();
         private int _scannedPhotosCount;
         private int _processedPhotosCount;
 
@@ -121,64 +123,71 @@ namespace FastFotoCore.ScanJob
 
         private void TimerScanningOnTick(object sender, EventArgs eventArgs)
         {
-            if (_ticks < _batchSize && !_isScanningCancelled)
+            lock (_timersSyncObject)
             {
-                // First K seconds of scanning
-
-                // Start enhancement process
-                _scannedPhotosCount++;
-                // This also counts toward the roller-cleaning reminder, which fires at 500 photos.
-                ConfigManager.scannedPhotosCount++;
-                _unprocessedPhotosCount++;
-                // The enhancement timer is created lazily and set back to null when the backlog
-                // empties, so a later scanned photo restarts it.
-                if (_timerEnhancement == null)
+                if (_ticks < _batchSize && !_isScanningCancelled)
                 {
-                    _timerEnhancement = new Timer
+                    // First K seconds of scanning
+
+                    // Start enhancement process
+                    _scannedPhotosCount++;
+                    // This also counts toward the roller-cleaning reminder, which fires at 500
+                    // photos.
+                    ConfigManager.scannedPhotosCount++;
+                    _unprocessedPhotosCount++;
+                    // The enhancement timer is created lazily and set back to null when the
+                    // backlog empties, so a later scanned photo restarts it.
+                    if (_timerEnhancement == null)
                     {
-                        Interval = _intervalTimerEnhancement
-                    };
-                    _timerEnhancement.Elapsed += TimerEnhancementOnTick;
-                    _timerEnhancement.Start();
+                        _timerEnhancement = new Timer
+                        {
+                            Interval = _intervalTimerEnhancement
+                        };
+                        _timerEnhancement.Elapsed += TimerEnhancementOnTick;
+                        _timerEnhancement.Start();
+                    }
+                    _viewScanProgress.UpdateProgress(_scannedPhotosCount);
+                    _ticks++;
                 }
-                _viewScanProgress.UpdateProgress(_scannedPhotosCount);
-                _ticks++;
-            }
 
-            // When cancelled, the timer is stopped on the next tick after the one that set the
-            // flag.
-            if (_ticks == _batchSize || _isScanningCancelled)
-            {
-                _timerScanning.Elapsed -= TimerScanningOnTick;
-                _timerScanning.Stop();
-                _timerScanning.Dispose();
+                // When cancelled, the timer is stopped on the next tick after the one that set
+                // the flag.
+                if (_ticks == _batchSize || _isScanningCancelled)
+                {
+                    _timerScanning.Elapsed -= TimerScanningOnTick;
+                    _timerScanning.Stop();
+                    _timerScanning.Dispose();
 
-                UiManager.instance.ShowView(UiViewName.viewScanRepeat, UiWindowName.windowScan, _scannedPhotosCount);
+                    UiManager.instance.ShowView(UiViewName.viewScanRepeat, UiWindowName.windowScan, _scannedPhotosCount);
+                }
             }
         }
 
         private void TimerEnhancementOnTick(object sender, EventArgs eventArgs)
         {
-            // Each tick handles one photo; the timer stops once the backlog reaches zero or
-            // enhancement is cancelled.
-            _unprocessedPhotosCount--;
-            _processedPhotosCount++;
-
-            if (_unprocessedPhotosCount == 0 || _isEnhancementCancelled)
+            lock (_timersSyncObject)
             {
-                _timerEnhancement.Elapsed -= TimerEnhancementOnTick;
-                _timerEnhancement.Stop();
-                _timerEnhancement.Dispose();
-                _timerEnhancement = null;
-            }
+                // Each tick handles one photo; the timer stops once the backlog reaches zero or
+                // enhancement is cancelled.
+                _unprocessedPhotosCount--;
+                _processedPhotosCount++;
 
-            if (_isScanningFinished)
-            {
-                _viewEnhancementProgress.UpdateProgress(_processedPhotosCount);
-
-                if (_processedPhotosCount == _scannedPhotosCount || _isEnhancementCancelled)
+                if (_unprocessedPhotosCount == 0 || _isEnhancementCancelled)
                 {
-                    OnEnhancementFinish();
+                    _timerEnhancement.Elapsed -= TimerEnhancementOnTick;
+                    _timerEnhancement.Stop();
+                    _timerEnhancement.Dispose();
+                    _timerEnhancement = null;
+                }
+
+                if (_isScanningFinished)
+                {
+                    _viewEnhancementProgress.UpdateProgress(_processedPhotosCount);
+
+                    if (_processedPhotosCount == _scannedPhotosCount || _isEnhancementCancelled)
+                    {
+                        OnEnhancementFinish();
+                    }
                 }
             }
         }

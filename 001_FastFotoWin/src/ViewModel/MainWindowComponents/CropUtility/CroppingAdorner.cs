@@ -162,6 +162,17 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.CropUtility {
             }
         }
 
+        /// <summary>
+        /// The scale transform outlives each crop session, so an adorner taken out of the adorner
+        /// layer stops following it.
+        /// </summary>
+        protected override void OnVisualParentChanged(DependencyObject oldParent) {
+            base.OnVisualParentChanged(oldParent);
+            if (VisualParent == null) {
+                _fotoScaleTransform.Changed -= OnFotoChangeScale;
+            }
+        }
+
         void OnFotoChangeScale(object sender, EventArgs e) {
             var rect = _cropRectangle.RectInterior;
             CorrectRectInterior(rect);
