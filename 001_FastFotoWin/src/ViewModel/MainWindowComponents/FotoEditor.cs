@@ -629,22 +629,29 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
         {
             if (!_isCancelEnchancements)
             {
-                if (_dicEnchancedFoto.ContainsKey(enhancedFotoPath))
+                // Looked up under the lock the worker adds under, as it may still be registering
+                // the later photos of the run.
+                CachedOrigPhoto cachedOrigPhoto;
+                lock (_dicEnchancedFoto)
+                {
+                    _dicEnchancedFoto.TryGetValue(enhancedFotoPath, out cachedOrigPhoto);
+                }
+                if (cachedOrigPhoto != null)
                 {
                     try
                     {
                         // Counted on both success and failure, so the completion check still
                         // reaches zero when a move fails.
                         _processedEnhancedFotoCount++;
-                        var origPhotoPathInAppDataFolder = _dicEnchancedFoto[enhancedFotoPath].photo.path;
+                        var origPhotoPathInAppDataFolder = cachedOrigPhoto.photo.path;
                         if (File.Exists(enhancedFotoPath))
                         {
                             if (File.Exists(origPhotoPathInAppDataFolder))
                                 File.Delete(origPhotoPathInAppDataFolder);
 
                             File.Move(enhancedFotoPath, origPhotoPathInAppDataFolder);
-                            _dicEnchancedFoto[enhancedFotoPath].photo.LoadImage();
-                            _dicEnchancedFoto[enhancedFotoPath].isPhotoEnchance = true;
+                            cachedOrigPhoto.photo.LoadImage();
+                            cachedOrigPhoto.isPhotoEnchance = true;
                         }
                     }
                     catch (Exception e)
