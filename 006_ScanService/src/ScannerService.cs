@@ -117,12 +117,12 @@ namespace ScanService
         /// Forwards one TWAIN triplet to the driver and returns its status together with the
         /// updated memory reference and status strings.
         /// </summary>
-        TwainResponse SendDat(TwainRequest protocol)
+        TwainResponse SendDat(TwainRequest request)
         {
             // A cancel that arrives before the source is enabled ends the job here: the session is
             // closed and ScanDone is sent. The returned response carries default dg, dat, msg and
             // status values.
-            if (protocol.msg == TWAIN.MSG.ENABLEDS && _cancelPending)
+            if (request.msg == TWAIN.MSG.ENABLEDS && _cancelPending)
             {
                 _toolkit.StopSession();
                 _toolkit.CloseDriver();
@@ -135,13 +135,13 @@ namespace ScanService
             }
 
             var result = new TwainResponse();
-            result.dat = protocol.dat;
-            result.dg = protocol.dg;
-            result.msg = protocol.msg;
+            result.dat = request.dat;
+            result.dg = request.dg;
+            result.msg = request.msg;
 
             // Opening the source after a cancel is refused with CANCEL and never reaches the
             // driver. That ends the job, so the cancel is then cleared.
-            if (protocol.msg == TWAIN.MSG.OPENDS && _cancelPending)
+            if (request.msg == TWAIN.MSG.OPENDS && _cancelPending)
             {
                 result.sts = TWAINCSToolkit.STS.CANCEL;
                 _cancelPending = false;
@@ -149,33 +149,33 @@ namespace ScanService
             }
 
             result.sts = _toolkit.Send(
-                protocol.dg,
-                protocol.dat,
-                protocol.msg,
-                ref protocol.sz_memRef,
-                ref protocol.sz_status
+                request.dg,
+                request.dat,
+                request.msg,
+                ref request.sz_memRef,
+                ref request.sz_status
             );
 
             // Capabilities can only be negotiated once the source is open, so this happens right
             // after a successful OPENDS. NegotiateCapabilities calls back into SendDat with
             // RESETALL, which does not trigger this branch again.
-            if (protocol.msg == TWAIN.MSG.OPENDS && result.sts == TWAINCSToolkit.STS.SUCCESS)
+            if (request.msg == TWAIN.MSG.OPENDS && result.sts == TWAINCSToolkit.STS.SUCCESS)
             {
                 NegotiateCapabilities();
             }
             // If enabling fails, no images will arrive to end the job through ReportImage. The
             // error is reported and the driver closed here instead, and the error flag is
             // cleared as ReportImage would, so the next job starts clean.
-            if (protocol.msg == TWAIN.MSG.ENABLEDS && result.sts != TWAINCSToolkit.STS.SUCCESS)
+            if (request.msg == TWAIN.MSG.ENABLEDS && result.sts != TWAINCSToolkit.STS.SUCCESS)
             {
-                ErrorDelegate((TWAIN.STS)result.sts, "");
+                HandleTwainError((TWAIN.STS)result.sts, "");
                 _toolkit.StopSession();
                 _toolkit.CloseDriver();
                 _isError = false;
             }
 
-            result.sz_memRef = protocol.sz_memRef;
-            result.sz_status = protocol.sz_status;
+            result.sz_memRef = request.sz_memRef;
+            result.sz_status = request.sz_status;
             return result;
         }
 
@@ -242,12 +242,12 @@ namespace ScanService
         void CreateToolkit()
         {
 
-            TWAINWorkingGroup.Log.logger = (string xString) => { Log.Debug("twain", xString); };
+            TWAINWorkingGroup.Log.logger = (string message) => { Log.Debug("twain", message); };
             _toolkit = new TWAINCSToolkit(
                 IntPtr.Zero,
-                (string xString) => { Log.Debug("twain", xString); },
+                (string message) => { Log.Debug("twain", message); },
                 ReportImage,
-                (bool i) => { /* SetMessageFilter */ },
+                (bool add) => { /* SetMessageFilter */ },
                 "TWAIN Working Group", // ProductFamily
                 "TWAIN Sharp",         // Manufacturer
                 "TWAIN Sharp Test App",// ProductName
@@ -272,12 +272,12 @@ namespace ScanService
             // Scanned files are written to the system temp folder. The main app receives their
             // paths in ScanUpdate.
             _toolkit.SetImagePath(Path.GetTempPath());
-            // Driver errors go through ErrorDelegate, which also sets the flag that ReportImage
+            // Driver errors go through HandleTwainError, which also sets the flag that ReportImage
             // checks.
-            _toolkit.eventTwainError += ErrorDelegate;
+            _toolkit.eventTwainError += HandleTwainError;
         }
 
-        void ErrorDelegate(TWAIN.STS errorCode, string message)
+        void HandleTwainError(TWAIN.STS errorCode, string message)
         {
             // This flag suppresses ScanDone at the end of the job.
             _isError = true;
