@@ -81,8 +81,8 @@ namespace InstallerWinUi.Utility
         {
             // The folder is machine-wide, so writing or deleting here usually needs elevated
             // rights.
-            var allUsrShortcutPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            return allUsrShortcutPath + @"\FastFoto.lnk";
+            var allUsersDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            return allUsersDataPath + @"\FastFoto.lnk";
         }
 
         /// <summary>
@@ -180,17 +180,17 @@ namespace InstallerWinUi.Utility
                 p.WaitForExit();
             }
 
-            var constFolderUserPath = Path.Combine(
+            var userDataFolderPath = Path.Combine(
                         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                         "Mivolix",
                         "FastFoto");            
-            if (Directory.Exists(constFolderUserPath))
+            if (Directory.Exists(userDataFolderPath))
             {
                 try
                 {
                     // The delete is recursive; a failure is only logged, so removal continues with
                     // the user data partly left behind.
-                    Directory.Delete(constFolderUserPath, true);
+                    Directory.Delete(userDataFolderPath, true);
                 }
                 catch (Exception e)
                 {

@@ -122,7 +122,7 @@ namespace InstallerWinUi.ViewModel
             bootstrapper = bootstrapperApplication;
 
             bootstrapper.ApplyComplete += OnApplyComplete;
-            bootstrapper.DetectRelatedMsiPackage += OnExistPackageDetect;
+            bootstrapper.DetectRelatedMsiPackage += OnRelatedPackageDetect;
             bootstrapper.DetectPackageComplete += new EventHandler<DetectPackageCompleteEventArgs>(OnDetectPackageComplete);
             bootstrapper.ExecutePackageBegin += OnPackageBegin;
             bootstrapper.PlanComplete += OnPlanComplete;
@@ -241,7 +241,7 @@ namespace InstallerWinUi.ViewModel
         /// Runs before package detection completes, so the flag is set by the time
         /// OnDetectPackageComplete reads it.
         /// </summary>
-        private void OnExistPackageDetect(object sender, DetectRelatedMsiPackageEventArgs args)
+        private void OnRelatedPackageDetect(object sender, DetectRelatedMsiPackageEventArgs args)
         {
             if (args.PackageId.Equals(_fastFotoPackageId))
             {
