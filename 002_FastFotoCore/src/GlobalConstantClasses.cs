@@ -270,12 +270,12 @@ namespace FastFotoCore
 
 					if (ConfigManager.shouldShowViewNameFile)
 					{
-						Log.Debug("push_button", "LaunchUtility: ShowView({0})", "scan_name_file");
+						Log.Debug("push_button", "LaunchUtility: ShowView({0})", UiViewName.viewScanNameFile);
 						UiManager.instance.ShowView(UiViewName.viewScanNameFile, UiWindowName.windowScan);
 					}
 					else if (ScanJob.ScanJob.StartScanJob() != null)
 					{
-						Log.Debug("push_button", "LaunchUtility: ShowView({0})", "scan_progress");
+						Log.Debug("push_button", "LaunchUtility: ShowView({0})", UiViewName.viewScanProgress);
 						UiManager.instance.ShowView(UiViewName.viewScanProgress, UiWindowName.windowScan);
 					}
 

@@ -42,8 +42,8 @@ namespace FastFotoCore.ScanJob
         private readonly Queue<PhotoScan> _photoQueue = new Queue<PhotoScan>();
         private EnhancementProvider.Provider _enhancementProvider;
 
-        private readonly object _folderLocked = new object();
-        private readonly object _errorMessageLocked = new object();
+        private readonly object _folderSyncObject = new object();
+        private readonly object _errorMessageSyncObject = new object();
 
         /// <summary>
         /// Starts with an empty handler so it can be raised without a null check; the handler also
@@ -171,7 +171,7 @@ namespace FastFotoCore.ScanJob
             string folderPath = ConfigManager.actualPathToSavePhoto;
             if (!Directory.Exists(folderPath))
             {
-                lock (_folderLocked)
+                lock (_folderSyncObject)
                 {
                     if (!Directory.Exists(folderPath))
                     {
@@ -386,14 +386,14 @@ namespace FastFotoCore.ScanJob
                 if (exists)
                 {
                     Log.Debug("photo_processor", "Name to save photo is occupied {0}, {1}", fileDstOrig, fileDstEnhc);
-                    var newFirstPhotoNumber = 0;
+                    int lastPhotoIndex;
                     // After 100 collisions, or when the folder is no longer writable, the job is
                     // cancelled and both output paths are nulled.
-                    if (retryCount < maxRetryCount && TryRecalculateLastPhotoIndex(out newFirstPhotoNumber))
+                    if (retryCount < maxRetryCount && TryRecalculateLastPhotoIndex(out lastPhotoIndex))
                     {
                         // Moves the offset so this photo lands one past the highest index found;
                         // the loop then checks the new name again.
-                        _firstPhotoNumber = newFirstPhotoNumber - photoScan.Value.photoNumber + 1;
+                        _firstPhotoNumber = lastPhotoIndex - photoScan.Value.photoNumber + 1;
                     }
                     else
                     {
@@ -410,7 +410,7 @@ namespace FastFotoCore.ScanJob
 
             // Remember the new initial index for future reference: only a saved photo's index,
             // and only when it is higher than the one stored, as workers finish out of order
-            lock (_folderLocked)
+            lock (_folderSyncObject)
             {
                 if (fileDstOrig != null && index > ConfigManager.GetFilePrefixLastNumber(ConfigManager.actualPhotoPrefixName))
                     ConfigManager.SetFilePrefixLastNumber(ConfigManager.actualPhotoPrefixName, index);
@@ -434,7 +434,7 @@ namespace FastFotoCore.ScanJob
                 // Handle exception, e.g. no space left
                 if (ErrorMessageDialog.ErrorMessageDialog.notEnoughSpaceExceptionHResults.Contains(ex.HResult) && !_isNotEnoughSpaceAlreadyShown)
                 {
-                    lock (_errorMessageLocked)
+                    lock (_errorMessageSyncObject)
                     {
                         if(!_isNotEnoughSpaceAlreadyShown)
                         {

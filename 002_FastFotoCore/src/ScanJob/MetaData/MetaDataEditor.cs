@@ -98,19 +98,19 @@ namespace FastFotoCore.ScanJob.MetaData
                 if (matcher.Success)
                 {
                     xmpHeader = xmpHeader.Remove(0, matcher.Length);
-                    string tmpMetaData = "";
+                    string serializedMetaData = "";
                     XmlDocument xmlDocument = new XmlDocument();
                     // No resolver, so the XML cannot load external entities.
                     xmlDocument.XmlResolver = null;
                     xmlDocument.LoadXml(xmpHeader);
                     foreach (XmlNode node in xmlDocument.GetElementsByTagName("ff:FFMetaData"))
                     {
-                        tmpMetaData = node.InnerText;
+                        serializedMetaData = node.InnerText;
                         break;
                     }
-                    if (!string.IsNullOrEmpty(tmpMetaData))
+                    if (!string.IsNullOrEmpty(serializedMetaData))
                     {
-                        ffmetaData = FFMetaData.GetFromByte(tmpMetaData);
+                        ffmetaData = FFMetaData.GetFromByte(serializedMetaData);
                     }
                 }
             }
@@ -251,7 +251,7 @@ namespace FastFotoCore.ScanJob.MetaData
                 {
                     // The marker has already been read, so the segment starts 2 bytes back.
                     long sectionStart = stream.Position - 2;//two bytes for marker
-                    long sectionEnd = GetPositionToSections(stream);
+                    long sectionEnd = GetPositionAfterSection(stream);
 
                     if (beforeSectionData == null)
                     {
@@ -302,7 +302,7 @@ namespace FastFotoCore.ScanJob.MetaData
         /// <summary>
         /// Leaves the stream after the length bytes and returns the end of the segment.
         /// </summary>
-        private static long GetPositionToSections(Stream stream)
+        private static long GetPositionAfterSection(Stream stream)
         {
             var dataLength = ReadSectionLength(stream);
             return stream.Position - 2 + dataLength;
