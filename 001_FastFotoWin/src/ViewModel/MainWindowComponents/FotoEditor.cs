@@ -307,7 +307,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
         {
             // Back up the original before Crop overwrites it.
             EnsureInitialFoto();
-            selectedPhoto.Crop(_croppingAdorner.GetCropedRectangle(), _windowMain.previewImage.RenderSize);
+            selectedPhoto.Crop(_croppingAdorner.GetCroppedRectangle(), _windowMain.previewImage.RenderSize);
             CancelCrop();
             // false: the timestamp change comes from our own edit, so the backup is kept and its
             // stored time is refreshed.

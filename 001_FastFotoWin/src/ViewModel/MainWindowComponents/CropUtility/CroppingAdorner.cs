@@ -43,7 +43,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.CropUtility {
             initRect = new Rect(ptTopLeft, ptBottomRight);
 
             _cropRectangle.RectInterior = initRect;
-            _cropRectangle.Fill = fillColor;
+            _cropRectangle.Fill = fillBrush;
             _canvasThumbs = new Canvas { HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch };
 
             _visualCollection = new VisualCollection(this);
@@ -80,7 +80,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.CropUtility {
         /// Converts the frame back into preview-image coordinates, the same space the constructor
         /// received.
         /// </summary>
-        public Rect GetCropedRectangle() {
+        public Rect GetCroppedRectangle() {
             var cropRect = _cropRectangle.RectInterior;
             var cropBeginPoint = AdornedElement.TranslatePoint(cropRect.TopLeft, _previewImage);
             var cropEndPoint = AdornedElement.TranslatePoint(cropRect.BottomRight, _previewImage);
@@ -131,9 +131,9 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.CropUtility {
         }
 
         void HandleDragThumbs(object sender, System.Windows.Controls.Primitives.DragDeltaEventArgs args) {
-            var crt = sender as CropThumb;
-            if (crt != null) {
-                switch (crt.position) {
+            var thumb = sender as CropThumb;
+            if (thumb != null) {
+                switch (thumb.position) {
                     case CropThumb.Position.Top:
                         HandleThumb(0, 1, 0, -args.VerticalChange);
                         break;
@@ -206,11 +206,11 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.CropUtility {
             _thumbRight.SetPos(rc.Right, rc.Top + rc.Height * 0.5);
         }
 
-        void BuildCorner(ref CropThumb crt, Cursor crs, CropThumb.Position position) {
-            if (crt == null) {
-                crt = new CropThumb(position);
-                crt.Cursor = crs;
-                _canvasThumbs.Children.Add(crt);
+        void BuildCorner(ref CropThumb thumb, Cursor cursor, CropThumb.Position position) {
+            if (thumb == null) {
+                thumb = new CropThumb(position);
+                thumb.Cursor = cursor;
+                _canvasThumbs.Children.Add(thumb);
             }
         }
 
@@ -224,7 +224,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.CropUtility {
             return new Rect(beginPoint, endPoint);
         }
 
-        SolidColorBrush fillColor { get { Color clr = Colors.Black; clr.A = 110; return new SolidColorBrush(clr); } }
+        SolidColorBrush fillBrush { get { Color color = Colors.Black; color.A = 110; return new SolidColorBrush(color); } }
 
         /// <summary>
         /// Each arrange pass re-centres the frame on the canvas while keeping its size. Drags and
