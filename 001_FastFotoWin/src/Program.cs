@@ -184,10 +184,10 @@ namespace FastFotoWin
                                     {
                                         var stream = client.GetStream();
                                         byte[] bytes = new byte[1024];
-                                        int result = stream.Read(bytes, 0, bytes.Length);
+                                        int bytesRead = stream.Read(bytes, 0, bytes.Length);
 
                                         // byte -> DoubleLaunchParam
-                                        DoubleLaunchParam launchParam = new DoubleLaunchParam() { isPushButtonLaunch = result > 0 && bytes[0] == 1 };
+                                        DoubleLaunchParam launchParam = new DoubleLaunchParam() { isPushButtonLaunch = bytesRead > 0 && bytes[0] == 1 };
 
                                         HandleDuplicateLaunch(launchParam);
                                     }

@@ -134,12 +134,10 @@ namespace FastFotoWin.Model
             };
             menuItemExit.Click += OnClickExit;
 
-            var cm = new ContextMenu
+            return new ContextMenu
             {
                 MenuItems = { menuItemStart, "-", menuItemExit }
             };
-
-            return cm;
         }
 
 		static Icon GetIcon()

@@ -29,11 +29,11 @@ namespace FastFotoWin.Model
                 window.OnTryingClose();
             };
 
-            var windowWinWithPages = window as WindowWithPages;
-            if (windowWinWithPages != null)
+            var windowWithPages = window as WindowWithPages;
+            if (windowWithPages != null)
             {
                 // Pages are switched by the app, so the built-in back/forward bar is turned off.
-                windowWinWithPages.ShowsNavigationUI = false;
+                windowWithPages.ShowsNavigationUI = false;
             }
 
             return window;

@@ -26,9 +26,9 @@ namespace FastFotoWin.View
         public void Show(params object[] parameters)
         {
             // parameters[0] must be a boxed int status; any other type throws on unboxing.
-            int status = (int)parameters[0];
+            int scannedPhotosCount = (int)parameters[0];
             // A new view model per Show means each prompt starts from the given status alone.
-            _viewModel = new ViewModelScanRepeat(status);
+            _viewModel = new ViewModelScanRepeat(scannedPhotosCount);
             this.DataContext = _viewModel;
         }
     }

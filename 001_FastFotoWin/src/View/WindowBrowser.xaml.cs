@@ -13,7 +13,7 @@ namespace FastFotoWin.View
 	[AttWindow(UiWindowName.windowBrowser)]
 	public partial class WindowBrowser : Window, IWindow
 	{
-		private ViewModelBrowserBase _windowModelBrowserBase = null;
+		private ViewModelBrowserBase _viewModelBrowser = null;
 
 		//See link for more constants
 		//http://msdn.microsoft.com/en-us/library/windows/desktop/aa385328(v=vs.85).aspx
@@ -111,9 +111,9 @@ namespace FastFotoWin.View
 
 			// Only one browser view model may be alive, so the previous one is disposed before the
 			// new one is created.
-			_windowModelBrowserBase?.Dispose();
-			_windowModelBrowserBase = _dictModelBrowserCreators[modelBrowserName]();
-			_windowModelBrowserBase.OnShow(this);
+			_viewModelBrowser?.Dispose();
+			_viewModelBrowser = _dictModelBrowserCreators[modelBrowserName]();
+			_viewModelBrowser.OnShow(this);
 		}
 		
 		public void ShowView(IView view, params object[] viewParams)

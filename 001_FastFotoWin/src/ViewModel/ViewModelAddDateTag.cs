@@ -84,7 +84,7 @@ namespace FastFotoWin.ViewModel
 
         private void OnClickOk()
         {
-            var dateTag = new DateTime(int.Parse(year.selectedYear.Substring(0, 4)), monthAndSeason.selectetMonthIndex, 1);
+            var dateTag = new DateTime(int.Parse(year.selectedYear.Substring(0, 4)), monthAndSeason.selectedMonthIndex, 1);
             _isProcessing = true;
             PropertyChangedAll(this);
             new Thread(() =>

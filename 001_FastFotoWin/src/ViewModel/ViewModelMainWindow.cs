@@ -687,10 +687,10 @@ namespace FastFotoWin.ViewModel
         /// The command parameter is parsed as a DisplayFotoType name. If parsing fails, fotoType
         /// keeps the enum's default value and is handled as that value.
         /// </summary>
-        private void OnClickChangeViewType(object o)
+        private void OnClickChangeViewType(object viewType)
         {
             DisplayFotoType fotoType;
-            Enum.TryParse(o.ToString(), out fotoType);
+            Enum.TryParse(viewType.ToString(), out fotoType);
 
             // "All" is exclusive. Clicking it while it is active clears every filter, and clicking
             // it while inactive replaces the other filters with All alone.

@@ -96,7 +96,7 @@ public class MonthAndSeason : ViewModelBase
 		}
 	}
 
-	public int  selectetMonthIndex
+	public int  selectedMonthIndex
 	{
 		// Returns 1 when nothing is selected; every key, seasons included, must be in
 		// dictMonthsNameToNumber.
@@ -134,13 +134,13 @@ public class MonthAndSeason : ViewModelBase
 	{
 		_dictMonthsLocalized.Clear();
 		_localizedMonths.Clear();
-		foreach( string m in _allMonths )
+		foreach( string month in _allMonths )
 		{
-			if( m != "" )
+			if( month != "" )
 			{
-				string curLoc = string.IsNullOrEmpty( m ) ? "" : LocalizationManager.GetLocalizedString( m );
-				_localizedMonths.Add( curLoc );
-				_dictMonthsLocalized.Add( curLoc, m );
+				string localizedMonth = string.IsNullOrEmpty( month ) ? "" : LocalizationManager.GetLocalizedString( month );
+				_localizedMonths.Add( localizedMonth );
+				_dictMonthsLocalized.Add( localizedMonth, month );
 			}
 			else
 			{

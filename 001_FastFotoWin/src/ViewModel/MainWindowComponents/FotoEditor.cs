@@ -362,20 +362,20 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                 {
                     // Find returns null when there is no backup. The resulting exception is
                     // caught, and Remove(null) then changes nothing.
-                    var p = _changesCache.Find(o => o.originalPhotoPath == pIt.path);
+                    var backup = _changesCache.Find(o => o.originalPhotoPath == pIt.path);
                     try
                     {
                         // Restore the original over the edited file, then discard the backup.
-                        File.Copy(p.cachedPhotoPath, pIt.path, true);
-                        File.Delete(p.cachedPhotoPath);
-                        _changesCache.Remove(p);
+                        File.Copy(backup.cachedPhotoPath, pIt.path, true);
+                        File.Delete(backup.cachedPhotoPath);
+                        _changesCache.Remove(backup);
                         pIt.LoadImage();
                     }
                     catch (Exception e)
                     {
                         // The entry is dropped even when the restore fails, so Undo is not offered
                         // again for a backup that could not be used.
-                        _changesCache.Remove(p);
+                        _changesCache.Remove(backup);
                         Log.Error("file_editor", "Cant undo change {0}", e);
                     }
                 }
@@ -407,10 +407,10 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                         try
                         {
                             var i = 0;
-                            foreach (var p in editablePhoto)
+                            foreach (var photo in editablePhoto)
                             {
                                 i++;
-                                p.RotateImage(degrees);
+                                photo.RotateImage(degrees);
                                 _windowEnchanceProgress.UpdateProgress(i);
                                 if (isCancelRequested) break;
                             }
@@ -450,13 +450,13 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
         {
             foreach (var pIt in editablePhoto)
             {
-                bool isCacheContainPhoto;
+                bool isPhotoMissingFromCache;
                 lock (_changesCache)
                 {
-                    isCacheContainPhoto = !_changesCache.Exists(o => o.originalPhotoPath == pIt.path);
+                    isPhotoMissingFromCache = !_changesCache.Exists(o => o.originalPhotoPath == pIt.path);
                 }
 
-                if (isCacheContainPhoto)
+                if (isPhotoMissingFromCache)
                 {
                     var photoPath = GetTemporaryFilePath();
                     try
@@ -584,7 +584,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                                 _dicEnchancedFoto.Add(enchancedFotoPath, new CachedOrigPhoto(editablePhoto[i], filePath));
                             }
 
-                            var task = new PhotoProcessor.PhotoScan()
+                            var photoScan = new PhotoProcessor.PhotoScan()
                             {
                                 bitmapPath = filePath,
                                 photoNumber = i,
@@ -595,7 +595,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                                 saveOrig = true,
                                 isPhotoFromDesktopApp = true
                             };
-                            _photoProcessor.Process(task);
+                            _photoProcessor.Process(photoScan);
 
                         }
                         catch (Exception e)
@@ -643,13 +643,13 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                         // Counted on both success and failure, so the completion check still
                         // reaches zero when a move fails.
                         _processedEnhancedFotoCount++;
-                        var origPhotoPathInAppDataFolder = cachedOrigPhoto.photo.path;
+                        var photoPath = cachedOrigPhoto.photo.path;
                         if (File.Exists(enhancedFotoPath))
                         {
-                            if (File.Exists(origPhotoPathInAppDataFolder))
-                                File.Delete(origPhotoPathInAppDataFolder);
+                            if (File.Exists(photoPath))
+                                File.Delete(photoPath);
 
-                            File.Move(enhancedFotoPath, origPhotoPathInAppDataFolder);
+                            File.Move(enhancedFotoPath, photoPath);
                             cachedOrigPhoto.photo.LoadImage();
                             cachedOrigPhoto.isPhotoEnchance = true;
                         }
@@ -700,23 +700,23 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                 {
                     lock (_dicEnchancedFoto)
                     {
-                        foreach (var p in _dicEnchancedFoto.Values)
+                        foreach (var cachedOrigPhoto in _dicEnchancedFoto.Values)
                         {
                             try
                             {
                                 // Only photos whose enhanced file was moved in need restoring. The
                                 // others were never overwritten.
-                                if (p.isPhotoEnchance)
+                                if (cachedOrigPhoto.isPhotoEnchance)
                                 {
-                                    if (File.Exists(p.pathToOrigPhoto))
+                                    if (File.Exists(cachedOrigPhoto.pathToOrigPhoto))
                                     {
-                                        var origPhotoPathInAppDataFolder = p.photo.path;
-                                        if (File.Exists(origPhotoPathInAppDataFolder))
-                                            File.Delete(origPhotoPathInAppDataFolder);
+                                        var photoPath = cachedOrigPhoto.photo.path;
+                                        if (File.Exists(photoPath))
+                                            File.Delete(photoPath);
 
-                                        File.Move(p.pathToOrigPhoto, origPhotoPathInAppDataFolder);
+                                        File.Move(cachedOrigPhoto.pathToOrigPhoto, photoPath);
                                     }
-                                    p.photo.LoadImage();
+                                    cachedOrigPhoto.photo.LoadImage();
                                 }
                             }
                             catch (Exception e)
@@ -729,20 +729,20 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
 
                 lock (_changesCache)
                 {
-                    var toList = _changesCache?
+                    var keptChanges = _changesCache?
                         .Where(itChangesCache =>
                         {
-                            var res = true;
+                            var isKept = true;
                             if (!_changesCacheBeforeEnchance.Contains(itChangesCache))
                             {
                                 File.Delete(itChangesCache.cachedPhotoPath);
-                                res = false;
+                                isKept = false;
                             }
-                            return res;
+                            return isKept;
                         })
                         .ToList();
                     _changesCache.Clear();
-                    _changesCache.AddRange(toList);
+                    _changesCache.AddRange(keptChanges);
                 }
 
                 UpdateCache(false);
@@ -794,18 +794,18 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
         private bool IsEnoughFreeSpaceToExecuteOperation(EditType editType)
         {
             bool isEnoughFreeSpace = false;
-            List<Photo> itChangesCachePhoto;
+            List<Photo> uncachedPhotos;
             lock(_changesCache)
             {
-                itChangesCachePhoto = editablePhoto.Where(
+                uncachedPhotos = editablePhoto.Where(
                     pIt => !_changesCache.Exists(itCachedPhoto => itCachedPhoto.originalPhotoPath == pIt.path)).ToList();
             }
             long freeSpaceRequired = 0;
-            itChangesCachePhoto.ForEach(
-                    itCachedPhotos =>
+            uncachedPhotos.ForEach(
+                    uncachedPhoto =>
                     {
-                        if (File.Exists(itCachedPhotos.path))
-                            freeSpaceRequired += new FileInfo(itCachedPhotos.path).Length;
+                        if (File.Exists(uncachedPhoto.path))
+                            freeSpaceRequired += new FileInfo(uncachedPhoto.path).Length;
                     });
             editablePhoto.ForEach(
                 pIt => {

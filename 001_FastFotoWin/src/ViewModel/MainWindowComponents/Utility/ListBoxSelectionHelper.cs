@@ -314,9 +314,9 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
                 SetIsDragging(listBox, true);
                 _previousScrollDirection = ScrollDirection.None;
                 _isMousePushed=true;
-                var scScrollContentPresenter = GetLastScrollContentPresenter(listBox);
-                _startVerticalOffset = scScrollContentPresenter.VerticalOffset;
-                _currentVerticalOffset = scScrollContentPresenter.VerticalOffset;
+                var scrollContentPresenter = GetLastScrollContentPresenter(listBox);
+                _startVerticalOffset = scrollContentPresenter.VerticalOffset;
+                _currentVerticalOffset = scrollContentPresenter.VerticalOffset;
                 _startPos = e.MouseDevice.GetPosition(listBox);
                 _lastPos = _startPos;
                 _posBeforeScroll = _startPos;
@@ -324,7 +324,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
                 // The flag is true only while capture is being set, so the mouse events this
                 // raises skip redrawing the marquee.
                 _isMouseCapture = true;
-                Mouse.Capture(scScrollContentPresenter);
+                Mouse.Capture(scrollContentPresenter);
                 _isMouseCapture = false;
 
                 // A press on the scrollbar chrome or on a Rectangle keeps the current selection,
@@ -598,10 +598,10 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
         {
             var drawingGroup = new DrawingGroup();
 
-            using (var cxt = drawingGroup.Open())
+            using (var context = drawingGroup.Open())
             {
-                Color clr = GetBackground(listBox);
-                cxt.DrawRectangle(new SolidColorBrush(clr), null, new Rect(0, 0,
+                Color color = GetBackground(listBox);
+                context.DrawRectangle(new SolidColorBrush(color), null, new Rect(0, 0,
                                                                            listBox.ActualWidth,
                                                                            listBox.ActualHeight));
                 // The old Polyline marquee is removed before a new one is added, so at most one
