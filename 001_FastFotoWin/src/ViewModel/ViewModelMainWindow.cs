@@ -144,8 +144,7 @@ namespace FastFotoWin.ViewModel
                 {
                     _sortTypeCollection = new ObservableCollection<ComboBoxItem>();
 
-                    string[] arrayOfSortType = Enum.GetNames(typeof(SortFotoType));
-                    foreach (string sortType in arrayOfSortType)
+                    foreach (string sortType in Enum.GetNames(typeof(SortFotoType)))
                     {
                         _sortTypeCollection.Add(new ComboBoxItem() { Content = LocalizationManager.GetLocalizedString(string.Format("sort_type_{0}", sortType.ToLower())) });
                     }
@@ -481,7 +480,7 @@ namespace FastFotoWin.ViewModel
             buttonScan = new RelayCommand(OnClickScan);
             // Back is disabled while a crop is active, so the edit panel cannot be left with an
             // unfinished crop.
-            buttonBack = new RelayCommand(OnClickBack, () => { return fotoEditor.isCropEnable ? false : true; });
+            buttonBack = new RelayCommand(OnClickBack, () => !fotoEditor.isCropEnable);
             buttonShare = new RelayCommand(OnClickShare);
             buttonUpload = new RelayCommand(OnClickButtonUpload);
             buttonEdit = new RelayCommand(OnClickButtonEdit);
@@ -672,7 +671,7 @@ namespace FastFotoWin.ViewModel
         /// </summary>
         private void OnClickScan()
         {
-            ScannerDetectorWin scanner = new ScannerDetectorWin(1000d);
+            ScannerDetectorWin scanner = new ScannerDetectorWin(ConfigConstant.delayDeviceDetectionInterval);
             if (scanner.IsDeviceConnected() == true)
             {
                 LaunchUtility.StartScan();
@@ -787,11 +786,8 @@ namespace FastFotoWin.ViewModel
             }
 
             dialog.SelectedPath = currentSelectedPath;
-            System.Windows.Forms.DialogResult result = dialog.ShowDialog();
-
-            // ShowDialog returns DialogResult, and "OK" is the name of DialogResult.OK. Cancel
-            // leaves the current folder unchanged.
-            if (result.ToString().Equals("OK"))
+            // Cancel leaves the current folder unchanged.
+            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 BrowseFolder(dialog.SelectedPath);
             }

@@ -72,8 +72,8 @@ namespace FastFotoWin.ViewModel
                 // The window stays hidden until the background thread has placed both windows, so
                 // it does not visibly jump.
                 _window.Visibility = Visibility.Hidden;
-                var staThread = new Thread(RepositionWindows) {Name = "reposition_eReg"};
-                staThread.Start();
+                var repositionThread = new Thread(RepositionWindows) {Name = "reposition_eReg"};
+                repositionThread.Start();
             }
             else
             {

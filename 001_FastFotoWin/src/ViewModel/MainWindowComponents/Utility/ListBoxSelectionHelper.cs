@@ -346,10 +346,10 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
                 _selectedItems.Clear();
                 foreach (object selectedItem in listBox.SelectedItems)
                 {
-                    ListBoxItem lvItem =
+                    ListBoxItem listBoxItem =
                         listBox.ItemContainerGenerator.ContainerFromItem(selectedItem) as ListBoxItem;
-                    if (lvItem != null)
-                        _selectedItems.Add(lvItem);
+                    if (listBoxItem != null)
+                        _selectedItems.Add(listBoxItem);
                 }
             }
         }
@@ -417,9 +417,9 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
                 if (!GetPreviewDrag(listBox))
                 {
                     listBox.SelectedItems.Clear();
-                    foreach (ListBoxItem lvItem in _selectedItems)
+                    foreach (ListBoxItem listBoxItem in _selectedItems)
                     {
-                        lvItem.IsSelected = true;
+                        listBoxItem.IsSelected = true;
                     }
                     HighlightItems(listBox, _selectedItems);
                     listBox.Focus();
@@ -492,9 +492,9 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
             {
                 SetIsDragging(listBox, false);
                 listBox.SelectedItems.Clear();
-                foreach (ListBoxItem lvItem in highlightedItems)
+                foreach (ListBoxItem listBoxItem in highlightedItems)
                 {
-                    lvItem.IsSelected = true;
+                    listBoxItem.IsSelected = true;
                 }
                 _selectedItems.Clear();
                 Mouse.Capture(null);
@@ -562,18 +562,18 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
         {
             for (int index = 0; index < listBox.Items.Count; index++)
             {
-                var lvItem = listBox.ItemContainerGenerator.ContainerFromIndex(index) as System.Windows.Controls.ListBoxItem;
+                var listBoxItem = listBox.ItemContainerGenerator.ContainerFromIndex(index) as System.Windows.Controls.ListBoxItem;
                 // Items a virtualized list has not realized have no container to place.
-                if (lvItem == null)
+                if (listBoxItem == null)
                     continue;
 
                 // Each container's position is taken in ListBox coordinates and shifted by the
                 // current offset, so it is compared in the same content space as the rectangle.
-                var topLeft = lvItem.TransformToAncestor(listBox)
+                var topLeft = listBoxItem.TransformToAncestor(listBox)
                                               .Transform(new Point(0, _currentVerticalOffset));
                 var itemRect = new Rect(
                     topLeft,
-                    new Point(topLeft.X + lvItem.ActualWidth, topLeft.Y + lvItem.ActualHeight));
+                    new Point(topLeft.X + listBoxItem.ActualWidth, topLeft.Y + listBoxItem.ActualHeight));
 
                 if (itemRect.IntersectsWith(selectRect))
                 {
@@ -581,11 +581,11 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
                     {
                         // An item can be added on every move, so the list may hold duplicates;
                         // selecting and Contains still behave the same.
-                        _selectedItems.Add(lvItem);
+                        _selectedItems.Add(listBoxItem);
                     }
-                    else if (GetIsDragging(lvItem))
+                    else if (GetIsDragging(listBoxItem))
                     {
-                        _selectedItems.Remove(lvItem);
+                        _selectedItems.Remove(listBoxItem);
                     }
                 }
             }
@@ -663,9 +663,9 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
             // style is expected to react to it.
             for (int index = 0; index < listBox.Items.Count; index++)
             {
-                var lvItem = listBox.ItemContainerGenerator.ContainerFromIndex(index) as System.Windows.Controls.ListBoxItem;
-                if (lvItem != null)
-                    SetIsDragging(lvItem, selectedItems.Contains(lvItem));
+                var listBoxItem = listBox.ItemContainerGenerator.ContainerFromIndex(index) as System.Windows.Controls.ListBoxItem;
+                if (listBoxItem != null)
+                    SetIsDragging(listBoxItem, selectedItems.Contains(listBoxItem));
             }
         }
 
@@ -676,9 +676,9 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
         {
             for (int index = 0; index < listBox.Items.Count; index++)
             {
-                var lvItem = listBox.ItemContainerGenerator.ContainerFromIndex(index) as System.Windows.Controls.ListBoxItem;
-                if (lvItem != null)
-                    SetIsDragging(lvItem, false);
+                var listBoxItem = listBox.ItemContainerGenerator.ContainerFromIndex(index) as System.Windows.Controls.ListBoxItem;
+                if (listBoxItem != null)
+                    SetIsDragging(listBoxItem, false);
             }
         }
 
@@ -690,10 +690,10 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility
             var newSelectedItems = new List<ListBoxItem>();
             for (int index = 0; index < listBox.Items.Count; index++)
             {
-                var lvItem = listBox.ItemContainerGenerator.ContainerFromIndex(index) as System.Windows.Controls.ListBoxItem;
-                if (lvItem != null && GetIsDragging(lvItem))
+                var listBoxItem = listBox.ItemContainerGenerator.ContainerFromIndex(index) as System.Windows.Controls.ListBoxItem;
+                if (listBoxItem != null && GetIsDragging(listBoxItem))
                 {
-                    newSelectedItems.Add(lvItem);
+                    newSelectedItems.Add(listBoxItem);
                 }
             }
             return newSelectedItems;

@@ -97,30 +97,30 @@ namespace FastFotoWin.ViewModel.MainWindowComponents.Utility {
         private void ValidatePreviewOffset(Vector offset = new Vector()) {
             var previewRect = GetTranslatedPreviewRect();
             var dragAreaRect = GetMinimumDragArea();
-            double constX = offset.X, constY = offset.Y;
+            double offsetX = offset.X, offsetY = offset.Y;
 
             // Each check replaces the requested offset with the exact shift that puts the edge
-            // back on the boundary. Example: photo left at 10 and area left at 0 gives constX =
+            // back on the boundary. Example: photo left at 10 and area left at 0 gives offsetX =
             // -10 whatever was asked.
-            if (previewRect.Left + constX > dragAreaRect.Left) {
-                constX = dragAreaRect.Left - previewRect.Left;
+            if (previewRect.Left + offsetX > dragAreaRect.Left) {
+                offsetX = dragAreaRect.Left - previewRect.Left;
             }
             // When the photo is narrower than the area, both left and right checks can fire and
             // the right one wins. The non-crop branch below then resets the position to 0.
-            if (previewRect.Right + constX < dragAreaRect.Right) {
-                constX = dragAreaRect.Right - previewRect.Right;
+            if (previewRect.Right + offsetX < dragAreaRect.Right) {
+                offsetX = dragAreaRect.Right - previewRect.Right;
             }
-            if (previewRect.Top + constY > dragAreaRect.Top) {
-                constY = dragAreaRect.Top - previewRect.Top;
+            if (previewRect.Top + offsetY > dragAreaRect.Top) {
+                offsetY = dragAreaRect.Top - previewRect.Top;
             }
-            if (previewRect.Bottom + constY < dragAreaRect.Bottom) {
-                constY = dragAreaRect.Bottom - previewRect.Bottom;
+            if (previewRect.Bottom + offsetY < dragAreaRect.Bottom) {
+                offsetY = dragAreaRect.Bottom - previewRect.Bottom;
             }
 
             // emulating elastic effect if is non-crop mode
             // store new value in intermediate variables to later correct newX|newY
-            var newX = Canvas.GetLeft(_previewImage) + constX;
-            var newY = Canvas.GetTop(_previewImage) + constY;
+            var newX = Canvas.GetLeft(_previewImage) + offsetX;
+            var newY = Canvas.GetTop(_previewImage) + offsetY;
             // Outside crop mode a photo smaller than the canvas is pinned to the top-left corner
             // on that axis instead of keeping the clamped value. In crop mode the crop-derived
             // position is kept.
