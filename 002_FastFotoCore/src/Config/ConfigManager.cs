@@ -173,11 +173,11 @@ namespace FastFotoCore.Config
             get
             {
                 var valueAsString  = TryGetValue(ConfigKey.blankPageRemovalSensitivity, _defaultScanSensitivity.ToString());
-                var outValue = _defaultScanSensitivity;
+                var sensitivity = _defaultScanSensitivity;
                 // Enum.TryParse overwrites the out variable, so an unparsable stored string yields
                 // the enum's zero value rather than the default.
-                Enum.TryParse(valueAsString, out outValue);
-                return outValue;
+                Enum.TryParse(valueAsString, out sensitivity);
+                return sensitivity;
             }
             set
             {
@@ -321,9 +321,9 @@ namespace FastFotoCore.Config
             Log.Debug("config_manager", "Config Reset");
             // The interface language survives a reset. Everything else goes back to defaults,
             // which are filled in lazily on the next read of each key.
-            var curLang = language;
+            var currentLanguage = language;
             CreateDefaultConfig();
-            language = curLang;
+            language = currentLanguage;
             SaveConfig();
         }
 
@@ -375,7 +375,7 @@ namespace FastFotoCore.Config
 
         private static TValue TryGetValue<TValue>(string key, TValue defaultValue)
         {
-            var defaultVariant = defaultValue;
+            var result = defaultValue;
 
             JToken jtokenValue;
             // A missing key, or a value that throws FormatException on conversion, puts the
@@ -387,7 +387,7 @@ namespace FastFotoCore.Config
                 {
                     // Only FormatException is handled here; any other conversion exception reaches
                     // the caller.
-                    defaultVariant = jtokenValue.Value<TValue>();
+                    result = jtokenValue.Value<TValue>();
                 }
                 catch (FormatException)
                 {
@@ -399,7 +399,7 @@ namespace FastFotoCore.Config
                 SetValue(key, defaultValue, false);
             }
 
-            return defaultVariant;
+            return result;
         }
 
         private static void SetValue(string key, Object value, bool shouldNotifyConfigObservers = true, bool shouldSaveToRestorationPoint = false)
@@ -830,9 +830,9 @@ namespace FastFotoCore.Config
             get
             {
                 var valueAsString = TryGetValue(ConfigKey.bindedPushButtonProgram, _defaultPushButtonProgram.ToString());
-                var outValue = _defaultPushButtonProgram;
-                Enum.TryParse(valueAsString, out outValue);
-                return outValue;
+                var program = _defaultPushButtonProgram;
+                Enum.TryParse(valueAsString, out program);
+                return program;
             }
             set
             {
@@ -870,11 +870,11 @@ namespace FastFotoCore.Config
         {
             get
             {
-                var defaultDateTime = DateTime.Now;
+                var result = DateTime.Now;
                 // Stored in invariant culture so the value reads back the same whatever the user's
                 // regional settings. If parsing fails, TryParse leaves DateTime.MinValue.
-                DateTime.TryParse(TryGetValue(ConfigKey.installationTime, DateTime.Now.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture, DateTimeStyles.None, out defaultDateTime);
-                return defaultDateTime;
+                DateTime.TryParse(TryGetValue(ConfigKey.installationTime, DateTime.Now.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture, DateTimeStyles.None, out result);
+                return result;
             }
         }
 

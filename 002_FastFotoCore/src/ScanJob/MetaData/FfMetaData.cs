@@ -34,14 +34,14 @@ namespace FastFotoCore.ScanJob.MetaData
         {
             FFMetaData metaData = new FFMetaData();
 
-            byte outVal;
-            if (byte.TryParse(serializedValue, System.Globalization.NumberStyles.HexNumber, CultureInfo.InvariantCulture, out outVal))
+            byte flags;
+            if (byte.TryParse(serializedValue, System.Globalization.NumberStyles.HexNumber, CultureInfo.InvariantCulture, out flags))
             {
-                metaData.isRedEyes = Convert.ToBoolean((outVal >> 4) & 0x1);
-                metaData.isAutoEnh = Convert.ToBoolean((outVal >> 3) & 0x1);
-                metaData.isColorRestored = Convert.ToBoolean((outVal >> 2) & 0x1);
-                metaData.isScanned = Convert.ToBoolean((outVal >> 1) & 0x1);
-                metaData.isBack = Convert.ToBoolean(outVal & 0x1);
+                metaData.isRedEyes = Convert.ToBoolean((flags >> 4) & 0x1);
+                metaData.isAutoEnh = Convert.ToBoolean((flags >> 3) & 0x1);
+                metaData.isColorRestored = Convert.ToBoolean((flags >> 2) & 0x1);
+                metaData.isScanned = Convert.ToBoolean((flags >> 1) & 0x1);
+                metaData.isBack = Convert.ToBoolean(flags & 0x1);
             }
 
             return metaData;
