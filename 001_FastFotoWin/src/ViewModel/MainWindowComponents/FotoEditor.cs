@@ -606,10 +606,9 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                     // Photos that finished before this point could not end the run; the last
                     // check is made here.
                     _isEnchancedFotoRegistered = true;
-                    if (!_isCancelEnchancements && _dicEnchancedFoto.Count - (_processedCancelFotoCount + _processedEnhancedFotoCount) == 0)
+                    if (!_isCancelEnchancements)
                     {
-                        UpdateCache(false);
-                        UiManager.instance.HideWindow(UiWindowName.windowEnchancementProgress);
+                        CompleteRunIfAllProcessed();
                     }
                 })
                 { Name = "win_ench_progress", Priority = ThreadPriority.AboveNormal }.Start();
@@ -662,14 +661,7 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
                     if (_windowEnchanceProgress != null)
                     {
                         _windowEnchanceProgress.UpdateProgress(_processedEnhancedFotoCount);
-                        // All submitted photos are either finished or cancelled, once every photo
-                        // is registered. Example: 5 submitted, 2 cancelled, 3 enhanced gives 0,
-                        // so the window closes.
-                        if (_isEnchancedFotoRegistered && _dicEnchancedFoto.Count - (_processedCancelFotoCount + _processedEnhancedFotoCount) == 0)
-                        {
-                            UpdateCache(false);
-                            UiManager.instance.HideWindow(UiWindowName.windowEnchancementProgress);
-                        }
+                        CompleteRunIfAllProcessed();
                     }
                 }
                 else
@@ -681,6 +673,19 @@ namespace FastFotoWin.ViewModel.MainWindowComponents
             {
                 // After a cancel, late results are discarded rather than applied.
                 File.Delete(enhancedFotoPath);
+            }
+        }
+
+        /// <summary>
+        /// Ends the run once every photo is registered and each is either finished or cancelled.
+        /// Example: 5 submitted, 2 cancelled, 3 enhanced gives 0, so the window closes.
+        /// </summary>
+        private void CompleteRunIfAllProcessed()
+        {
+            if (_isEnchancedFotoRegistered && _dicEnchancedFoto.Count - (_processedCancelFotoCount + _processedEnhancedFotoCount) == 0)
+            {
+                UpdateCache(false);
+                UiManager.instance.HideWindow(UiWindowName.windowEnchancementProgress);
             }
         }
 
