@@ -293,7 +293,7 @@ namespace FastFotoCore.ScanJob
             // The enhancement service is expected to write "<base>.jpg" and "<base>_a.jpg" next to
             // the source bitmap; a path without a dot would make Substring throw.
             var baseFileDst = fileSrc.Substring(0, dotIndex);
-            var fileTempOrig = baseFileDst + ".jpg";
+            var fileTempOrig = baseFileDst + ConfigConstant.postfixOriginalWithExtension;
             var fileTempEnhc = baseFileDst + ConfigConstant.postfixEnhancedWithExtension;
 
             // Perform enhancement
